@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Leaderboard component with no behaviour yet.
+/// </summary>
+public class LeaderboardManager : MonoBehaviour 
+{
+    
+    void Start() {}
+    void Update() {}
+}

@@ -1,0 +1,59 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class LevelUpUIManager : Singleton<LevelUpUIManager>
+{
+    public GameObject levelUpLayer;
+
+    //Stat Texts
+    public Text levelText;
+    public Text energyText;
+    public Text capText;
+
+    //Callback
+    private Action onCompleteLevelUp;
+
+    /// <summary>
+    /// A null onComplete keeps any callback stored earlier, so the callback set on show still runs
+    /// on close.
+    /// </summary>
+    public void ShowLevelUpScreen(bool show, Action onComplete = null)
+    {
+        if (onComplete != null)
+        {
+            onCompleteLevelUp = onComplete;
+        }
+
+        levelUpLayer.SetActive(show);
+        if (show)
+        {
+            SingletonPersistent<AudioManager>.Instance.playerLevelUp.Play();
+
+            // Both bubble values come from the energy cost of the current quest, so currentQuest
+            // must be a valid quest index.
+            Singleton<HUDUIManager>.Instance.DisplayFeedbackBubbles(SingletonPersistent<GameManager>.Instance.quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest].QuestEnergyCost,
+                                                                     SingletonPersistent<GameManager>.Instance.quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest].QuestEnergyCost,
+                                                                     null);
+            levelText.text = SingletonPersistent<GameManager>.Instance.playerStats.currentLevel.ToString();
+        }
+        else //When UI is closed
+        {
+            Singleton<HUDUIManager>.Instance.ResetCircularBars(null);
+
+            //If callback is present, call the callback, and then nullify it after that
+            if (onCompleteLevelUp != null)
+            {
+                // The callback is cleared after it runs, so each stored callback fires at most
+                // once.
+                onCompleteLevelUp.Invoke();
+                onCompleteLevelUp = null;
+            }
+        }
+    }
+
+    public void ContinueButtonClicked()
+    {
+        ShowLevelUpScreen(false);
+    }
+}
