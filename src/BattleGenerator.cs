@@ -145,7 +145,7 @@ public class BattleGenerator : Singleton<BattleGenerator>
 		}
 		
 		LoadingScreenUIManager.Instance.Loading(true);
-		PVPCreatureScreenUIManager.Instance.ShowPVPCreatureScreen(false);
+		PVPCreatureScreenUIManager.Instance.ShowPVPCreatureScreen(false, PVPCreatureScreenUIManager.Instance.selectedCreatureId);
 		MapManager.Instance.ShowMap(false);
 		BattleManager.Instance.currentBattleType = BattleType.PVPCreatureBattle;
 		BattleUIManager.Instance.PVPOpponentStartBattle();

@@ -62,7 +62,7 @@ public class EnergyRefillUIManager : Singleton<EnergyRefillUIManager>
         {
             if (secondsToRecover > 0)
             {
-                if (currentBattleType == BattleType.Quest)
+                if (currentBattleType == BattleType.QuestBattle)
                 {
                     // Only Quest is checked here, so every other battle type reads the PVP timer.
                     // ShowEnergyRefillUI uses the PVP timer only for the two PVP types.
@@ -102,7 +102,7 @@ public class EnergyRefillUIManager : Singleton<EnergyRefillUIManager>
 
         if (show)
         {
-            if (currentBattleType == BattleType.Quest)
+            if (currentBattleType == BattleType.QuestBattle)
             {
                 SingletonPersistent<AnalyticsManager>.Instance.SendEvent("exit_quest_no_energy");
             }
@@ -116,7 +116,7 @@ public class EnergyRefillUIManager : Singleton<EnergyRefillUIManager>
             {
                 secondsToRecover = SingletonPersistent<GameManager>.Instance.secondsUntilPVPEnergyRefill;
             }
-            else if (currentBattleType == BattleType.Quest)
+            else if (currentBattleType == BattleType.QuestBattle)
             {
                 secondsToRecover = SingletonPersistent<GameManager>.Instance.secondsUntilQuestEnergyRefill;
             }
@@ -209,7 +209,7 @@ public class EnergyRefillUIManager : Singleton<EnergyRefillUIManager>
         {
             BuyFourRefillsButtonPressed();
         }
-        else if (refillTypeSelected == RefillType.RefillToFull)
+        else if (refillTypeSelected == RefillType.OneRefill)
         {
             SpendRubiesButtonPressed();
         }
@@ -223,7 +223,7 @@ public class EnergyRefillUIManager : Singleton<EnergyRefillUIManager>
     {
         // Leaving from a quest goes back to the quest path explicitly. Every other battle type
         // returns to the previous UI state.
-        if (currentBattleType == BattleType.Quest)
+        if (currentBattleType == BattleType.QuestBattle)
         {
             UIManager.Instance.ChangeUIState(UIStateType.QuestPath, true, true, null);
         }

@@ -724,7 +724,7 @@ public class GameManager : SingletonPersistent<GameManager>
 
     public void DownloadBattleFormations()
     {
-		currentNetworkController.GetPVEData(true);
+		currentNetworkController.GetPVEData(true, 0);
     }
 
     public void DownloadAbilities()
@@ -1644,11 +1644,11 @@ public class GameManager : SingletonPersistent<GameManager>
     {
         if(battle == BattleType.QuestBattle)
         {
-			currentNetworkController.PurchaseEnergy(isQuestEnergy:true, isPvPEnergy:false, isForcedPurchase:_bought4PackEnergy);
+			currentNetworkController.PurchaseEnergy(true, false, _bought4PackEnergy);
         }
         else
         {
-			currentNetworkController.PurchaseEnergy(isQuestEnergy:false, isPvPEnergy:true, isForcedPurchase:_bought4PackEnergy);
+			currentNetworkController.PurchaseEnergy(false, true, _bought4PackEnergy);
         }
     }
 
@@ -2661,7 +2661,7 @@ public class GameManager : SingletonPersistent<GameManager>
             sortedCards = cards.Where(x => x.cardType != CardType.None).OrderBy(x => x.level * order).ThenByDescending(x => x.rarity).ToArray();
 
         //stackcards are on default or rarity order, as base, because there is no quantity here yet.
-        else if (sortType == SortType.Stack)
+        else if (sortType == SortType.Rarity)
             sortedCards = cards.Where(x => x.cardType != CardType.None).OrderBy(x => x.rarity*order).ThenBy(x=>x.level*order).ToArray();
 
         else if (sortType == SortType.Attack)
@@ -2703,7 +2703,7 @@ public class GameManager : SingletonPersistent<GameManager>
             cardTransforms = cardTransforms.Where(x => x.myCard.cardType != CardType.None).OrderBy(x => x.myCard.level * order).ThenBy(x => x.myCard.rarity * order).ToList();
         }
         //stackcards are on default or rarity order, as base, because there is no quantity here yet.
-        else if (sortType == SortType.Stack)
+        else if (sortType == SortType.Rarity)
         {
             cardTransforms = cardTransforms.Where(x => x.myCard.cardType != CardType.None).OrderBy(x =>x.myCard.rarity*order).ThenBy(x =>x.myCard.level*order).ToList();
         }

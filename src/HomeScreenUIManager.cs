@@ -127,7 +127,7 @@ public class HomeScreenUIManager : Singleton<HomeScreenUIManager> {
 		// shows the game version followed by "-Staging-Dev".
 		gameVersionText.text = SingletonPersistent<GameManager>.Instance.gameVersion;	
 		
-		if(SingletonPersistent<GameManager>.Instance.currentServer == ServerType.staging) {
+		if(SingletonPersistent<GameManager>.Instance.currentServer == ServerType.Staging) {
 			gameVersionText.text += "-Staging";	
 		}
 		

@@ -36,7 +36,7 @@ public class MapUIManager : Singleton<MapUIManager>
 
 	public void BackButtonPressed()
 	{
-        Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, transitionBackground: true, sendToServer: true);
+        Singleton<UIManager>.Instance.ChangeUIState(UIStateType.Home, true, true);
 	}
 
 	public void InitPagination(int creatureCount)
@@ -58,7 +58,7 @@ public class MapUIManager : Singleton<MapUIManager>
         {
             // selectedCreatureID is sent with the state change; SetPvpCreature leaves it
             // unchanged.
-            Singleton<UIManager>.Instance.ChangeUIState(UIStateType.PVPCreature, transitionBackground: true, sendToServer: true, dataToSend: selectedCreatureID);
+            Singleton<UIManager>.Instance.ChangeUIState(UIStateType.PVPCreature, true, true, selectedCreatureID);
         }
     }
 

@@ -3,7 +3,6 @@ using I2.Loc;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using Foxy;
 using UnityEngine.UI; 
 
 public class StoreScreenUIManager : Singleton<StoreScreenUIManager> {
@@ -111,7 +110,7 @@ public class StoreScreenUIManager : Singleton<StoreScreenUIManager> {
 	public void ShowShopPanel(bool show, InGameCurrency _currencyType) {
 
 		//  Make sure we can actually see the store. This isn't a necessary popup so just don't show it if we're not on the non-purchase ui state.
-		if(BattleUIManager.Instance.GetUIState() != BattleUIStateType.normal)
+		if(BattleUIManager.Instance.GetUIState() != BattleUIManager.BattleUIState.Hidden)
 			return;
 
 		// Old entries are destroyed before the panels change so the two shops never show stale
@@ -167,7 +166,7 @@ public class StoreScreenUIManager : Singleton<StoreScreenUIManager> {
 	/// </summary>
 	public void ShowCardPanel(bool show, CardPack[] cardPacksToShow) {
 		//  Make sure we can actually see the store. This isn't a necessary popup so just don't show it if we're not on the non-purchase ui state.
-		if(BattleUIManager.Instance.GetUIState() != BattleUIStateType.normal)
+		if(BattleUIManager.Instance.GetUIState() != BattleUIManager.BattleUIState.Hidden)
 			return;
 
 		ClearShops();

@@ -82,7 +82,7 @@ public class UIManager : Singleton<UIManager>
     /// additionalParameter depends on newState: a creature id for PVPCreature and QuestPath, a Card
     /// array for CardPackOpen.
     /// </summary>
-    public void ChangeUIState( UIStateType newState, bool showHUD, bool showHUDProfile, object additionalParameter = null )
+    public void ChangeUIState( UIStateType newState, bool showHUD = true, bool showHUDProfile = true, object additionalParameter = null )
     {
         // Any open message panel is closed first, whichever state comes next.
         Singleton<MessageScreenUIManager>.Instance.ShowMessagePanel(false, string.Empty);

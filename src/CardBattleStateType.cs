@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a card on the battle grid still fights.
+/// </summary>
+public enum CardBattleStateType
+{
+	Alive,
+	Dead
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// The tabs of the collection screen.
+/// </summary>
+public enum CollectionsTab
+{
+	Collection,
+	Sell
+}

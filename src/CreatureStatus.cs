@@ -1,0 +1,6 @@
+/// <summary>
+/// The state of a creature card.
+/// </summary>
+public enum CreatureStatus
+{
+}
