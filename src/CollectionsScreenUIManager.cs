@@ -273,9 +273,9 @@ public class CollectionsScreenUIManager : Singleton<CollectionsScreenUIManager> 
                 // Check current deck to see if player currently has
                 for (int k = 0; k < cards.Length; k++)
                 {
-                    // Ownership is matched on cardID against creature cards in the deck only;
+                    // Ownership is matched on cardID against the character cards in the deck;
                     // duplicates in the deck just set the same flag again.
-                    if (cards[k].cardType == CardType.Creature && familyCardList[j].cardID == cards[k].cardID)
+                    if (cards[k].cardType == CardType.Character && familyCardList[j].cardID == cards[k].cardID)
                     {
                         hasCard = true;
                     }

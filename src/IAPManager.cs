@@ -83,7 +83,7 @@ public class IAPManager : SingletonPersistent<IAPManager>
         }
         else 
 		{
-            Singleton<MessageScreenUIManager>.Instance.ShowMessagePanelLocalized(true, "mPurchaseFailed IAP error 2", true);
+            Singleton<MessageScreenUIManager>.Instance.ShowMessagePanel(true, I2.Loc.ScriptLocalization.Get("mPurchaseFailed") + " IAP error 2", true);
         }
         
         Debug.Log("IAPManager: Purchased Response: " + result.response.ToString() + " " + result.message);
