@@ -3,9 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The guided deck builder: each GuidedDeckBuilderStep is a run of guide pages over the deck
 /// builder (guideSteps is indexed by the step). A click-to-proceed step advances on
-/// NextButtonPressed; the others advance as the player selects deck cards. Finishing a step claims
-/// its in-game achievement reward once, and the deck builder then shows that step's fishhead
-/// window.
+/// NextButtonPressed; the others advance as the player selects deck cards. The guide closes after
+/// the step's last page.
 /// </summary>
 public class GuidedDeckBuilderUIManager : Singleton<GuidedDeckBuilderUIManager>
 {
@@ -66,15 +65,9 @@ public class GuidedDeckBuilderUIManager : Singleton<GuidedDeckBuilderUIManager>
 			return;
 		}
 
+		// The last page closes the guide; the step stays current for the deck builder's tips.
 		ShowPage(false);
 		guidedDeckBuilderPanel.SetActive(false);
-
-		int achievementIndex = (int)currentStep;
-		int[] rewardsGotten = SingletonPersistent<GameManager>.Instance.playerStats.achievementInGameRewardsGottenOrNot;
-		if (achievementIndex < rewardsGotten.Length && rewardsGotten[achievementIndex] == 0)
-		{
-			SingletonPersistent<GameManager>.Instance.RequestAchievementReward((AchievementsInGame)achievementIndex);
-		}
 	}
 
 	void ShowPage(bool show)

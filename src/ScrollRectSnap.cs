@@ -6,6 +6,7 @@ using UnityEngine.UI;
 /// within minIndex..maxIndex. Setting TargetIndex glides there; after a drag the nearest allowed
 /// child becomes the target, which the screen reads back on release.
 /// </summary>
+[RequireComponent(typeof(ScrollRect))]
 public class ScrollRectSnap : MonoBehaviour
 {
 	public int minIndex;
@@ -65,6 +66,10 @@ public class ScrollRectSnap : MonoBehaviour
 	int PageCount()
 	{
 		int count = 0;
+		if (scrollRect.content == null)
+		{
+			return count;
+		}
 		foreach (Transform child in scrollRect.content)
 		{
 			if (child.gameObject.activeSelf)

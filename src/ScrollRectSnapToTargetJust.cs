@@ -7,6 +7,7 @@ using UnityEngine.UI;
 /// drag it settles on the nearest page, JumpToIndex moves there at once, and every change of page
 /// is reported through onIndexChange.
 /// </summary>
+[RequireComponent(typeof(ScrollRect))]
 public class ScrollRectSnapToTargetJust : MonoBehaviour
 {
 	public Action<int> onIndexChange;
@@ -80,6 +81,10 @@ public class ScrollRectSnapToTargetJust : MonoBehaviour
 	int PageCount()
 	{
 		int count = 0;
+		if (scrollRect.content == null)
+		{
+			return count;
+		}
 		foreach (Transform child in scrollRect.content)
 		{
 			if (child.gameObject.activeSelf)
