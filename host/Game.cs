@@ -95,6 +95,10 @@ public class Game
 		{
 			Print("error: " + e.Message);
 		}
+		catch (Exception e)
+		{
+			Debug.LogException(e);
+		}
 		if (!Ended && Runtime.QuitRequested) Quit();
 	}
 

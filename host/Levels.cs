@@ -86,7 +86,8 @@ static class Levels
 		particles.AddComponent<ParticleSystem>();
 		IEnumerable<Type> types = Derived(typeof(Singleton<>)).Concat(Named(SceneExtras))
 			.Where(t => tutorial || !TutorialOnly.Contains(t.Name));
-		made.AddRange(Make(types.Concat(tutorial ? Named(TutorialOnly) : new Type[0]).Distinct()));
+		// UIManager first: other screens read it in their Awake.
+		made.AddRange(Make(types.Concat(tutorial ? Named(TutorialOnly) : new Type[0]).Distinct().OrderBy(t => t != typeof(UIManager))));
 		Activate(made);
 	}
 

@@ -58,6 +58,7 @@ static class Placeholders
 		{ "creatureScroll", new[] { "ScrollRectSnap" } },
 		{ "opponentKeyImages", new[] { "Image" } },
 		{ "opponentKeyTexts", new[] { "Image" } },
+		{ "particleEmitters", new[] { "ParticleSystem" } },
 	};
 
 	// Named children that the code looks up under an object held in a field.
@@ -97,12 +98,9 @@ static class Placeholders
 		{ "HomeScreenBackgroundManager.mandalaRings", () => 3 },
 		{ "HomeScreenBackgroundManager.mandalaRingTurnSpeed", () => 3 },
 		{ "HUDUIManager.pvpBars", () => 10 },
+		{ "HomeScreenBackgroundManager.particleEmitters", () => 2 },
 		{ "PVPPlayerEntryItem.opponentKeyImages", () => 5 },
 		{ "PVPPlayerEntryItem.opponentKeyTexts", () => 5 },
-		{ "EffectManager.cardSpecificCastEffects", () => 0 },
-		{ "helpBoxItems", () => 0 },
-		{ "pvpKeyHelpBoxItems", () => 0 },
-		{ "cutscenes", () => 0 },
 		{ "stars", () => 0 },
 		{ "targetPlayersList", () => 0 },
 	};
@@ -149,7 +147,7 @@ static class Placeholders
 			foreach (FieldInfo f in t.GetFields(Fields))
 			{
 				if (!Serialized(f) || f.GetValue(target) != null) continue;
-				bool prefab = asPrefab || PrefabOwners.Contains(t.Name) || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || f.Name.StartsWith("textFx");
+				bool prefab = asPrefab || PrefabOwners.Contains(t.Name) || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
 				object v = Make(f.FieldType, f.Name, t.Name, owner, depth, prefab);
 				if (v != null) f.SetValue(target, v);
 			}

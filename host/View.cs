@@ -37,16 +37,29 @@ static class View
 		return IsGame(c) && !IsSingleton(c.GetType()) && c.gameObject.name.EndsWith("(Clone)");
 	}
 
+	// Shown: active, and on an open screen when it sits under a screen manager.
+	static bool Shown(Component c)
+	{
+		if (!c.gameObject.activeInHierarchy) return false;
+		for (Transform t = c.transform; t != null; t = t.parent)
+		{
+			Component screen = t.GetComponents<Component>().FirstOrDefault(x => IsGame(x) && IsSingleton(x.GetType()));
+			if (screen != null) return !Panels(screen).Any() || Panels(screen).Any(p => p.Value.activeInHierarchy);
+		}
+		return true;
+	}
+
 	static IEnumerable<Component> Components()
 	{
 		return Runtime.SceneObjects.SelectMany(go => go.GetComponents<Component>()).Where(c => c != null);
 	}
 
-	/// <summary>The active components of that type name, in scene order (the #n of commands).</summary>
+	/// <summary>The active components of that type name, those shown first, in scene order: the #n
+	/// of commands, as show numbers list items.</summary>
 	public static List<Component> Active(string typeName)
 	{
 		return Components().Where(c => c.GetType().Name.Equals(typeName, StringComparison.OrdinalIgnoreCase)
-			&& c.gameObject.activeInHierarchy && (!(c is Behaviour) || ((Behaviour)c).enabled)).ToList();
+			&& c.gameObject.activeInHierarchy && (!(c is Behaviour) || ((Behaviour)c).enabled)).OrderBy(c => !Shown(c)).ToList();
 	}
 
 	static IEnumerable<KeyValuePair<string, GameObject>> Panels(Component c)
@@ -81,7 +94,7 @@ static class View
 			lines.Add(c.GetType().Name + " [" + string.Join(", ", open) + "]");
 			Texts(c.transform, "  ", lines, true);
 		}
-		foreach (IGrouping<Type, Component> list in Components().Where(c => IsItem(c) && c.gameObject.activeInHierarchy).GroupBy(c => c.GetType()))
+		foreach (IGrouping<Type, Component> list in Components().Where(c => IsItem(c) && Shown(c)).GroupBy(c => c.GetType()))
 		{
 			int n = 0;
 			foreach (Component item in list)

@@ -76,6 +76,10 @@ public class UpgradeResultsScreenUIManager : Singleton<UpgradeResultsScreenUIMan
 
 	public void ResultsOKButtonPressed()
 	{
+		if (!resultsPanel.activeSelf)
+		{
+			return;
+		}
 		ResultScreenViewMode mode = currentMode;
 		currentMode = ResultScreenViewMode.None;
 		ShowResultsScreen(false, null, mode);

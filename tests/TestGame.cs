@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using Xunit;
+
+// The engine stand-in keeps its state in statics, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game through the host, as `dotnet run --project host` does, each time in a
+/// fresh data folder.</summary>
+static class TestGame
+{
+	static string template;
+
+	public static string NewDataDir()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	/// <summary>A fresh install: the faction selection screen.</summary>
+	public static Game NewInstall()
+	{
+		return Game.Start(NewDataDir(), TextWriter.Null);
+	}
+
+	/// <summary>A new player who went through faction selection and the tutorial as a guest.</summary>
+	public static Game NewPlayer(string dir = null)
+	{
+		Game game = Game.Start(dir ?? NewDataDir(), TextWriter.Null);
+		foreach (string line in new[] {
+			"press FactionSelectionScreenUIManager.FactionSelected Mayhem", "wait 3",
+			"press CutsceneManager.CutsceneBlockerPressed", "press CutsceneManager.CutsceneBlockerPressed",
+			"press CutsceneManager.CutsceneBlockerPressed", "wait 8",
+			"press CutsceneManager.CutsceneBlockerPressed",
+			"set EnterNameUIManager.nameInputField Tester", "press EnterNameUIManager.ConfirmButtonSelected",
+			"press CutsceneManager.CutsceneBlockerPressed", "press CutsceneManager.CutsceneBlockerPressed",
+			"press CutsceneManager.ConnectAsGuest", "wait 5" })
+		{
+			game.Run(line);
+		}
+		return game;
+	}
+
+	/// <summary>A returning player: the account made once by NewPlayer, copied into a fresh data
+	/// folder, and the game started again on it.</summary>
+	public static Game Returning()
+	{
+		if (template == null)
+		{
+			string dir = NewDataDir();
+			NewPlayer(dir).Run("quit");
+			template = dir;
+		}
+		string copy = NewDataDir();
+		foreach (string file in Directory.GetFiles(template))
+		{
+			File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+		}
+		return Game.Start(copy, TextWriter.Null);
+	}
+}
