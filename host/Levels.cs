@@ -20,13 +20,25 @@ static class Levels
 	// Level 2 is the main level plus the tutorial's own managers.
 	static readonly string[] TutorialOnly = { "CutsceneManager", "EnterNameUIManager", "TutorialManager" };
 	// Scene components that are not singletons.
-	static readonly string[] SceneExtras = { "ExceptionHandler" };
+	static readonly string[] SceneExtras = { "ExceptionHandler", "StoreSubScreen" };
 
 	// The intro cutscene: one dialogue per step, in the order the steps build on each other.
 	static readonly CutsceneAnimation[] Introduction = {
 		CutsceneAnimation.Introduction_ShowStar, CutsceneAnimation.Introduction_ZoomInStar, CutsceneAnimation.Introduction_ShowHorus,
 		CutsceneAnimation.Introduction_HorusHandSequence, CutsceneAnimation.Introduction_FadeOutHorus, CutsceneAnimation.Introduction_ShowEnterName,
 		CutsceneAnimation.Introduction_ShowLeaderCharacter, CutsceneAnimation.Introduction_ShowLeaderCard, CutsceneAnimation.Introduction_ShowPlayerProfile };
+
+	// Each screen's help markers (helpBoxItems): the I2 term of each, placed over the screen.
+	static readonly Dictionary<string, string[]> HelpBoxes = new Dictionary<string, string[]>
+	{
+		{ "HomeScreenUIManager", new[] { "mHelpHome", "mTipBuyCards" } },
+		{ "CollectionsScreenUIManager", new[] { "mHelpCollection" } },
+		{ "DeckBuilderUIManager", new[] { "mHelpDeckBuilder", "mTipPutMoreCards" } },
+		{ "EventScreenUIManager", new[] { "mHelpEvent" } },
+		{ "PVPCreatureScreenUIManager", new[] { "mHelpPVPCreature", "mHelpPVPKey" } },
+		{ "SellScreenUIManager", new[] { "mHelpSell" } },
+		{ "StoreScreenUIManager", new[] { "mHelpStore" } },
+	};
 
 	// InputField events that the scene wires to a method of the field's owner: "Owner.field" -> method.
 	static readonly Dictionary<string, string> EndEdit = new Dictionary<string, string>
@@ -115,7 +127,7 @@ static class Levels
 	}
 
 	/// <summary>The scene's settings that are not blank: GameManager's build and server settings,
-	/// its names file and card art, and the intro cutscene.</summary>
+	/// its names file and card art, the screens' help markers, and the intro cutscene.</summary>
 	static void Settings(Component c)
 	{
 		GameManager gm = c as GameManager;
@@ -128,6 +140,35 @@ static class Levels
 			gm.isBeta = false;
 			gm.namesTextFile = Names();
 			CardArt(gm);
+		}
+		string[] help;
+		if (HelpBoxes.TryGetValue(c.GetType().Name, out help))
+		{
+			c.GetType().GetField("helpBoxItems").SetValue(c, help.Select(k => new HelpBoxItemComponents { objectToParentTo = c.gameObject, helpBoxTextKey = k }).ToArray());
+		}
+		CollectionsScreenUIManager collections = c as CollectionsScreenUIManager;
+		if (collections != null)
+		{
+			// One page per family (Pigs also hold Muerto, Specials Yokai), each with its info tab
+			// in the description scroll; each scroll pages with the snap on its own object.
+			collections.familyOrder = new List<FamilyType> { FamilyType.Aristocrats, FamilyType.Roadies, FamilyType.DustBunnies, FamilyType.Pigs, FamilyType.Specials };
+			collections.collectionsScrollRect = SnappedScroll(c, "collectionsScrollRect", out collections.collectionsScrollRectSnap);
+			collections.descriptionsScrollRect = SnappedScroll(c, "descriptionsScrollRect", out collections.descriptionScrollRectSnap);
+			collections.descriptionsScrollRect.content.gameObject.AddComponent<GridLayoutGroup>();
+			foreach (FamilyType family in collections.familyOrder)
+			{
+				CollectionFamilyInfoTab tab = Placeholders.Child(family + "InfoTab", collections.descriptionsScrollRect.content).AddComponent<CollectionFamilyInfoTab>();
+				tab.familyType = family;
+				tab.cardCountText = Placeholders.Child(family + " cardCountText", tab.transform).AddComponent<Text>();
+			}
+		}
+		GuidedDeckBuilderUIManager guide = c as GuidedDeckBuilderUIManager;
+		if (guide != null)
+		{
+			// Two guide pages per step; the basics turn with Next, the other steps as cards are picked.
+			guide.guideSteps = Enum.GetValues(typeof(GuidedDeckBuilderStep)).Cast<GuidedDeckBuilderStep>().Where(s => s != GuidedDeckBuilderStep.None)
+				.Select(s => new GuideStep { deckBuilderStep = s, clickToProceed = s == GuidedDeckBuilderStep.Basic,
+					pages = Enumerable.Range(1, 2).Select(i => Placeholders.Child(s + "Page" + i, c.transform)).ToArray() }).ToArray();
 		}
 		CutsceneManager cm = c as CutsceneManager;
 		if (cm != null)
@@ -155,6 +196,14 @@ static class Levels
 		gm.smallStackCardImages = Sprites(files("StackCards").Select(f => f + "_140"));
 		gm.smallCreatureImages = Sprites(files("MetaCreatures").SelectMany(f => Enumerable.Range(1, 5).Select(l => f + "_140_" + l)));
 		gm.creatureKeyImages = Sprites(files("MetaCreatures").Select(f => f + "_key"));
+	}
+
+	static ScrollRect SnappedScroll(Component owner, string name, out ScrollRectSnapToTargetJust snap)
+	{
+		GameObject go = Placeholders.Child(name, owner.transform);
+		ScrollRect scroll = (ScrollRect)Placeholders.Add(go, typeof(ScrollRect));
+		snap = go.AddComponent<ScrollRectSnapToTargetJust>();
+		return scroll;
 	}
 
 	static Sprite[] Sprites(IEnumerable<string> names)

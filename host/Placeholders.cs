@@ -33,6 +33,7 @@ static class Placeholders
 		{ "formationSlotItemPrefab", new[] { "DeckBuilderFormationSlotItem" } },
 		{ "deckCardItemPrefab", new[] { "DeckBuilderDeckCardItem", "Button" } },
 		{ "enhanceItemPrefab", new[] { "EnhanceCardSlotItem", "Button" } },
+		{ "sellCardItemPrefab", new[] { "UpgradeCardSlotItem", "Button" } },
 		{ "leaderboardEntryPrefab", new[] { "LeaderboardEntryItem" } },
 		{ "eventPlayerItemPrefab", new[] { "PVPPlayerEntryItem" } },
 		{ "playersLoadedPrefab", new[] { "PVPPlayerEntryItem" } },
@@ -67,6 +68,12 @@ static class Placeholders
 		{ "enhanceItemPrefab", new[] { "CardImage:Image" } },
 	};
 
+	// Objects that the scene keeps inside one of its owner's panels: "Owner.field" -> panel field.
+	static readonly Dictionary<string, string> Inside = new Dictionary<string, string>
+	{
+		{ "EventScreenUIManager.leaderboardEntryGrid", "leaderboardPanel" },
+	};
+
 	// Arrays and lists sized by the data rather than the default: "Owner.field" or "field".
 	static readonly Dictionary<string, Func<int>> Sizes = new Dictionary<string, Func<int>>
 	{
@@ -95,6 +102,7 @@ static class Placeholders
 		{ "PVPCreatureKeysGroup.myKeys", () => 5 },
 		{ "JourneyCreatureMap.connectingPaths", () => 8 },
 		{ "JourneyCreatureMap.mapDots", () => 9 },
+		{ "PVPCreatureScreenUIManager.creatureMaps", () => 3 },
 		{ "HomeScreenBackgroundManager.mandalaRings", () => 3 },
 		{ "HomeScreenBackgroundManager.mandalaRingTurnSpeed", () => 3 },
 		{ "HUDUIManager.pvpBars", () => 10 },
@@ -150,6 +158,8 @@ static class Placeholders
 				bool prefab = asPrefab || PrefabOwners.Contains(t.Name) || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
 				object v = Make(f.FieldType, f.Name, t.Name, owner, depth, prefab);
 				if (v != null) f.SetValue(target, v);
+				string panel;
+				if (v is GameObject && Inside.TryGetValue(t.Name + "." + f.Name, out panel)) ((GameObject)v).transform.SetParent(((GameObject)t.GetField(panel).GetValue(target)).transform, false);
 			}
 		}
 	}

@@ -102,6 +102,7 @@ public class AudioManager : SingletonPersistent<AudioManager> {
     void Start() {
         // A missing preference defaults to 1. Only a stored 0 mutes the mixer at startup.
         int musicPrefs = PlayerPrefs.GetInt("music", 1);
+        isMute = false;
         if(musicPrefs == 0) {
             ToggleMusicMute(true);
         }

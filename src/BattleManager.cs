@@ -146,6 +146,11 @@ public class BattleManager : Singleton<BattleManager>
                 Singleton<MapManager>.Instance.SetCameraRailPosition(myCurrentQuest.QuestID, 0);
             }
         }
+        else if (currentBattleType == BattleType.PVPCreatureBattle)
+        {
+            // A key duel sends the piece fought for in the quest id's place.
+            questID = currentPVPCreaturePiece;
+        }
 
         // variables used by the visualization system
         currentServerBattleStep = 0;

@@ -64,8 +64,8 @@ public class CustomizeProfileScreenUIManager : Singleton<CustomizeProfileScreenU
 			imageChanged = false;
 			facebookSection.SetActive(!SingletonPersistent<SocialManager>.Instance.IsFBLoggedIn());
             BuildAvailableProfileImagesList();
-            // The list can be empty when the player has no creatures and no Facebook image, and
-            // indexing it then throws.
+            // The list can be empty when the player has no character cards and no Facebook image,
+            // and indexing it then throws.
             UpdatePlayerProfileImage(availableProfileImages[selectedImageIndex]);
 
             if (SingletonPersistent<GameManager>.Instance.playerStats.countryISOCode != string.Empty)
@@ -126,11 +126,11 @@ public class CustomizeProfileScreenUIManager : Singleton<CustomizeProfileScreenU
             }
 		}
 				
-        // Creatures are listed in deck order, skipping null and non-creature entries, and a
-        // creature in the deck twice appears twice.
+        // Character cards are listed in deck order, skipping null and other entries, and a
+        // card in the deck twice appears twice.
         for (int i = 0; i < SingletonPersistent<GameManager>.Instance.currentCharacterDeck.Length; i++)
         {
-            if (SingletonPersistent<GameManager>.Instance.currentCharacterDeck[i] == null || SingletonPersistent<GameManager>.Instance.currentCharacterDeck[i].cardType != CardType.Creature)
+            if (SingletonPersistent<GameManager>.Instance.currentCharacterDeck[i] == null || SingletonPersistent<GameManager>.Instance.currentCharacterDeck[i].cardType != CardType.Character)
             {
                 continue;
             }

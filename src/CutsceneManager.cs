@@ -229,9 +229,7 @@ public class CutsceneManager : Singleton<CutsceneManager> {
 			characterHandSymbolImage.gameObject.SetActive(false);
 			characterWhiteFlashImage.gameObject.SetActive(false);
 			
-			// Indexes the master deck by leaderCardID here, while the leader card step below uses
-			// the by-card-ID lookup.
-			Singleton<TutorialManager>.Instance.UpdateRangeIcon((int)SingletonPersistent<GameManager>.Instance.masterCharacterDeck[SingletonPersistent<GameManager>.Instance.playerStats.leaderCardID].range);
+			Singleton<TutorialManager>.Instance.UpdateRangeIcon((int)SingletonPersistent<GameManager>.Instance.masterCharacterDeckByCardID[SingletonPersistent<GameManager>.Instance.playerStats.leaderCardID].range);
 			break;
 		  
 		  //RECEIVED LEADER ONLY

@@ -234,6 +234,7 @@ public class DeckBuilderDeckCardItem : MonoBehaviour
 			}
 			else
 			{
+				myDurabilityObject.SetActive(true);
 				myCreatureEyesImage.gameObject.SetActive(false);
 			}
 

@@ -70,7 +70,6 @@ public class DeckBuilderFormationSlotItem : MonoBehaviour
 	public void ChangeGridPosition(GridPosition position)
 	{
 		myGridPosition = position;
-		gameObject.name = "FormationSlot " + position.row + "," + position.column;
 	}
 
 	/// <summary>

@@ -690,6 +690,22 @@ public class EventScreenUIManager : Singleton<EventScreenUIManager> {
 	public void ShowLeaderboardScreen(bool show){
 		leaderboardPanel.SetActive (show);
 		if (show) {
+			// A row per reward tier of the event on screen: the rank, name and score of the tier's
+			// lowest entry, from the last rank download. Rows past the tiers are hidden.
+			GameManager gm = SingletonPersistent<GameManager>.Instance;
+			bool daily = lastSelectedEventType == EventTypes.Daily;
+			string[] users = daily ? gm.dailyLowestUsersByTier : gm.weeklyLowestUsersByTier;
+			int[] ranks = daily ? gm.dailyLowestRankByTier : gm.weeklyLowestRankByTier;
+			int[] scores = daily ? gm.dailyLowestScoreByTier : gm.weeklyLowestScoreByTier;
+			for (int i = 0; i < leaderboardEntries.Count; i++) {
+				bool filled = users != null && i + 1 < users.Length && !string.IsNullOrEmpty (users [i + 1]);
+				leaderboardEntries [i].gameObject.SetActive (filled);
+				if (filled) {
+					Player p = new Player ();
+					p.playerName = users [i + 1];
+					leaderboardEntries [i].PopulateLeaderboardEntry (ranks [i + 1], p, scores [i + 1]);
+				}
+			}
 		}
 	}
 

@@ -1790,6 +1790,11 @@ public class GameManager : SingletonPersistent<GameManager>
             }
             Singleton<UIManager>.Instance.ChangeUIState(UIStateType.CardPackOpen,false,false,loadedCards);
         }
+        else
+        {
+            // A refused pack never reaches the opening, which is what hides the loading panel.
+            Singleton<LoadingScreenUIManager>.Instance.Loading(false);
+        }
     }
     #endregion
 
@@ -1951,6 +1956,7 @@ public class GameManager : SingletonPersistent<GameManager>
                 }
 
             }
+            Singleton<HUDUIManager>.Instance.UpdateHUDValues();
         }
         Singleton<DeckBuilderUIManager>.Instance.CreatureWakeResult(success);
     }
@@ -2076,6 +2082,10 @@ public class GameManager : SingletonPersistent<GameManager>
 			this.dailyLowestScoreByTier = scoresByTier;
 			this.dailyLowestRankByTier = ranksByTier;
             this.dailyLowestUsersByTier = usersByTier;
+			// Rank 1 always reaches tier 1, so that tier's entry is the first place (while the
+			// tier holds a single player).
+			dailyEventFirstPlacePlayerName = usersByTier.Length > 1 ? usersByTier[1] : string.Empty;
+			dailyEventFirstPlaceScore = scoresByTier.Length > 1 ? scoresByTier[1] : 0;
 
 			// Rank 0 or no players means unranked, which maps to tier 0.
 			if(playerStats.dailyEventRank == 0 || dailyTotalEventPlayers == 0)
@@ -2097,6 +2107,8 @@ public class GameManager : SingletonPersistent<GameManager>
 			this.weeklyLowestScoreByTier = scoresByTier;
 			this.weeklyLowestRankByTier = ranksByTier;
             this.weeklyLowestUsersByTier = usersByTier;
+			weeklyEventFirstPlacePlayerName = usersByTier.Length > 1 ? usersByTier[1] : string.Empty;
+			weeklyEventFirstPlaceScore = scoresByTier.Length > 1 ? scoresByTier[1] : 0;
 
 			if(playerStats.weeklyEventRank == 0 || weeklyTotalEventPlayers == 0)
 			{

@@ -5,6 +5,7 @@ public class LeaderboardUIManager : Singleton<LeaderboardUIManager>
 {
     public GameObject leaderboardPanel;
     public GridLayoutGroup loadedPlayersGrid;
+    public GameObject leaderboardEntryPrefab;
 
     public void ShowLeaderboardPanel(bool show)
     {
@@ -16,5 +17,24 @@ public class LeaderboardUIManager : Singleton<LeaderboardUIManager>
     
     public void PopulateOpponents()
     {
+        // A row per player of the last download, replacing the rows of the one before.
+        foreach (LeaderboardEntryItem old in loadedPlayersGrid.GetComponentsInChildren<LeaderboardEntryItem>(true))
+        {
+            Destroy(old.gameObject);
+        }
+        LeaderboardOpponent[] opponents = SingletonPersistent<GameManager>.Instance.currentLeaderboardOpponents;
+        if (opponents == null)
+        {
+            return;
+        }
+        foreach (LeaderboardOpponent o in opponents)
+        {
+            GameObject row = Instantiate(leaderboardEntryPrefab);
+            row.transform.SetParent(loadedPlayersGrid.transform, false);
+            Player p = new Player();
+            p.playerName = o.username;
+            p.leaderCardID = o.leaderCardID;
+            row.GetComponent<LeaderboardEntryItem>().PopulateLeaderboardEntry(o.rank, p, o.level);
+        }
     }
 }

@@ -36,6 +36,8 @@ public class LevelUpUIManager : Singleton<LevelUpUIManager>
                                                                      SingletonPersistent<GameManager>.Instance.quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest].QuestEnergyCost,
                                                                      null);
             levelText.text = SingletonPersistent<GameManager>.Instance.playerStats.currentLevel.ToString();
+            energyText.text = SingletonPersistent<GameManager>.Instance.playerStats.maxQuestEnergy.ToString();
+            capText.text = SingletonPersistent<GameManager>.Instance.GetMaxDeckCapacity(SingletonPersistent<GameManager>.Instance.playerStats.currentLevel).ToString();
         }
         else //When UI is closed
         {

@@ -469,6 +469,18 @@ public class NetworkController : MonoBehaviour {
                         LeaderboardOpponent[] opponentData = new LeaderboardOpponent[opponentJSON.Count];
                         for (int i = 0; i < opponentJSON.Count; i++)
                         {
+                            // The list arrives in leaderboard order, so its position is the rank.
+                            Dictionary<string, object> entry = opponentJSON[i] as Dictionary<string, object>;
+                            opponentData[i].key = entry["key"].ToString();
+                            opponentData[i].username = entry["username"].ToString();
+                            if (entry.ContainsKey("countryCode"))
+                            {
+                                opponentData[i].countryCode = entry["countryCode"].ToString();
+                            }
+                            opponentData[i].level = int.Parse(entry["level"].ToString());
+                            opponentData[i].leaderCardID = int.Parse(entry["leaderCardID"].ToString());
+                            opponentData[i].isMe = opponentData[i].key == SingletonPersistent<GameManager>.Instance.playerStats.playerDBKey;
+                            opponentData[i].rank = i + 1;
                         }
 
                         if (opponentData.Length > 0)
@@ -856,9 +868,9 @@ public class NetworkController : MonoBehaviour {
                 case LobbyMessage.WakeCreatureResult:
                     if (message.GetString(0) == resultSuccess)
                     {
-                        int durability = message.GetInt(1);
+                        int creatureID = message.GetInt(1);
                         HandlePlayerObject(message.GetString(2));
-                        SingletonPersistent<GameManager>.Instance.CreatureWakeResult(true, durability);
+                        SingletonPersistent<GameManager>.Instance.CreatureWakeResult(true, creatureID);
                     }
                     else
                     {
@@ -905,7 +917,7 @@ public class NetworkController : MonoBehaviour {
                         int prize = message.GetInt(3);
                         int prizeType = message.GetInt(4);
                         giveAchievementReward = true;
-                        SingletonPersistent<GameManager>.Instance.AchievementResult(giveAchievementReward, achievementID, prize, prizeType);
+                        SingletonPersistent<GameManager>.Instance.AchievementResult(giveAchievementReward, prizeType, prize, achievementID);
                     }
                     else
                     {

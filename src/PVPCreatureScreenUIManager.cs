@@ -645,8 +645,8 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager>
             Singleton<UIManager>.Instance.EnableInput();
         }
         Singleton<LoadingScreenUIManager>.Instance.Loading(true);
-        // The piece fought for is random among those the opponent holds. It is -1 when they hold
-        // none.
+        // The piece fought for is the chosen key when the opponent holds it, else random among
+        // those they hold. It is -1 when they hold none.
         Singleton<BattleManager>.Instance.currentPVPCreaturePiece = ChooseCreaturePiece(selectedOpponent);
 
         // A PVP battle started from this screen needs a quest context, so one is built from the
@@ -668,12 +668,17 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager>
     }
 
     /// <summary>
-    /// Returns -1 for an empty list. Otherwise it returns a uniformly random piece; Random.Range
+    /// Returns the chosen key if the opponent holds it, -1 for an empty list, otherwise a
+    /// uniformly random piece; Random.Range
     /// with ints excludes the upper bound.
     /// </summary>
     private int ChooseCreaturePiece(PVPOpponent opponent)
     {
         List<CreaturePiece> availableCreaturePieces = opponent.availableCreaturePieces;
+        if (availableCreaturePieces.Exists(p => p.creaturePieceID == selectedCreaturePieceId))
+        {
+            return selectedCreaturePieceId;
+        }
         if (availableCreaturePieces.Count < 1)
         {
             return -1;

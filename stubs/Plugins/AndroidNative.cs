@@ -123,6 +123,12 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 
 	public AndroidInventory Inventory { get { return inventory; } }
 
+	// A new app run (tests start several in one process) keeps no listener of an earlier run.
+	void Awake()
+	{
+		ActionProductPurchased = ActionProductConsumed = ActionBillingSetupFinished = ActionRetrieveProducsFinished = delegate { };
+	}
+
 	// For tests only: the next Purchase succeeds, as if the player had paid. Nothing else sets it.
 	public static void TestApproveNextPurchase()
 	{

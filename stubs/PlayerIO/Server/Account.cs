@@ -13,8 +13,8 @@ namespace PlayerIOClient.Server
 	internal sealed class StackEntry { public int id; public int quantity; }
 	/// <summary>A formation slot: cardtype 0 is empty; index is a position in the deck of that type.</summary>
 	internal sealed class FormationSlot { public int cardtype; public int index; public int quantity; }
-	/// <summary>A slot of the quest formation being fought: what is left of it, with the health left.</summary>
-	internal sealed class QuestSlot { public int id = -1; public int cardtype; public int level = 1; public int quantity = 1; public int health = -1; }
+	/// <summary>A slot of the quest formation being fought: what is left of it.</summary>
+	internal sealed class QuestSlot { public int id = -1; public int cardtype; public int level = 1; public int quantity = 1; }
 	internal sealed class EventScore { public int type; public string period; public int score; }
 	internal sealed class EventResultEntry { public string date; public int rank; public int score; public int reward; }
 

@@ -135,6 +135,10 @@ namespace PlayerIOClient.Server
 		{
 			bool fired = false;
 			double cap = seed.GF("abilityEffectCap");
+			// As the client adds them up (BattleManager.ComputeAttack/DefenseStatChange): each effect is
+			// a multiplier whose offset from 1 adds to the card's total, plain ones on attack and
+			// defence, magic ones on attack, protection ones on defence; the totals are capped.
+			Dictionary<Unit, double[]> offsets = new Dictionary<Unit, double[]>();
 			foreach (Unit u in Units.Where(x => x.Alive && x.ability >= 0).OrderBy(x => x.side).ThenBy(x => x.row).ThenBy(x => x.col).ToList())
 			{
 				JsonObject ab = seed.Ability(u.ability);
@@ -147,16 +151,18 @@ namespace PlayerIOClient.Server
 				List<Unit> pool = Living(buff ? u.side : 1 - u.side).ToList();
 				if (pool.Count == 0) continue;
 				Unit t = pool[rng.Next(pool.Count)];
-				double pct = Math.Min(Js.Double(ab["effectpercentage"]), cap) * (buff ? 1 : -1);
-				switch (type)
-				{
-					case Abilities.StartBuff: case Abilities.StartHex: t.attack = Math.Max(1, t.attack + (int)Math.Round(t.attack * pct)); break;
-					case Abilities.StartBuffMagic: case Abilities.StartHexMagic: t.health = Math.Max(1, t.health + (int)Math.Round(t.health * pct)); break;
-					default: t.defense = Math.Max(0, t.defense + (int)Math.Round(t.defense * pct)); break;
-				}
+				double pct = Js.Double(ab["effectpercentage"]) - 1.0;
+				if (!offsets.ContainsKey(t)) offsets[t] = new double[2];
+				if (type != Abilities.StartBuffProtection && type != Abilities.StartHexProtection) offsets[t][0] += pct;
+				if (type != Abilities.StartBuffMagic && type != Abilities.StartHexMagic) offsets[t][1] += pct;
 				Step(u.side, Actions.FireAbility, u.row, u.col, 0, 0, 0, u.ability);
 				Step(u.side, Actions.ReceiveAbility, u.row, u.col, 0, t.row, t.col, u.ability);
 				fired = true;
+			}
+			foreach (KeyValuePair<Unit, double[]> o in offsets)
+			{
+				o.Key.attack = Math.Max(1, (int)Math.Round(o.Key.attack * (1.0 + Math.Clamp(o.Value[0], -cap, cap))));
+				o.Key.defense = Math.Max(0, (int)Math.Round(o.Key.defense * (1.0 + Math.Clamp(o.Value[1], -cap, cap))));
 			}
 			if (fired) Step(0, Actions.EndOfAbilities);
 		}

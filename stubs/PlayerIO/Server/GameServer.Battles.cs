@@ -86,7 +86,6 @@ namespace PlayerIOClient.Server
 				{
 					Unit u = Unit.Make(seed, 1, i / Battle.Columns, i % Battle.Columns, slots[i].cardtype, slots[i].id, slots[i].level, 1, 0, 0, slots[i].quantity);
 					if (u == null) continue;
-					if (slots[i].health > 0) u.health = slots[i].health;
 					b.Units.Add(u);
 				}
 				s.Battle = b;
@@ -101,7 +100,7 @@ namespace PlayerIOClient.Server
 			Battle pvp = new Battle(seed, rng, type, -1);
 			pvp.Units.AddRange(PlayerUnits(a, true));
 			pvp.Units.AddRange(PlayerUnits(o, false).Select(u => { u.side = 1; return u; }));
-			PvpBattle(s, a, o, pvp);
+			PvpBattle(s, a, o, pvp, questId);
 		}
 
 		void ContinueBattle(ServerSession s, Account a)
@@ -163,11 +162,12 @@ namespace PlayerIOClient.Server
 			}
 			else if (current)
 			{
-				// Keep what is left of the quest's formation, where it stands, for the next fight.
+				// Keep what is left of the quest's formation, where it stands, for the next fight; its cards
+				// come back at full health, as the client builds them from QuestDetails (no health in it).
 				a.currentQuestFormation = Enumerable.Range(0, Battle.Rows * Battle.Columns).Select(i => new QuestSlot()).ToList();
 				foreach (Unit u in b.Living(1))
 				{
-					a.currentQuestFormation[u.row * Battle.Columns + u.col] = new QuestSlot { id = u.id, cardtype = u.cardtype, level = u.level, quantity = u.quantity, health = u.health };
+					a.currentQuestFormation[u.row * Battle.Columns + u.col] = new QuestSlot { id = u.id, cardtype = u.cardtype, level = u.level, quantity = u.quantity };
 				}
 			}
 			if (b.Over) s.Battle = null;
@@ -177,7 +177,8 @@ namespace PlayerIOClient.Server
 		}
 
 		/// <summary>A PvP battle, played to the end: event points, or a creature piece taken from the opponent on a key battle win.</summary>
-		void PvpBattle(ServerSession s, Account a, Account o, Battle b)
+		/// <summary>wanted: the piece that a key duel is fought for (sent in the quest id's place).</summary>
+		void PvpBattle(ServerSession s, Account a, Account o, Battle b, int wanted)
 		{
 			b.Play(Battle.MaxExchanges, false);
 			bool won = b.Over && b.Winner == 0;
@@ -205,7 +206,7 @@ namespace PlayerIOClient.Server
 				List<int> pieces = o.creaturePieces.Where(p => s.PvpCreatureId < 0 || p / per == s.PvpCreatureId).ToList();
 				if (b.Type == BattleTypes.PVPCreatureBattle && pieces.Count > 0)
 				{
-					int piece = pieces[rng.Next(pieces.Count)];
+					int piece = pieces.Contains(wanted) ? wanted : pieces[rng.Next(pieces.Count)];
 					o.creaturePieces.Remove(piece);
 					completed = GivePiece(a, piece);
 					reloadPieces = true;

@@ -137,7 +137,7 @@ namespace PlayerIOClient.Server
 					a.gems -= cost;
 					c.durability = c.level;
 					c.sleep = null;
-					Send(s, "WakeCreatureResult", ResultSuccess, c.durability, PlayerJson(a));
+					Send(s, "WakeCreatureResult", ResultSuccess, c.id, PlayerJson(a));
 					break;
 				}
 				case "AdViewReward":
