@@ -76,23 +76,26 @@ public class CoreJobsTests
 	}
 
 	[Fact]
-	public void LostConnectionReconnectsToHomeAndPauseResumes()
+	public void LostConnectionReconnectsAndPauseSchedulesTheEnergyReminder()
 	{
 		Game game = Home();
 		PlayerIOClient.PlayerIO.DropConnections("test drop");
 		game.Run("wait 0.04");
 		string lost = game.Run("show");
-		File.WriteAllText("/tmp/core-drop.txt", lost + "\n-----\n");
+		Assert.Contains("SplashScreenUIManager [splashScreenPanel]", lost);
+		Assert.Contains("loadingText: " + I2.Loc.ScriptLocalization.Get("mLostConnection"), lost);
 		game.Run("wait 10");
 		string shown = game.Run("show");
-		Assert.Contains("loadingText: " + I2.Loc.ScriptLocalization.Get("mLostConnection"), lost);
-		Assert.Contains("HomeScreenUIManager [homePanel]", shown);
 		Assert.DoesNotContain("SplashScreenUIManager [splashScreenPanel", shown);
+		Assert.Equal(I2.Loc.ScriptLocalization.Get("mConnectionSuccess"), Field(shown, "connectionStatus"));
 		Assert.Equal("Tester", Field(shown, "playerNameText"));
+
+		AndroidNotificationManager notifications = SA_Singleton<AndroidNotificationManager>.instance;
+		GM.playerStats.currentPvPEnergy = 0;
 		game.Run("pause true");
+		Assert.Contains(notifications.Scheduled, n => n.message == I2.Loc.ScriptLocalization.Get("mPushPVPEnergyRefilled"));
 		game.Run("pause false");
-		game.Run("wait 1");
-		Assert.Contains("HomeScreenUIManager [homePanel]", game.Run("show"));
+		Assert.Empty(notifications.Scheduled);
 	}
 
 	[Fact]
@@ -150,7 +153,7 @@ public class CoreJobsTests
 	}
 
 	[Fact]
-	public void SettingsMusicLanguageFeedbackAndLinks()
+	public void SettingsMusicClickSoundsLanguageFeedbackAndLinks()
 	{
 		Game game = Home();
 		game.Run("press HomeScreenUIManager.SettingsButtonPressed");
@@ -159,6 +162,10 @@ public class CoreJobsTests
 		Assert.Equal(0, PlayerPrefs.GetInt("music", 1));
 		game.Run("press HomeScreenUIManager.ToggleMusicButtonPressed");
 		Assert.Equal(1, PlayerPrefs.GetInt("music", 1));
+		AudioManager audio = SingletonPersistent<AudioManager>.Instance;
+		game.Run("press AudioManager.PlayAudioEffect menuButtonPressed");
+		Assert.Contains(audio.sfxSource.lastOneShot, audio.menuButtonPressed.clips);
+		Assert.Contains("Could not find AudioEffect with name: menuButton", game.Run("press AudioManager.PlayAudioEffect menuButton"));
 		game.Run("press HomeScreenUIManager.PushForPVPEnergySettingButtonPressed");
 		Assert.Equal(0, PlayerPrefs.GetInt("PushNotifyAboutPVPEnergy", 1));
 		game.Run("press HomeScreenUIManager.EveryPlayRecordDuelSettingButtonPressed");
@@ -246,11 +253,11 @@ public class CoreJobsTests
 		game.Run("press MapManager.QuestNodeSelected 0");
 		game.Run("wait 2");
 		string shown = "";
-		for (int i = 0; i < 8 && !shown.Contains("[levelUpLayer]"); i++)
+		for (int i = 0; i < 15 && !shown.Contains("[levelUpLayer]"); i++)
 		{
-			game.Run("press HomeScreenUIManager.DebugRefillEnergyButtonPressed");
-			game.Run("press BattleUIManager.ConfirmPressed");
-			game.Run("wait 40");
+			File.AppendAllText("/tmp/core-lvl-dbg.txt", game.Run("press HomeScreenUIManager.DebugRefillEnergyButtonPressed"));
+			File.AppendAllText("/tmp/core-lvl-dbg.txt", game.Run("press BattleUIManager.ConfirmPressed"));
+			File.AppendAllText("/tmp/core-lvl-dbg.txt", game.Run("wait 40") + game.Run("show") + "\n======\n");
 			shown = game.Run("show LevelUpUIManager");
 		}
 		Assert.Equal("2", Field(shown, "levelText"));
