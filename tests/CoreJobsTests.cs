@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -104,7 +103,10 @@ public class CoreJobsTests
 		Game game = Home();
 		game.Run("press HUDUIManager.PlayerProfilePressed");
 		int before = GM.playerStats.leaderCardID;
-		game.Run("press CustomizeProfileScreenUIManager.NextButtonPressed");
+		// The next card (a card the deck holds twice shows twice), as the HUD avatar shows it.
+		UnityEngine.UI.Image avatar = Singleton<HUDUIManager>.Instance.playerAvatarImage;
+		Sprite shown = avatar.sprite;
+		for (int i = 0; i < 10 && avatar.sprite == shown; i++) game.Run("press CustomizeProfileScreenUIManager.NextButtonPressed");
 		game.Run("press CustomizeProfileScreenUIManager.NextFlagButtonPressed");
 		string flag = Field(game.Run("show CustomizeProfileScreenUIManager"), "playerCountryFlagName");
 		game.Run("set CustomizeProfileScreenUIManager.nameInputField Renamed");
@@ -241,23 +243,14 @@ public class CoreJobsTests
 	public void QuestBattlesLevelUpAndTheScreenShowsTheNewStats()
 	{
 		Game game = Home();
-		game.Run("press HomeScreenUIManager.DeckBuilderButtonPressed");
-		game.Run("wait 2");
-		for (int i = 1; i <= 3; i++)
-		{
-			game.Run("press DeckBuilderDeckCardItem#" + i + ".OnClick");
-			game.Run("press DeckBuilderFormationSlotItem#" + i + ".SlotPressed");
-		}
-		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
-		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");
 		game.Run("press MapManager.QuestNodeSelected 0");
 		game.Run("wait 2");
 		string shown = "";
 		for (int i = 0; i < 15 && !shown.Contains("[levelUpLayer]"); i++)
 		{
-			File.AppendAllText("/tmp/core-lvl-dbg.txt", game.Run("press HomeScreenUIManager.DebugRefillEnergyButtonPressed"));
-			File.AppendAllText("/tmp/core-lvl-dbg.txt", game.Run("press BattleUIManager.ConfirmPressed"));
-			File.AppendAllText("/tmp/core-lvl-dbg.txt", game.Run("wait 40") + game.Run("show") + "\n======\n");
+			game.Run("press HomeScreenUIManager.DebugRefillEnergyButtonPressed");
+			game.Run("press BattleUIManager.ConfirmPressed");
+			game.Run("wait 40");
 			shown = game.Run("show LevelUpUIManager");
 		}
 		Assert.Equal("2", Field(shown, "levelText"));

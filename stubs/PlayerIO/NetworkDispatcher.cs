@@ -70,7 +70,11 @@ namespace PlayerIOClient
 		{
 			if (instance == this)
 			{
+				// The game that ran over this dispatcher is gone (a test starting the game again):
+				// its queued replies and open connections go with it.
 				instance = null;
+				queue.Clear();
+				PlayerIO.OpenConnections.Clear();
 			}
 		}
 	}
