@@ -148,7 +148,7 @@ public class BattleGenerator : Singleton<BattleGenerator>
 		PVPCreatureScreenUIManager.Instance.ShowPVPCreatureScreen(false, PVPCreatureScreenUIManager.Instance.selectedCreatureId);
 		MapManager.Instance.ShowMap(false);
 		BattleManager.Instance.currentBattleType = BattleType.PVPCreatureBattle;
-		BattleUIManager.Instance.PVPOpponentStartBattle();
+		Battle3DUIManager.Instance.Show3DBattleUI(true);
 		BattleUIManager.Instance.PrepareBattle();
 		Battle3DUIManager.Instance.PrepareBattle();
 		AudioManager.Instance.BeginBattleMusic();
@@ -163,9 +163,11 @@ public class BattleGenerator : Singleton<BattleGenerator>
 		//wait until animation start first
 		while(Battle3DUIManager.Instance.CardsAppearing)
 		{
-			// Polled every frame, so StartBattle runs only once CardsAppearing is false.
+			// Polled every frame, so the battle starts only once CardsAppearing is false.
 			yield return null;
 		}
-		BattleManager.Instance.StartBattle();
+		// The server knows no generated opponent, so the battle is played out here.
+		LoadingScreenUIManager.Instance.Loading(false);
+		BattleManager.Instance.StartRandomizedBattle();
 	}
 }

@@ -1357,8 +1357,96 @@ public class BattleManager : Singleton<BattleManager>
         ProcessVisualization();
     }
 
+    /// <summary>
+    /// A battle played out on the client between the two grids as they stand, for an opponent the
+    /// server does not know (the debug fake PVP battle): each exchange every living card, player
+    /// first, hits a random enemy within its reach for max(1, attack - defense / 2), then cards step
+    /// forward into empty cells of their column. The steps play as a server battle's do.
+    /// </summary>
     public void StartRandomizedBattle()
     {
+        GameManager gm = SingletonPersistent<GameManager>.Instance;
+        var cards = new List<BattleFormationCardItem>();
+        var side = new Dictionary<BattleFormationCardItem, int>();
+        var health = new Dictionary<BattleFormationCardItem, int>();
+        var cell = new Dictionary<BattleFormationCardItem, int[]>();
+        BattleFormationCardItem[][,] grids = { playerBattleGrid, opponentBattleGrid };
+        for (int g = 0; g < 2; g++)
+        {
+            for (int r = 0; r < gm.formationRows; r++)
+            {
+                for (int c = 0; c < gm.formationColumns; c++)
+                {
+                    BattleFormationCardItem card = grids[g][r, c];
+                    if (card != null && card.myCard != null && card.myCard.cardType != CardType.None && card.CurrentHealth > 0)
+                    {
+                        cards.Add(card);
+                        side[card] = g;
+                        health[card] = card.CurrentHealth;
+                        cell[card] = new[] { r, c };
+                    }
+                }
+            }
+        }
+
+        var steps = new List<BattleStepDetails>();
+        System.Func<int, List<BattleFormationCardItem>> living = g => cards.Where(x => side[x] == g && health[x] > 0).OrderBy(x => cell[x][0]).ThenBy(x => cell[x][1]).ToList();
+        int winner = 1;
+        for (int exchange = 0; exchange < 40 && living(0).Count > 0 && living(1).Count > 0; exchange++)
+        {
+            for (int g = 0; g < 2; g++)
+            {
+                foreach (BattleFormationCardItem a in living(g))
+                {
+                    if (health[a] <= 0)
+                    {
+                        continue;
+                    }
+                    int reach = a.myCard.range == RangeType.Short ? 1 : a.myCard.range == RangeType.Medium ? 3 : 4;
+                    List<BattleFormationCardItem> targets = living(1 - g).Where(t => cell[a][0] + cell[t][0] + 1 <= reach).ToList();
+                    if (targets.Count == 0)
+                    {
+                        continue;
+                    }
+                    BattleFormationCardItem target = targets[Random.Range(0, targets.Count)];
+                    int attack = a.myCard.cardType == CardType.StackCard ? a.myCard.attack : gm.GetCardAttackByLevel(a.myCard);
+                    int defense = target.myCard.cardType == CardType.StackCard ? target.myCard.defense : gm.GetCardDefenseByLevel(target.myCard);
+                    int damage = Mathf.Min(health[target], Mathf.Max(1, attack - defense / 2));
+                    health[target] -= damage;
+                    steps.Add(new BattleStepDetails { playerIndex = g, action = BattleAction.Attack, row = cell[a][0], column = cell[a][1], healthChange = -damage, targetRow = cell[target][0], targetColumn = cell[target][1] });
+                    if (health[target] <= 0)
+                    {
+                        steps.Add(new BattleStepDetails { playerIndex = g, action = BattleAction.Kill, row = cell[a][0], column = cell[a][1], targetRow = cell[target][0], targetColumn = cell[target][1] });
+                    }
+                }
+            }
+            steps.Add(new BattleStepDetails { action = BattleAction.EndOfAttacks });
+            for (int g = 0; g < 2; g++)
+            {
+                for (int c = 0; c < gm.formationColumns; c++)
+                {
+                    int front = 0;
+                    foreach (BattleFormationCardItem u in living(g).Where(x => cell[x][1] == c))
+                    {
+                        if (cell[u][0] != front)
+                        {
+                            steps.Add(new BattleStepDetails { playerIndex = g, action = BattleAction.Move, row = cell[u][0], column = c, targetRow = front, targetColumn = c });
+                            cell[u][0] = front;
+                        }
+                        front++;
+                    }
+                }
+            }
+            steps.Add(new BattleStepDetails { action = BattleAction.EndOfMoves });
+        }
+        if (living(1).Count == 0)
+        {
+            winner = 0;
+        }
+        steps.Add(new BattleStepDetails { playerIndex = winner, action = BattleAction.EndBattle });
+
+        currentServerBattleStep = 0;
+        StartServerBattle(steps);
     }
 
     public ServerBattleStateType GetCurrentBattleState()

@@ -1,0 +1,265 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+using State = BattleUIManager.BattleUIState;
+
+/// <summary>Issue 11, second half: the journey map, quest battles and their rewards, energy
+/// refills, the daily reward, a creature unlocked and the debug fake PVP battle, run as a player
+/// would.</summary>
+public class QuestJobsTests
+{
+	static GameManager GM { get { return SingletonPersistent<GameManager>.Instance; } }
+	static Player Stats { get { return GM.playerStats; } }
+	static State Battle { get { return Singleton<BattleUIManager>.Instance.GetUIState(); } }
+
+	static string Field(string shown, string name)
+	{
+		return Regex.Match(shown, name + ": (.*)").Groups[1].Value.Trim();
+	}
+
+	static string Hud(Game game, string name)
+	{
+		return Field(game.Run("show HUDUIManager"), name);
+	}
+
+	/// <summary>Taps OK on each card of an opened pack; the names shown.</summary>
+	static List<string> TakeCards(Game game)
+	{
+		List<string> shown = new List<string>();
+		for (string screen; (screen = game.Run("wait 5") + game.Run("show UpgradeResultsScreenUIManager")).Contains("[resultsPanel]");)
+		{
+			shown.Add(Field(screen, "cardNameText"));
+			game.Run("press UpgradeResultsScreenUIManager.ResultsOKButtonPressed");
+		}
+		return shown;
+	}
+
+	/// <summary>A new player who took the daily reward and opened the journey map.</summary>
+	static Game Map()
+	{
+		Game game = TestGame.NewPlayer();
+		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
+		TakeCards(game);
+		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
+		game.Run("press HomeScreenUIManager.PathButtonPressed");
+		game.Run("wait 2");
+		return game;
+	}
+
+	/// <summary>Plays on until done: confirm at the ready screen and at each pause, the level-up
+	/// screen closed, after a lost fight the current quest taken up again from the journey map, and
+	/// with refill the debug panel's energy refill before each fight; what was printed and shown.</summary>
+	static string Play(Game game, System.Func<bool> done, bool refill)
+	{
+		StringBuilder log = new StringBuilder();
+		for (int i = 0; i < 300 && !done(); i++)
+		{
+			if (refill && Stats.currentQuestEnergy < GM.quests[Stats.currentQuest].QuestEnergyCost)
+			{
+				log.Append(game.Run("press HomeScreenUIManager.DebugRefillEnergyButtonPressed") + game.Run("wait 1"));
+			}
+			if (game.Run("show LevelUpUIManager").Contains("[levelUpLayer]"))
+			{
+				log.Append(game.Run("press LevelUpUIManager.ContinueButtonClicked"));
+			}
+			if (Battle == State.ReadyToBattle || Battle == State.BattlePaused)
+			{
+				log.Append(game.Run("press BattleUIManager.ConfirmPressed"));
+			}
+			else if (Battle == State.Hidden && Singleton<UIManager>.Instance.GetCurrentUIState() == UIStateType.QuestPath)
+			{
+				log.Append(game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed"));
+			}
+			log.Append(game.Run("wait 1") + game.Run("show"));
+		}
+		return log.ToString();
+	}
+
+	/// <summary>Wins the quest and plays on to the next quest's ready screen (or the map).</summary>
+	static string WinQuest(Game game, int quest, bool refill = true)
+	{
+		return Play(game, () => Stats.currentQuest > quest, refill) + Play(game, () => Battle == State.ReadyToBattle || Battle == State.Hidden, refill);
+	}
+
+	[Fact]
+	public void TheJourneyMapShowsTheCreaturesAndRefusesALockedQuest()
+	{
+		Game game = Map();
+		string map = game.Run("show PVPCreatureScreenUIManager");
+		Assert.Equal(new[] { "Moss Giant", "Clock Dragon", "Tide Beast" }, Regex.Matches(map, "  creatureNameText: (.*)").Select(m => m.Groups[1].Value.Trim()));
+		Assert.Contains("journeyPanel,", map);
+
+		// The fourth dot of the first land is quest 3, past the current quest 0.
+		game.Run("press JourneyMapDot#4.MapDotPressed");
+		game.Run("wait 0.5");
+		Assert.Equal("This quest is locked.", Field(game.Run("show MessageScreenUIManager"), "messageText"));
+
+		game.Run("press JourneyLocatorController.OnPress");
+		game.Run("wait 2");
+		Assert.Equal(State.ReadyToBattle, Battle);
+		Assert.Equal(0, Singleton<BattleManager>.Instance.myCurrentQuest.QuestID);
+	}
+
+	[Fact]
+	public void AQuestBattleIsWonWithTheCoinsAndXPTheServerCounted()
+	{
+		Game game = Map();
+		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
+		game.Run("wait 2");
+		int coins = Stats.currentCoins;
+		string log = WinQuest(game, 0, false);
+
+		// Quest 0: three cards, each kill costs its 2 energy and pays 2 XP and 2 x 5..8 coins; the
+		// win pays 10 x 2 x 3 more.
+		Assert.Contains("QUEST COMPLETED: 0", log);
+		Assert.Contains("rewardText: +60 candies!", log);
+		Assert.Equal(9, Stats.currentQuestEnergy);
+		Assert.Equal(6, Stats.currentExperience);
+		Assert.InRange(Stats.currentCoins - coins, 60 + 3 * 10, 60 + 3 * 16);
+		Assert.Equal(Stats.currentCoins.ToString(), Hud(game, "coinsText"));
+		Assert.Equal("9", Hud(game, "questEnergyText"));
+		Assert.Equal(1, Singleton<BattleManager>.Instance.myCurrentQuest.QuestID);
+	}
+
+	[Fact]
+	public void QuestsLeadOnToTheLandsLastWhoseClearingPaysTheJourneyReward()
+	{
+		// The strongest cards the debug panel gives, within the formation's cost cap.
+		Game game = Map();
+		game.Run("press MapUIManager.BackButtonPressed");
+		game.Run("press HomeScreenUIManager.DebugGiveAllCardsButtonPressed");
+		game.Run("wait 2");
+		game.Run("press HomeScreenUIManager.DeckBuilderButtonPressed");
+		game.Run("wait 2");
+		game.Run("press DeckBuilderUIManager.SortDeckBy Attack");
+		for (int card = 1, slot = 1; card <= 12 && slot <= 5; card++)
+		{
+			game.Run("press DeckBuilderDeckCardItem#" + card + ".OnClick");
+			game.Run("press DeckBuilderFormationSlotItem#" + slot + ".SlotPressed");
+			if (Field(game.Run("show MessageScreenUIManager"), "messageText") == "") slot++;
+			game.Run("press MessageScreenUIManager.MessagePanelPressed");
+		}
+		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
+		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");
+		game.Run("wait 2");
+		game.Run("press HomeScreenUIManager.PathButtonPressed");
+		game.Run("wait 2");
+		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
+		game.Run("wait 2");
+
+		string log = "";
+		for (int quest = 0; quest < 8; quest++)
+		{
+			log = WinQuest(game, quest);
+			Assert.Contains("QUEST COMPLETED: " + quest, log);
+			Assert.Equal(quest == 7 ? State.Hidden : State.ReadyToBattle, Battle);
+		}
+		Assert.Contains("Land Completed!!", log);
+		game.Run("wait 5");
+		int gems = Stats.currentGems;
+		game.Run("press PVPCreatureScreenUIManager.GoToLandClearPanelButtonPressed");
+		game.Run("wait 1");
+		string panel = game.Run("show PVPCreatureScreenUIManager");
+		Assert.Contains("landClearPanel,", panel);
+		Assert.Equal("25 Fishheads", Field(panel, "fishHeadWonText"));
+		Assert.Equal((gems + 25).ToString(), Hud(game, "gemText"));
+	}
+
+	[Fact]
+	public void EnergyRefillIsRefusedWhenGemsAreShortThenFillsForGemsAndAPotionRefillsInBattle()
+	{
+		Game game = Map();
+		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
+		Play(game, () => Singleton<UIManager>.Instance.GetCurrentUIState() == UIStateType.EnergyRefill, false);
+		Assert.Contains("timeCounterMinutesText", game.Run("show EnergyRefillUIManager"));
+
+		// Four refills cost 300 of the 150 gems: the popup offers the missing ones.
+		game.Run("press EnergyRefillUIManager.ToggleSpendConfirmPanel 1");
+		game.Run("press EnergyRefillUIManager.ConfirmYesButtonPressed");
+		Assert.Contains("[notEnoughCurrencyPopupPanel]", game.Run("show NotEnoughCurrencyPopupManager"));
+		Assert.Equal("150", Hud(game, "gemText"));
+
+		game.Run("press EnergyRefillUIManager.ToggleSpendConfirmPanel");
+		game.Run("press EnergyRefillUIManager.ToggleSpendConfirmPanel 0");
+		game.Run("press EnergyRefillUIManager.ConfirmYesButtonPressed");
+		game.Run("wait 1");
+		Assert.Equal("50", Hud(game, "gemText"));
+		Assert.Equal(Stats.maxQuestEnergy, Stats.currentQuestEnergy);
+		Assert.Equal(State.BattlePaused, Battle);
+
+		// Four refills: one now and three potions, drunk from the battle's prompt.
+		for (int i = 0; i < 3; i++) game.Run("press HomeScreenUIManager.DebugGive20GemsButtonPressed");
+		Play(game, () => Singleton<UIManager>.Instance.GetCurrentUIState() == UIStateType.EnergyRefill, false);
+		game.Run("press EnergyRefillUIManager.ToggleSpendConfirmPanel 1");
+		game.Run("press EnergyRefillUIManager.ConfirmYesButtonPressed");
+		game.Run("wait 1");
+		Assert.Equal("50", Hud(game, "gemText"));
+		Assert.Equal(3, Stats.extraEnergyRefills);
+		Play(game, () => game.Run("show BattleUIManager").Contains("questRefillEnergyPromptPanel,"), false);
+		game.Run("press BattleUIManager.EnergyRefillButtonPressed");
+		game.Run("wait 1");
+		Assert.Equal(2, Stats.extraEnergyRefills);
+		Assert.Equal(Stats.maxQuestEnergy, Stats.currentQuestEnergy);
+		Assert.Equal("50", Hud(game, "gemText"));
+	}
+
+	[Fact]
+	public void TheDailyRewardsCardsLandInTheDeckOncePerDay()
+	{
+		string dir = TestGame.NewDataDir();
+		Game game = TestGame.NewPlayer(dir);
+		Assert.Equal("Today's bonus", Field(game.Run("show DailyRewardUIManager"), "headerText"));
+		int deck = GM.currentCharacterDeck.Length;
+		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
+		List<string> cards = TakeCards(game);
+		Assert.NotEmpty(cards);
+		Assert.Equal(deck + cards.Count, GM.currentCharacterDeck.Length);
+		Assert.Equal("Tomorrow's bonus", Field(game.Run("show DailyRewardUIManager"), "headerText"));
+		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
+		Assert.Contains("HomeScreenUIManager [homePanel", game.Run("show"));
+		game.Run("quit");
+
+		// Back the same day: straight home, no second reward.
+		game = Game.Start(dir, System.IO.TextWriter.Null);
+		string shown = game.Run("show");
+		Assert.DoesNotContain("DailyRewardUIManager [rewardPanel", shown);
+		Assert.Contains("HomeScreenUIManager [homePanel", shown);
+		Assert.Equal(1, Stats.dailyRewardCountInSet);
+	}
+
+	[Fact]
+	public void ACompletedCreatureIsShownUnlockedAndJoinsTheDeck()
+	{
+		Game game = Map();
+		game.Run("press MapUIManager.BackButtonPressed");
+		for (int i = 0; i < 30 && GM.newCreatureUnlocked == null; i++)
+		{
+			game.Run("press HomeScreenUIManager.DebugGive5CreatureKeys");
+			game.Run("wait 1");
+		}
+		Card creature = GM.newCreatureUnlocked;
+		Assert.NotNull(creature);
+		game.Run("press HomeScreenUIManager.PathButtonPressed");
+		game.Run("wait 2");
+		Assert.Contains("creatureUnlockedPanel", game.Run("show PVPCreatureScreenUIManager"));
+		game.Run("press PVPCreatureScreenUIManager.PVPCreatureUnlockedContinueButtonPressed");
+		game.Run("wait 1");
+		Assert.Equal(creature.cardName, Field(game.Run("show CreatureUnlockUIManager"), "creatureName"));
+		Assert.Contains(GM.currentCreatureDeck, c => c.cardID == creature.cardID);
+	}
+
+	[Fact]
+	public void TheFakePVPBattleIsPlayedOutOnTheClientToAResult()
+	{
+		Game game = Map();
+		string log = game.Run("press QuestNodeController.LoadBattleGenerator") + game.Run("wait 60");
+		Assert.DoesNotContain("Starting battle", log);
+		string battle = game.Run("show BattleUIManager");
+		Singleton<BattleManager>.Instance.UpdateCardCount();
+		bool won = Singleton<BattleManager>.Instance.opponentCardCount == 0;
+		Assert.Equal(won ? "Victory" : "Defeat", Field(battle, "battleStatusText"));
+		Assert.Contains(won ? "PVPWinPanel," : "PVPLosePanel,", battle);
+	}
+}
