@@ -72,6 +72,8 @@ static class Placeholders
 	static readonly Dictionary<string, string> Inside = new Dictionary<string, string>
 	{
 		{ "EventScreenUIManager.leaderboardEntryGrid", "leaderboardPanel" },
+		{ "PVPCreatureScreenUIManager.keyStealersText", "keyStolenBanner" },
+		{ "PVPCreatureScreenUIManager.keyStolenTimeBar", "keyStolenBanner" },
 	};
 
 	// Arrays and lists sized by the data rather than the default: "Owner.field" or "field".
@@ -159,7 +161,7 @@ static class Placeholders
 				object v = Make(f.FieldType, f.Name, t.Name, owner, depth, prefab);
 				if (v != null) f.SetValue(target, v);
 				string panel;
-				if (v is GameObject && Inside.TryGetValue(t.Name + "." + f.Name, out panel)) ((GameObject)v).transform.SetParent(((GameObject)t.GetField(panel).GetValue(target)).transform, false);
+				if ((v is GameObject || v is Component) && Inside.TryGetValue(t.Name + "." + f.Name, out panel)) (v is GameObject ? ((GameObject)v).transform : ((Component)v).transform).SetParent(((GameObject)t.GetField(panel).GetValue(target)).transform, false);
 			}
 		}
 	}

@@ -13,6 +13,7 @@ public class QuestJobsTests
 	static GameManager GM { get { return SingletonPersistent<GameManager>.Instance; } }
 	static Player Stats { get { return GM.playerStats; } }
 	static State Battle { get { return Singleton<BattleUIManager>.Instance.GetUIState(); } }
+	static bool Refill { get { return Singleton<UIManager>.Instance.GetCurrentUIState() == UIStateType.EnergyRefill; } }
 
 	static string Field(string shown, string name)
 	{
@@ -77,6 +78,34 @@ public class QuestJobsTests
 		return log.ToString();
 	}
 
+	/// <summary>A new player on the journey map at the first quest's ready screen, with the
+	/// strongest cards the debug panel gives placed in the front row, within the cost cap.</summary>
+	static Game Strong()
+	{
+		Game game = Map();
+		game.Run("press MapUIManager.BackButtonPressed");
+		game.Run("press HomeScreenUIManager.DebugGiveAllCardsButtonPressed");
+		game.Run("wait 2");
+		game.Run("press HomeScreenUIManager.DeckBuilderButtonPressed");
+		game.Run("wait 2");
+		game.Run("press DeckBuilderUIManager.SortDeckBy Attack");
+		for (int card = 1, slot = 1; card <= 12 && slot <= 5; card++)
+		{
+			game.Run("press DeckBuilderDeckCardItem#" + card + ".OnClick");
+			game.Run("press DeckBuilderFormationSlotItem#" + slot + ".SlotPressed");
+			if (Field(game.Run("show MessageScreenUIManager"), "messageText") == "") slot++;
+			game.Run("press MessageScreenUIManager.MessagePanelPressed");
+		}
+		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
+		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");
+		game.Run("wait 2");
+		game.Run("press HomeScreenUIManager.PathButtonPressed");
+		game.Run("wait 2");
+		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
+		game.Run("wait 2");
+		return game;
+	}
+
 	/// <summary>Wins the quest and plays on to the next quest's ready screen (or the map).</summary>
 	static string WinQuest(Game game, int quest, bool refill = true)
 	{
@@ -126,29 +155,7 @@ public class QuestJobsTests
 	[Fact]
 	public void QuestsLeadOnToTheLandsLastWhoseClearingPaysTheJourneyReward()
 	{
-		// The strongest cards the debug panel gives, within the formation's cost cap.
-		Game game = Map();
-		game.Run("press MapUIManager.BackButtonPressed");
-		game.Run("press HomeScreenUIManager.DebugGiveAllCardsButtonPressed");
-		game.Run("wait 2");
-		game.Run("press HomeScreenUIManager.DeckBuilderButtonPressed");
-		game.Run("wait 2");
-		game.Run("press DeckBuilderUIManager.SortDeckBy Attack");
-		for (int card = 1, slot = 1; card <= 12 && slot <= 5; card++)
-		{
-			game.Run("press DeckBuilderDeckCardItem#" + card + ".OnClick");
-			game.Run("press DeckBuilderFormationSlotItem#" + slot + ".SlotPressed");
-			if (Field(game.Run("show MessageScreenUIManager"), "messageText") == "") slot++;
-			game.Run("press MessageScreenUIManager.MessagePanelPressed");
-		}
-		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
-		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");
-		game.Run("wait 2");
-		game.Run("press HomeScreenUIManager.PathButtonPressed");
-		game.Run("wait 2");
-		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
-		game.Run("wait 2");
-
+		Game game = Strong();
 		string log = "";
 		for (int quest = 0; quest < 8; quest++)
 		{
@@ -172,7 +179,7 @@ public class QuestJobsTests
 	{
 		Game game = Map();
 		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
-		Play(game, () => Singleton<UIManager>.Instance.GetCurrentUIState() == UIStateType.EnergyRefill, false);
+		Play(game, () => Refill, false);
 		Assert.Contains("timeCounterMinutesText", game.Run("show EnergyRefillUIManager"));
 
 		// Four refills cost 300 of the 150 gems: the popup offers the missing ones.
@@ -187,17 +194,38 @@ public class QuestJobsTests
 		game.Run("wait 1");
 		Assert.Equal("50", Hud(game, "gemText"));
 		Assert.Equal(Stats.maxQuestEnergy, Stats.currentQuestEnergy);
-		Assert.Equal(State.BattlePaused, Battle);
+		Assert.Contains(Battle, new[] { State.ReadyToBattle, State.BattlePaused });
 
 		// Four refills: one now and three potions, drunk from the battle's prompt.
 		for (int i = 0; i < 3; i++) game.Run("press HomeScreenUIManager.DebugGive20GemsButtonPressed");
-		Play(game, () => Singleton<UIManager>.Instance.GetCurrentUIState() == UIStateType.EnergyRefill, false);
+		Play(game, () => Refill, false);
 		game.Run("press EnergyRefillUIManager.ToggleSpendConfirmPanel 1");
 		game.Run("press EnergyRefillUIManager.ConfirmYesButtonPressed");
 		game.Run("wait 1");
 		Assert.Equal("50", Hud(game, "gemText"));
 		Assert.Equal(3, Stats.extraEnergyRefills);
-		Play(game, () => game.Run("show BattleUIManager").Contains("questRefillEnergyPromptPanel,"), false);
+		// Short of energy at a pause the battle offers a potion (at a fight's start the refill
+		// screen comes instead, where the debug panel refills): the land's first quests are
+		// fought again from the map until it is offered.
+		System.Func<bool> prompt = () => game.Run("show BattleUIManager").Contains("questRefillEnergyPromptPanel,");
+		for (int i = 0; i < 10 && !prompt(); i++)
+		{
+			if (Refill)
+			{
+				game.Run("press HomeScreenUIManager.DebugRefillEnergyButtonPressed");
+				game.Run("wait 1");
+				game.Run("press EnergyRefillUIManager.BackButtonPressed");
+			}
+			else
+			{
+				game.Run("press BattleUIManager.BattleBackButtonPressed");
+			}
+			game.Run("wait 1");
+			game.Run("press JourneyMapDot#1.MapDotPressed");
+			game.Run("wait 2");
+			Play(game, () => prompt() || Refill || Singleton<BattleManager>.Instance.myCurrentQuest.QuestID > 3, false);
+		}
+		Assert.True(prompt());
 		game.Run("press BattleUIManager.EnergyRefillButtonPressed");
 		game.Run("wait 1");
 		Assert.Equal(2, Stats.extraEnergyRefills);

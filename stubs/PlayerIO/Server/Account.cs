@@ -17,6 +17,8 @@ namespace PlayerIOClient.Server
 	internal sealed class QuestSlot { public int id = -1; public int cardtype; public int level = 1; public int quantity = 1; }
 	internal sealed class EventScore { public int type; public string period; public int score; }
 	internal sealed class EventResultEntry { public string date; public int rank; public int score; public int reward; }
+	/// <summary>A key taken by another player while this one was not connected, told at the next login.</summary>
+	internal sealed class StolenKey { public int piece; public string thief; public string thiefKey; }
 
 	internal sealed class Account
 	{
@@ -72,6 +74,7 @@ namespace PlayerIOClient.Server
 		public EventScore weeklyEvent = new EventScore { type = 1 };
 		public List<EventScore> eventHistory = new List<EventScore>();
 		public List<EventResultEntry> pendingEventResults = new List<EventResultEntry>();
+		public List<StolenKey> pendingStolenKeys = new List<StolenKey>();
 
 		/// <summary>The player object ("P") as the client reads it.</summary>
 		internal JsonObject ToPlayerObject()

@@ -43,6 +43,9 @@ namespace PlayerIOClient.Server
 				["date"] = r.date, ["rank"] = r.rank, ["score"] = r.score, ["reward"] = r.reward,
 			}).ToArray()).ToJsonString();
 			a.pendingEventResults.Clear();
+			// Keys stolen while away, told before the login reply whose piece list already lacks them.
+			foreach (StolenKey k in a.pendingStolenKeys) Send(s, "KeyStolen", k.piece, k.thief, k.thiefKey);
+			a.pendingStolenKeys.Clear();
 			Send(s, "LoginSuccess", PlayerJson(a), Js.Ints(a.creaturePieces).ToJsonString(), "", "", a.key, results);
 		}
 

@@ -208,12 +208,14 @@ namespace PlayerIOClient.Server
 				{
 					int piece = pieces.Contains(wanted) ? wanted : pieces[rng.Next(pieces.Count)];
 					o.creaturePieces.Remove(piece);
+					// No reload asked: the client adds the won piece itself when the battle ends (BattleManager).
 					completed = GivePiece(a, piece);
-					reloadPieces = true;
-					foreach (ServerSession other in sessions.Where(x => x.Account == o && x != s))
+					List<ServerSession> victims = sessions.Where(x => x.Account == o && x != s && x.Connection.Connected).ToList();
+					foreach (ServerSession other in victims)
 					{
 						Send(other, "KeyStolen", piece, a.username, a.key);
 					}
+					if (victims.Count == 0) o.pendingStolenKeys.Add(new StolenKey { piece = piece, thief = a.username, thiefKey = a.key });
 				}
 			}
 			string steps = b.Close();
