@@ -105,6 +105,7 @@ public class EventJobsTests
 	{
 		string dir = TestGame.NewDataDir();
 		Game game = Home(TestGame.NewPlayer(dir));
+		TestGame.StrongFormation(game);
 		game.Run("press HomeScreenUIManager.RankingButtonPressed");
 		game.Run("wait 3");
 		string score = "0";

@@ -84,21 +84,7 @@ public class QuestJobsTests
 	{
 		Game game = Map();
 		game.Run("press MapUIManager.BackButtonPressed");
-		game.Run("press HomeScreenUIManager.DebugGiveAllCardsButtonPressed");
-		game.Run("wait 2");
-		game.Run("press HomeScreenUIManager.DeckBuilderButtonPressed");
-		game.Run("wait 2");
-		game.Run("press DeckBuilderUIManager.SortDeckBy Attack");
-		for (int card = 1, slot = 1; card <= 12 && slot <= 5; card++)
-		{
-			game.Run("press DeckBuilderDeckCardItem#" + card + ".OnClick");
-			game.Run("press DeckBuilderFormationSlotItem#" + slot + ".SlotPressed");
-			if (Field(game.Run("show MessageScreenUIManager"), "messageText") == "") slot++;
-			game.Run("press MessageScreenUIManager.MessagePanelPressed");
-		}
-		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
-		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");
-		game.Run("wait 2");
+		TestGame.StrongFormation(game);
 		game.Run("press HomeScreenUIManager.PathButtonPressed");
 		game.Run("wait 2");
 		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");

@@ -59,4 +59,25 @@ static class TestGame
 		}
 		return Game.Start(copy, TextWriter.Null);
 	}
+
+	/// <summary>From Home: the debug panel's cards, and the strongest of them within the cost cap
+	/// placed in the front row and saved.</summary>
+	public static void StrongFormation(Game game)
+	{
+		game.Run("press HomeScreenUIManager.DebugGiveAllCardsButtonPressed");
+		game.Run("wait 2");
+		game.Run("press HomeScreenUIManager.DeckBuilderButtonPressed");
+		game.Run("wait 2");
+		game.Run("press DeckBuilderUIManager.SortDeckBy Attack");
+		for (int card = 1, slot = 1; card <= 12 && slot <= 5; card++)
+		{
+			game.Run("press DeckBuilderDeckCardItem#" + card + ".OnClick");
+			game.Run("press DeckBuilderFormationSlotItem#" + slot + ".SlotPressed");
+			if (!System.Text.RegularExpressions.Regex.IsMatch(game.Run("show MessageScreenUIManager"), "messageText: \\S")) slot++;
+			game.Run("press MessageScreenUIManager.MessagePanelPressed");
+		}
+		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
+		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");
+		game.Run("wait 2");
+	}
 }

@@ -1,0 +1,121 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>Issue 13, J31: the creature journey's stolen-key banner and a creature unlocked on the
+/// key screen.</summary>
+public class JourneyJobsTests
+{
+	static GameManager GM { get { return SingletonPersistent<GameManager>.Instance; } }
+
+	static string Field(string shown, string name)
+	{
+		return Regex.Match(shown, name + ": ([^|\n]*)").Groups[1].Value.Trim();
+	}
+
+	/// <summary>The debug panel's cards, the strongest placed in the formation within the cost cap.</summary>
+	static void Strong(Game game)
+	{
+		game.Run("press HomeScreenUIManager.DebugGiveAllCardsButtonPressed");
+		game.Run("wait 2");
+		game.Run("press HomeScreenUIManager.DeckBuilderButtonPressed");
+		game.Run("wait 2");
+		game.Run("press DeckBuilderUIManager.SortDeckBy Attack");
+		for (int card = 1, slot = 1; card <= 12 && slot <= 5; card++)
+		{
+			game.Run("press DeckBuilderDeckCardItem#" + card + ".OnClick");
+			game.Run("press DeckBuilderFormationSlotItem#" + slot + ".SlotPressed");
+			if (Field(game.Run("show MessageScreenUIManager"), "messageText") == "") slot++;
+			game.Run("press MessageScreenUIManager.MessagePanelPressed");
+		}
+		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
+		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");
+		game.Run("wait 2");
+	}
+
+	static void Rescue(Game game)
+	{
+		game.Run("press HomeScreenUIManager.PathButtonPressed");
+		game.Run("wait 2");
+		game.Run("press PVPCreatureScreenUIManager.RescueButtonPressed");
+		game.Run("wait 3");
+	}
+
+	static void Move(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (string f in new[] { "PlayerPrefs.json", "device-id.txt" }) File.Move(Path.Combine(from, f), Path.Combine(to, f), true);
+	}
+
+	[Fact]
+	public void AKeyWonFromAnAbsentPlayerIsToldOnTheKeyScreenAtItsNextLogin()
+	{
+		// Player A holds a key of the first creature.
+		string dir = TestGame.NewDataDir();
+		Game a = TestGame.NewPlayer(dir);
+		for (int i = 0; i < 10 && !GM.playerStats.creaturePieces.Any(p => p < 5); i++)
+		{
+			a.Run("press HomeScreenUIManager.DebugGive5CreatureKeys");
+			a.Run("wait 1");
+		}
+		string victim = GM.playerStats.playerName;
+		a.Run("quit");
+
+		// Player B, on another device, wins that key from A.
+		Move(dir, Path.Combine(dir, "A"));
+		Game b = TestGame.NewPlayer(dir);
+		b.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
+		Strong(b);
+		Rescue(b);
+		Assert.Equal(victim, GM.currentPVPOpponents.Single().username);
+		for (int i = 0; i < 3 && GM.playerStats.creaturePieces.Count == 0; i++)
+		{
+			b.Run("press PVPPlayerEntryItem#1.OnPlayerCreatureBattleClicked");
+			b.Run("wait 30");
+			b.Run("press BattleUIManager.ConfirmPressed");
+			b.Run("wait 3");
+		}
+		int stolen = GM.playerStats.creaturePieces.Single();
+		string thief = GM.playerStats.playerName;
+		b.Run("quit");
+
+		// A starts again: the Home badge, then the banner on the key screen, gone after its 8 s.
+		Move(Path.Combine(dir, "A"), dir);
+		Game back = Game.Start(dir, TextWriter.Null);
+		back.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
+		Assert.Equal("1", Field(back.Run("show HomeScreenUIManager"), "journeyNotificationText"));
+		Rescue(back);
+		string numeral = GM.ConvertNumberToRomanNumeral(stolen % 5 + 1);
+		Assert.Equal(thief + " stole the key of Moss Giant " + numeral, Field(back.Run("show PVPCreatureScreenUIManager"), "keyStealersText"));
+		back.Run("wait 9");
+		Assert.DoesNotContain("keyStealersText", back.Run("show PVPCreatureScreenUIManager"));
+	}
+
+	[Fact]
+	public void ACreatureUnlockedIsShownOnTheKeyScreenAndContinueShowsItsUnlockScreen()
+	{
+		Game game = TestGame.Returning();
+		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
+		for (int i = 0; i < 20 && GM.newCreatureUnlocked == null; i++)
+		{
+			game.Run("press HomeScreenUIManager.DebugGive5CreatureKeys");
+			game.Run("wait 1");
+		}
+		string name = GM.newCreatureUnlocked.cardName;
+		game.Run("press HomeScreenUIManager.PathButtonPressed");
+		game.Run("wait 2");
+		string screen = game.Run("show PVPCreatureScreenUIManager");
+		Assert.Contains("creatureUnlockedPanel,", screen);
+		Assert.Equal(name, Field(screen, "currentCreatureNameText"));
+		Assert.Equal("Level 1", Field(screen, "currentCreatureLevelCageText"));
+
+		game.Run("press PVPCreatureScreenUIManager.PVPCreatureUnlockedContinueButtonPressed");
+		game.Run("wait 1");
+		Assert.Equal(name, Field(game.Run("show CreatureUnlockUIManager"), "creatureName"));
+		Assert.Null(GM.newCreatureUnlocked);
+		game.Run("press CreatureUnlockUIManager.CreatureUnlockBackButtonPressed");
+		game.Run("wait 2");
+		Assert.Contains("journeyPanel,", game.Run("show PVPCreatureScreenUIManager"));
+	}
+}
