@@ -74,6 +74,8 @@ static class Placeholders
 		{ "EventScreenUIManager.leaderboardEntryGrid", "leaderboardPanel" },
 		{ "PVPCreatureScreenUIManager.keyStealersText", "keyStolenBanner" },
 		{ "PVPCreatureScreenUIManager.keyStolenTimeBar", "keyStolenBanner" },
+		{ "DeckBuilderDeckCardItem.myWakeningTimeText", "myWakeningBar" },
+		{ "DeckBuilderDeckCardItem.myCreatureWakeCostText", "myWakeningBar" },
 	};
 
 	// Arrays and lists sized by the data rather than the default: "Owner.field" or "field".

@@ -1,3 +1,4 @@
+using static TestGame;
 using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -26,11 +27,6 @@ public class CoreJobsTests
 		}
 		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
 		return game;
-	}
-
-	static string Field(string shown, string name)
-	{
-		return Regex.Match(shown, name + ": (.*)").Groups[1].Value.Trim();
 	}
 
 	static GameManager GM { get { return SingletonPersistent<GameManager>.Instance; } }

@@ -1,3 +1,4 @@
+using static TestGame;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -10,11 +11,6 @@ using Xunit;
 /// 16). The debug panel's "all cards" adds one of every card and empties the formation.</summary>
 public class DeckJobsTests
 {
-	static string Field(string shown, string name)
-	{
-		return Regex.Match(shown, name + ": (.*)").Groups[1].Value.Trim();
-	}
-
 	static string Slots(Game game)
 	{
 		return string.Join("\n", game.Run("show").Split('\n').Where(l => l.StartsWith("DeckBuilderFormationSlotItem#")).Select(l => l.Trim()));

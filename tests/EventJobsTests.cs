@@ -1,3 +1,4 @@
+using static TestGame;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine.StandIn;
@@ -19,11 +20,6 @@ public class EventJobsTests
 		game.Run("press HomeScreenUIManager.DebugCreateFakeScores");
 		game.Run("wait 1");
 		return game;
-	}
-
-	static string Field(string shown, string name)
-	{
-		return Regex.Match(shown, name + ": ([^|\n]*)").Groups[1].Value.Trim();
 	}
 
 	static string[] Fields(string shown, string name)

@@ -3,8 +3,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Issue 13, J31: the creature journey's stolen-key banner and a creature unlocked on the
-/// key screen.</summary>
+/// <summary>Issue 13, J31, the creature journey: its quest nodes after a land is cleared, the
+/// stolen-key banner, and a creature unlocked on the key screen.</summary>
 public class JourneyJobsTests
 {
 	static GameManager GM { get { return SingletonPersistent<GameManager>.Instance; } }
@@ -12,26 +12,6 @@ public class JourneyJobsTests
 	static string Field(string shown, string name)
 	{
 		return Regex.Match(shown, name + ": ([^|\n]*)").Groups[1].Value.Trim();
-	}
-
-	/// <summary>The debug panel's cards, the strongest placed in the formation within the cost cap.</summary>
-	static void Strong(Game game)
-	{
-		game.Run("press HomeScreenUIManager.DebugGiveAllCardsButtonPressed");
-		game.Run("wait 2");
-		game.Run("press HomeScreenUIManager.DeckBuilderButtonPressed");
-		game.Run("wait 2");
-		game.Run("press DeckBuilderUIManager.SortDeckBy Attack");
-		for (int card = 1, slot = 1; card <= 12 && slot <= 5; card++)
-		{
-			game.Run("press DeckBuilderDeckCardItem#" + card + ".OnClick");
-			game.Run("press DeckBuilderFormationSlotItem#" + slot + ".SlotPressed");
-			if (Field(game.Run("show MessageScreenUIManager"), "messageText") == "") slot++;
-			game.Run("press MessageScreenUIManager.MessagePanelPressed");
-		}
-		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
-		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");
-		game.Run("wait 2");
 	}
 
 	static void Rescue(Game game)
@@ -46,6 +26,53 @@ public class JourneyJobsTests
 	{
 		Directory.CreateDirectory(to);
 		foreach (string f in new[] { "PlayerPrefs.json", "device-id.txt" }) File.Move(Path.Combine(from, f), Path.Combine(to, f), true);
+	}
+
+	/// <summary>Plays the journey on from the map (its journey button, energy from the debug panel)
+	/// until the quest is passed.</summary>
+	static void WinQuestsUpTo(Game game, int quest)
+	{
+		for (int i = 0; i < 400 && GM.playerStats.currentQuest <= quest; i++)
+		{
+			BattleUIManager.BattleUIState state = Singleton<BattleUIManager>.Instance.GetUIState();
+			if (GM.playerStats.currentQuestEnergy < 3) game.Run("press HomeScreenUIManager.DebugRefillEnergyButtonPressed");
+			if (game.Run("show LevelUpUIManager").Contains("[levelUpLayer]")) game.Run("press LevelUpUIManager.ContinueButtonClicked");
+			if (state == BattleUIManager.BattleUIState.ReadyToBattle || state == BattleUIManager.BattleUIState.BattlePaused) game.Run("press BattleUIManager.ConfirmPressed");
+			else if (state == BattleUIManager.BattleUIState.Hidden) game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
+			game.Run("wait 1");
+		}
+	}
+
+	[Fact]
+	public void AfterTheLandIsClearedTheJourneyButtonPlaysEachCreaturesQuest()
+	{
+		Game game = TestGame.NewPlayer();
+		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
+		TestGame.StrongFormation(game);
+		game.Run("press HomeScreenUIManager.PathButtonPressed");
+		game.Run("wait 2");
+		WinQuestsUpTo(game, 7);
+		game.Run("wait 8");
+		game.Run("press PVPCreatureScreenUIManager.GoToLandClearPanelButtonPressed");
+		game.Run("wait 1");
+		game.Run("press PVPCreatureScreenUIManager.LandClearNextButtonPressed");
+		// Next turns the creature scroll to the next creature.
+		Assert.Equal(1, Singleton<PVPCreatureScreenUIManager>.Instance.creatureScroll.GetComponent<ScrollRectSnap>().TargetIndex);
+
+		// The cleared creature is still the one chosen: its journey opens its first quest again.
+		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
+		game.Run("wait 2");
+		Assert.Equal(BattleUIManager.BattleUIState.ReadyToBattle, Singleton<BattleUIManager>.Instance.GetUIState());
+		Assert.Equal(0, Singleton<BattleManager>.Instance.myCurrentQuest.QuestID);
+		game.Run("press BattleUIManager.BattleBackButtonPressed");
+		game.Run("wait 2");
+		// The next creature, chosen as a swipe does: its journey opens the new land's first quest.
+		game.Run("press PVPCreatureScreenUIManager.ShowPVPCreatureSelect true 1");
+		Assert.Equal("Clock Dragon", Field(game.Run("show PVPCreatureScreenUIManager"), "currentCreatureNameText"));
+		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
+		game.Run("wait 2");
+		Assert.Equal(BattleUIManager.BattleUIState.ReadyToBattle, Singleton<BattleUIManager>.Instance.GetUIState());
+		Assert.Equal(8, Singleton<BattleManager>.Instance.myCurrentQuest.QuestID);
 	}
 
 	[Fact]
@@ -66,7 +93,7 @@ public class JourneyJobsTests
 		Move(dir, Path.Combine(dir, "A"));
 		Game b = TestGame.NewPlayer(dir);
 		b.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
-		Strong(b);
+		TestGame.StrongFormation(b);
 		Rescue(b);
 		Assert.Equal(victim, GM.currentPVPOpponents.Single().username);
 		for (int i = 0; i < 3 && GM.playerStats.creaturePieces.Count == 0; i++)
@@ -76,6 +103,7 @@ public class JourneyJobsTests
 			b.Run("press BattleUIManager.ConfirmPressed");
 			b.Run("wait 3");
 		}
+		// The won key counted once (the client adds it itself when the battle ends).
 		int stolen = GM.playerStats.creaturePieces.Single();
 		string thief = GM.playerStats.playerName;
 		b.Run("quit");

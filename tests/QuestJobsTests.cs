@@ -1,3 +1,4 @@
+using static TestGame;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -14,11 +15,6 @@ public class QuestJobsTests
 	static Player Stats { get { return GM.playerStats; } }
 	static State Battle { get { return Singleton<BattleUIManager>.Instance.GetUIState(); } }
 	static bool Refill { get { return Singleton<UIManager>.Instance.GetCurrentUIState() == UIStateType.EnergyRefill; } }
-
-	static string Field(string shown, string name)
-	{
-		return Regex.Match(shown, name + ": (.*)").Groups[1].Value.Trim();
-	}
 
 	static string Hud(Game game, string name)
 	{

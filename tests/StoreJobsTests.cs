@@ -1,3 +1,4 @@
+using static TestGame;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -30,11 +31,6 @@ public class StoreJobsTests
 			game.Run("press UpgradeResultsScreenUIManager.ResultsOKButtonPressed");
 		}
 		return shown;
-	}
-
-	static string Field(string shown, string name)
-	{
-		return Regex.Match(shown, name + ": (.*)").Groups[1].Value.Trim();
 	}
 
 	static string Hud(Game game, string name)

@@ -73,11 +73,17 @@ static class TestGame
 		{
 			game.Run("press DeckBuilderDeckCardItem#" + card + ".OnClick");
 			game.Run("press DeckBuilderFormationSlotItem#" + slot + ".SlotPressed");
-			if (!System.Text.RegularExpressions.Regex.IsMatch(game.Run("show MessageScreenUIManager"), "messageText: \\S")) slot++;
+			if (Field(game.Run("show MessageScreenUIManager"), "messageText") == "") slot++;
 			game.Run("press MessageScreenUIManager.MessagePanelPressed");
 		}
 		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
 		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");
 		game.Run("wait 2");
+	}
+
+	/// <summary>The text of a named field in what `show` printed.</summary>
+	public static string Field(string shown, string name)
+	{
+		return System.Text.RegularExpressions.Regex.Match(shown, name + ": ([^|\n]*)").Groups[1].Value.Trim();
 	}
 }

@@ -71,10 +71,10 @@ namespace PlayerIOClient
 			if (instance == this)
 			{
 				// The game that ran over this dispatcher is gone (a test starting the game again):
-				// its queued replies and open connections go with it.
+				// its queued replies and open connections go with it (closed on the server too).
+				foreach (Connection c in PlayerIO.OpenConnections.ToArray()) c.Drop("The game ended");
 				instance = null;
 				queue.Clear();
-				PlayerIO.OpenConnections.Clear();
 			}
 		}
 	}
