@@ -27,12 +27,13 @@ public class Game
 
 	/// <summary>Starts the game with its data in dataDir: level 0, then frames until the start
 	/// settles. Everything printed goes to output.</summary>
-	public static Game Start(string dataDir, TextWriter output)
+	public static Game Start(string dataDir, TextWriter output, int? seed = null)
 	{
 		Game game = new Game(output);
 		game.Capture(() =>
 		{
 			Runtime.Reset();
+			if (seed != null) Runtime.Seed(seed.Value);
 			if (dataDir != null) Runtime.DataPath = dataDir;
 			Levels.Register();
 			Runtime.LoadLevel(0);

@@ -65,7 +65,7 @@ public class CoreJobsTests
 		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
 		game.Run("quit");
 
-		game = Game.Start(Runtime.DataPath, TextWriter.Null);
+		game = TestGame.Start(Runtime.DataPath);
 		Assert.Equal(1, Application.loadedLevel);
 		Assert.Equal("Chosen", GM.playerStats.playerName);
 	}
@@ -113,7 +113,7 @@ public class CoreJobsTests
 		Assert.Equal("Renamed", Field(game.Run("show HomeScreenUIManager"), "playerNameText"));
 		game.Run("quit");
 
-		game = Game.Start(Runtime.DataPath, TextWriter.Null);
+		game = TestGame.Start(Runtime.DataPath);
 		Assert.Equal("Renamed", GM.playerStats.playerName);
 		Assert.Equal(after, GM.playerStats.leaderCardID);
 		Assert.Equal(flag, GM.countries[GM.playerStats.countryISOCode].countryName);

@@ -55,7 +55,7 @@ public class DeckJobsTests
 		game.Run("wait 2");
 		game.Run("quit");
 
-		game = DeckBuilder(Game.Start(dir, TextWriter.Null));
+		game = DeckBuilder(TestGame.Start(dir));
 		string slots = Slots(game);
 		Assert.Contains("DeckBuilderFormationSlotItem#2\n", slots);
 		Assert.Contains("DeckBuilderFormationSlotItem#7: myNameText: Crash Knight", slots);

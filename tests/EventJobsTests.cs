@@ -118,7 +118,7 @@ public class EventJobsTests
 		Runtime.FrameStep = step;
 		game.Run("quit");
 
-		game = Game.Start(dir, System.IO.TextWriter.Null);
+		game = TestGame.Start(dir);
 		string results = game.Run("show EventResultsScreenUIManager");
 		Assert.Contains("[eventResultsPanel]", results);
 		Assert.Contains("pointsTillNextTierText: " + score, results);

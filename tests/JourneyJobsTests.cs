@@ -110,7 +110,7 @@ public class JourneyJobsTests
 
 		// A starts again: the Home badge, then the banner on the key screen, gone after its 8 s.
 		Move(Path.Combine(dir, "A"), dir);
-		Game back = Game.Start(dir, TextWriter.Null);
+		Game back = TestGame.Start(dir);
 		back.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
 		Assert.Equal("1", Field(back.Run("show HomeScreenUIManager"), "journeyNotificationText"));
 		Rescue(back);

@@ -232,7 +232,7 @@ public class QuestJobsTests
 		game.Run("quit");
 
 		// Back the same day: straight home, no second reward.
-		game = Game.Start(dir, System.IO.TextWriter.Null);
+		game = TestGame.Start(dir);
 		string shown = game.Run("show");
 		Assert.DoesNotContain("DailyRewardUIManager [rewardPanel", shown);
 		Assert.Contains("HomeScreenUIManager [homePanel", shown);

@@ -11,6 +11,13 @@ static class TestGame
 {
 	static string template;
 
+	/// <summary>Starts the game in that data folder, with its randomness seeded so that a test's
+	/// battles and draws come out the same on every run.</summary>
+	public static Game Start(string dir)
+	{
+		return Game.Start(dir, TextWriter.Null, 7);
+	}
+
 	public static string NewDataDir()
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -21,13 +28,13 @@ static class TestGame
 	/// <summary>A fresh install: the faction selection screen.</summary>
 	public static Game NewInstall()
 	{
-		return Game.Start(NewDataDir(), TextWriter.Null);
+		return TestGame.Start(NewDataDir());
 	}
 
 	/// <summary>A new player who went through faction selection and the tutorial as a guest.</summary>
 	public static Game NewPlayer(string dir = null)
 	{
-		Game game = Game.Start(dir ?? NewDataDir(), TextWriter.Null);
+		Game game = TestGame.Start(dir ?? NewDataDir());
 		foreach (string line in new[] {
 			"press FactionSelectionScreenUIManager.FactionSelected Mayhem", "wait 3",
 			"press CutsceneManager.CutsceneBlockerPressed", "press CutsceneManager.CutsceneBlockerPressed",
@@ -57,7 +64,7 @@ static class TestGame
 		{
 			File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
 		}
-		return Game.Start(copy, TextWriter.Null);
+		return TestGame.Start(copy);
 	}
 
 	/// <summary>From Home: the debug panel's cards, and the strongest of them within the cost cap

@@ -46,7 +46,8 @@ namespace PlayerIOClient.Server
 		readonly string file;
 		readonly Seed seed;
 		readonly ServerState state;
-		readonly System.Random rng = new System.Random();
+		// Drawn from the engine's Random, so a seeded run (Runtime.Seed) plays the same battles and draws.
+		readonly System.Random rng = new System.Random(UnityEngine.Random.Range(0, int.MaxValue));
 		readonly List<ServerSession> sessions = new List<ServerSession>();
 		DateTime clockBase = DateTime.UtcNow;
 		float clockStart = -1;
