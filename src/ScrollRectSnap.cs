@@ -65,6 +65,12 @@ public class ScrollRectSnap : MonoBehaviour
 
 	int PageCount()
 	{
+		return PageCount(scrollRect);
+	}
+
+	/// <summary>The pages of a snapping scroll: the active children of its content.</summary>
+	public static int PageCount(ScrollRect scrollRect)
+	{
 		int count = 0;
 		if (scrollRect.content == null)
 		{

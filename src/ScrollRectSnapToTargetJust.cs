@@ -24,7 +24,7 @@ public class ScrollRectSnapToTargetJust : MonoBehaviour
 
 	void Update()
 	{
-		int pages = PageCount();
+		int pages = ScrollRectSnap.PageCount(scrollRect);
 		if (pages <= 1)
 		{
 			return;
@@ -51,7 +51,7 @@ public class ScrollRectSnapToTargetJust : MonoBehaviour
 
 	public void JumpToIndex(int index)
 	{
-		int pages = PageCount();
+		int pages = ScrollRectSnap.PageCount(scrollRect);
 		targetIndex = Mathf.Clamp(index, 0, Mathf.Max(pages - 1, 0));
 		scrollRect.horizontalNormalizedPosition = IndexToPosition(targetIndex, pages);
 		ReportIndex(targetIndex);
@@ -76,23 +76,6 @@ public class ScrollRectSnapToTargetJust : MonoBehaviour
 				onIndexChange(index);
 			}
 		}
-	}
-
-	int PageCount()
-	{
-		int count = 0;
-		if (scrollRect.content == null)
-		{
-			return count;
-		}
-		foreach (Transform child in scrollRect.content)
-		{
-			if (child.gameObject.activeSelf)
-			{
-				count++;
-			}
-		}
-		return count;
 	}
 
 	int NearestIndex(int pages)

@@ -1,16 +1,11 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// One card pack in the store. Buying pays with one of the pack's tickets when the player holds
 /// one, otherwise with the pack's currency; the server's reply opens the pack.
 /// </summary>
-public class ShopCardItemEntry : MonoBehaviour
+public class ShopCardItemEntry : ShopItemEntry
 {
-	public Text nameText;
-	public Text descText;
-	public Text priceText;
-	public Image entryImage;
 	public GameObject ticketIcon;
 	public Transform notEnoughCurrencyAnchor;
 
@@ -18,29 +13,9 @@ public class ShopCardItemEntry : MonoBehaviour
 	public CardPack cardPack;
 	private bool useTicket;
 
-	public Text GetNameText()
-	{
-		return nameText;
-	}
-
-	public Text GetDescText()
-	{
-		return descText;
-	}
-
-	public Text GetPriceText()
-	{
-		return priceText;
-	}
-
-	public string GetImageName()
+	public override string GetImageName()
 	{
 		return cardPack != null ? cardPack.thumbnailImageLoc : string.Empty;
-	}
-
-	public Image GetEntryImage()
-	{
-		return entryImage;
 	}
 
 	public void SetCardPack(CardPack pack, bool ticketToUse)
@@ -50,7 +25,7 @@ public class ShopCardItemEntry : MonoBehaviour
 		ticketIcon.SetActive(ticketToUse);
 	}
 
-	public void BuyButtonPressed()
+	public override void BuyButtonPressed()
 	{
 		Player player = SingletonPersistent<GameManager>.Instance.playerStats;
 		if (!useTicket)

@@ -29,7 +29,7 @@ public class ShopItemEntry : MonoBehaviour
 		return priceText;
 	}
 
-	public string GetImageName()
+	public virtual string GetImageName()
 	{
 		return product != null ? product.imageName : string.Empty;
 	}
@@ -39,7 +39,7 @@ public class ShopItemEntry : MonoBehaviour
 		return entryImage;
 	}
 
-	public void BuyButtonPressed()
+	public virtual void BuyButtonPressed()
 	{
 		Singleton<StoreScreenUIManager>.Instance.ProcessPurchase(product);
 	}
