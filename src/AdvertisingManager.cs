@@ -2,8 +2,9 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// The game's wrapper over the rewarded-video ad network. A fully watched ad asks the server for
-/// the ad-view reward (GameManager.RequestAdViewReward), which answers with AdViewResult.
+/// The game's wrapper over the rewarded-video ad network, which can't be had here: a stand-in
+/// (PlayRewardedVideo below) "plays" the ad. A fully watched ad asks the server for the ad-view reward
+/// (GameManager.RequestAdViewReward), which answers with AdViewResult.
 /// </summary>
 public class AdvertisingManager : SingletonPersistent<AdvertisingManager>
 {
