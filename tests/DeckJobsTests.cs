@@ -1,7 +1,6 @@
 using static TestGame;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>Issue 12: the deck builder, waking a creature, help and the guided deck builder, the

@@ -1,18 +1,13 @@
+using static TestGame;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Issue 13, J31, the creature journey: its quest nodes after a land is cleared, the
-/// stolen-key banner, and a creature unlocked on the key screen.</summary>
+/// <summary>Issue 13, J31, the creature journey: the stolen-key banner, and a creature unlocked
+/// on the key screen (its quest nodes after a land is cleared are in QuestJobsTests).</summary>
 public class JourneyJobsTests
 {
 	static GameManager GM { get { return SingletonPersistent<GameManager>.Instance; } }
-
-	static string Field(string shown, string name)
-	{
-		return Regex.Match(shown, name + ": ([^|\n]*)").Groups[1].Value.Trim();
-	}
 
 	static void Rescue(Game game)
 	{
@@ -26,53 +21,6 @@ public class JourneyJobsTests
 	{
 		Directory.CreateDirectory(to);
 		foreach (string f in new[] { "PlayerPrefs.json", "device-id.txt" }) File.Move(Path.Combine(from, f), Path.Combine(to, f), true);
-	}
-
-	/// <summary>Plays the journey on from the map (its journey button, energy from the debug panel)
-	/// until the quest is passed.</summary>
-	static void WinQuestsUpTo(Game game, int quest)
-	{
-		for (int i = 0; i < 400 && GM.playerStats.currentQuest <= quest; i++)
-		{
-			BattleUIManager.BattleUIState state = Singleton<BattleUIManager>.Instance.GetUIState();
-			if (GM.playerStats.currentQuestEnergy < 3) game.Run("press HomeScreenUIManager.DebugRefillEnergyButtonPressed");
-			if (game.Run("show LevelUpUIManager").Contains("[levelUpLayer]")) game.Run("press LevelUpUIManager.ContinueButtonClicked");
-			if (state == BattleUIManager.BattleUIState.ReadyToBattle || state == BattleUIManager.BattleUIState.BattlePaused) game.Run("press BattleUIManager.ConfirmPressed");
-			else if (state == BattleUIManager.BattleUIState.Hidden) game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
-			game.Run("wait 1");
-		}
-	}
-
-	[Fact]
-	public void AfterTheLandIsClearedTheJourneyButtonPlaysEachCreaturesQuest()
-	{
-		Game game = TestGame.NewPlayer();
-		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
-		TestGame.StrongFormation(game);
-		game.Run("press HomeScreenUIManager.PathButtonPressed");
-		game.Run("wait 2");
-		WinQuestsUpTo(game, 7);
-		game.Run("wait 8");
-		game.Run("press PVPCreatureScreenUIManager.GoToLandClearPanelButtonPressed");
-		game.Run("wait 1");
-		game.Run("press PVPCreatureScreenUIManager.LandClearNextButtonPressed");
-		// Next turns the creature scroll to the next creature.
-		Assert.Equal(1, Singleton<PVPCreatureScreenUIManager>.Instance.creatureScroll.GetComponent<ScrollRectSnap>().TargetIndex);
-
-		// The cleared creature is still the one chosen: its journey opens its first quest again.
-		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
-		game.Run("wait 2");
-		Assert.Equal(BattleUIManager.BattleUIState.ReadyToBattle, Singleton<BattleUIManager>.Instance.GetUIState());
-		Assert.Equal(0, Singleton<BattleManager>.Instance.myCurrentQuest.QuestID);
-		game.Run("press BattleUIManager.BattleBackButtonPressed");
-		game.Run("wait 2");
-		// The next creature, chosen as a swipe does: its journey opens the new land's first quest.
-		game.Run("press PVPCreatureScreenUIManager.ShowPVPCreatureSelect true 1");
-		Assert.Equal("Clock Dragon", Field(game.Run("show PVPCreatureScreenUIManager"), "currentCreatureNameText"));
-		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
-		game.Run("wait 2");
-		Assert.Equal(BattleUIManager.BattleUIState.ReadyToBattle, Singleton<BattleUIManager>.Instance.GetUIState());
-		Assert.Equal(8, Singleton<BattleManager>.Instance.myCurrentQuest.QuestID);
 	}
 
 	[Fact]
@@ -121,7 +69,7 @@ public class JourneyJobsTests
 	}
 
 	[Fact]
-	public void ACreatureUnlockedIsShownOnTheKeyScreenAndContinueShowsItsUnlockScreen()
+	public void ACreatureUnlockedJoinsTheDeckIsShownOnTheKeyScreenAndContinueShowsItsUnlockScreen()
 	{
 		Game game = TestGame.Returning();
 		game.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
@@ -130,7 +78,8 @@ public class JourneyJobsTests
 			game.Run("press HomeScreenUIManager.DebugGive5CreatureKeys");
 			game.Run("wait 1");
 		}
-		string name = GM.newCreatureUnlocked.cardName;
+		Card creature = GM.newCreatureUnlocked;
+		string name = creature.cardName;
 		game.Run("press HomeScreenUIManager.PathButtonPressed");
 		game.Run("wait 2");
 		string screen = game.Run("show PVPCreatureScreenUIManager");
@@ -142,6 +91,7 @@ public class JourneyJobsTests
 		game.Run("wait 1");
 		Assert.Equal(name, Field(game.Run("show CreatureUnlockUIManager"), "creatureName"));
 		Assert.Null(GM.newCreatureUnlocked);
+		Assert.Contains(GM.currentCreatureDeck, c => c.cardID == creature.cardID);
 		game.Run("press CreatureUnlockUIManager.CreatureUnlockBackButtonPressed");
 		game.Run("wait 2");
 		Assert.Contains("journeyPanel,", game.Run("show PVPCreatureScreenUIManager"));

@@ -135,7 +135,7 @@ public class QuestJobsTests
 	}
 
 	[Fact]
-	public void QuestsLeadOnToTheLandsLastWhoseClearingPaysTheJourneyReward()
+	public void QuestsLeadOnToTheLandsLastWhoseClearingPaysTheJourneyRewardAndOpensTheNextCreaturesJourney()
 	{
 		Game game = Strong();
 		string log = "";
@@ -154,6 +154,24 @@ public class QuestJobsTests
 		Assert.Contains("landClearPanel,", panel);
 		Assert.Equal("25 Fishheads", Field(panel, "fishHeadWonText"));
 		Assert.Equal((gems + 25).ToString(), Hud(game, "gemText"));
+
+		// J31: Next turns the creature scroll to the next creature, while the cleared one stays
+		// chosen: its journey opens its first quest again.
+		game.Run("press PVPCreatureScreenUIManager.LandClearNextButtonPressed");
+		Assert.Equal(1, Singleton<PVPCreatureScreenUIManager>.Instance.creatureScroll.GetComponent<ScrollRectSnap>().TargetIndex);
+		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
+		game.Run("wait 2");
+		Assert.Equal(State.ReadyToBattle, Battle);
+		Assert.Equal(0, Singleton<BattleManager>.Instance.myCurrentQuest.QuestID);
+		game.Run("press BattleUIManager.BattleBackButtonPressed");
+		game.Run("wait 2");
+		// The next creature, chosen as a swipe does: its journey opens the new land's first quest.
+		game.Run("press PVPCreatureScreenUIManager.ShowPVPCreatureSelect true 1");
+		Assert.Equal("Clock Dragon", Field(game.Run("show PVPCreatureScreenUIManager"), "currentCreatureNameText"));
+		game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed");
+		game.Run("wait 2");
+		Assert.Equal(State.ReadyToBattle, Battle);
+		Assert.Equal(8, Singleton<BattleManager>.Instance.myCurrentQuest.QuestID);
 	}
 
 	[Fact]
@@ -237,27 +255,6 @@ public class QuestJobsTests
 		Assert.DoesNotContain("DailyRewardUIManager [rewardPanel", shown);
 		Assert.Contains("HomeScreenUIManager [homePanel", shown);
 		Assert.Equal(1, Stats.dailyRewardCountInSet);
-	}
-
-	[Fact]
-	public void ACompletedCreatureIsShownUnlockedAndJoinsTheDeck()
-	{
-		Game game = Map();
-		game.Run("press MapUIManager.BackButtonPressed");
-		for (int i = 0; i < 30 && GM.newCreatureUnlocked == null; i++)
-		{
-			game.Run("press HomeScreenUIManager.DebugGive5CreatureKeys");
-			game.Run("wait 1");
-		}
-		Card creature = GM.newCreatureUnlocked;
-		Assert.NotNull(creature);
-		game.Run("press HomeScreenUIManager.PathButtonPressed");
-		game.Run("wait 2");
-		Assert.Contains("creatureUnlockedPanel", game.Run("show PVPCreatureScreenUIManager"));
-		game.Run("press PVPCreatureScreenUIManager.PVPCreatureUnlockedContinueButtonPressed");
-		game.Run("wait 1");
-		Assert.Equal(creature.cardName, Field(game.Run("show CreatureUnlockUIManager"), "creatureName"));
-		Assert.Contains(GM.currentCreatureDeck, c => c.cardID == creature.cardID);
 	}
 
 	[Fact]
