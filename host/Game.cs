@@ -86,9 +86,10 @@ public class Game
 				case "wait": Wait(args); break;
 				case "key": Key(args); break;
 				case "pause": Pause(args); break;
+				case "drop": PlayerIOClient.PlayerIO.DropConnections("Connection lost"); Runtime.Step(); break;
 				case "show": Show(args); break;
 				case "quit": Quit(); break;
-				case "help": Print("commands: press <Component>[#n].<Method> [args] | set <Component>[#n].<field> <text> | wait <seconds> | key <KeyCode> | pause <true|false> | show [<Component>] | quit"); break;
+				case "help": Print("commands: press <Component>[#n].<Method> [args] | set <Component>[#n].<field> <text> | wait <seconds> | key <KeyCode> | pause <true|false> | drop | show [<Component>] | quit"); break;
 				default: Print("error: unknown command '" + words[0] + "' (try help)"); break;
 			}
 		}

@@ -73,8 +73,7 @@ public class CoreJobsTests
 	public void LostConnectionReconnectsAndPauseSchedulesTheEnergyReminder()
 	{
 		Game game = Home();
-		PlayerIOClient.PlayerIO.DropConnections("test drop");
-		game.Run("wait 0.04");
+		game.Run("drop");
 		string lost = game.Run("show");
 		Assert.Contains("SplashScreenUIManager [splashScreenPanel]", lost);
 		Assert.Contains("loadingText: " + I2.Loc.ScriptLocalization.Get("mLostConnection"), lost);
