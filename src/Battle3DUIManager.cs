@@ -185,7 +185,7 @@ public class Battle3DUIManager : Singleton<Battle3DUIManager>
 	public float MoveCreatureBackground(int opponentCount)
 	{
 		float progress = initialOpponentCount > 0 ? 1f - (float)opponentCount / initialOpponentCount : 1f;
-		StartCoroutine(MoveBackground(Vector3.Lerp(bgCreatureStartPosition, bgCreatureEndPosition, progress), bgCreatureMoveTime));
+		StartCoroutine(Auto.MoveTo(creatureBackground, Vector3.Lerp(bgCreatureStartPosition, bgCreatureEndPosition, progress), bgCreatureMoveTime, Ease.Linear));
 		return bgCreatureMoveTime;
 	}
 
@@ -200,17 +200,6 @@ public class Battle3DUIManager : Singleton<Battle3DUIManager>
 			creatureBackgroundImage.sprite = sprites[group, 1];
 		}
 		Debug.Log("Creature " + group + " won piece " + piece);
-		StartCoroutine(MoveBackground(bgCreatureWinPosition, bgCreatureMoveTime));
-	}
-
-	IEnumerator MoveBackground(Vector3 target, float time)
-	{
-		Vector3 start = creatureBackground.localPosition;
-		for (float t = 0f; t < time; t += Time.deltaTime)
-		{
-			creatureBackground.localPosition = Vector3.Lerp(start, target, t / time);
-			yield return null;
-		}
-		creatureBackground.localPosition = target;
+		StartCoroutine(Auto.MoveTo(creatureBackground, bgCreatureWinPosition, bgCreatureMoveTime, Ease.Linear));
 	}
 }

@@ -207,18 +207,7 @@ public class BattleFormationCardItem : MonoBehaviour
 
 	public void MoveCard(Vector2 position)
 	{
-		StartCoroutine(MoveTo(new Vector3(position.x, position.y, transform.localPosition.z), SingletonPersistent<GameManager>.Instance.cardMoveTime));
-	}
-
-	IEnumerator MoveTo(Vector3 target, float time)
-	{
-		Vector3 start = transform.localPosition;
-		for (float t = 0f; t < time; t += Time.deltaTime)
-		{
-			transform.localPosition = Vector3.Lerp(start, target, t / time);
-			yield return null;
-		}
-		transform.localPosition = target;
+		StartCoroutine(Auto.MoveTo(transform, new Vector3(position.x, position.y, transform.localPosition.z), SingletonPersistent<GameManager>.Instance.cardMoveTime, Ease.Linear));
 	}
 
 	public void ChangeGridPosition(int row, int column)
