@@ -172,8 +172,8 @@ public class AbilityEffectText : MonoBehaviour
             textsDef[i].text = defText;
         }
 
-        // sprites[0] is the attack icon and sprites[1] the defense icon; hiding one here is never
-        // undone, so a pooled instance that is reused may keep that icon hidden.
+        sprites[0].enabled = true;
+        sprites[1].enabled = true;
         switch(_abilityType)
         {
             // Magic gets Attack boost so only show swirl

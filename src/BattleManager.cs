@@ -1146,7 +1146,7 @@ public class BattleManager : Singleton<BattleManager>
     int GetCardScore(Card card, int stackQuantity, bool winBonus)
     {
         var score = 0;
-        if (card.cardType == CardType.Villain)
+        if (card.cardType == CardType.Character)
         {
             // Rarity is used one-based here, so rarity 1 reads the first entry of the points
             // table.
@@ -1241,7 +1241,7 @@ public class BattleManager : Singleton<BattleManager>
                     effectMult = 3;
                 }
 
-                if (card.cardType == CardType.Villain)
+                if (card.cardType == CardType.Character)
                 {
                     var effectCount = attack.target.myCard.rarity * 2;
                     FirePointEffect(attack.target.transform.position, card.rarity * 2 * effectMult, score);

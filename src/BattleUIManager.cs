@@ -1167,7 +1167,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 		{
 			int id = SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardIndex;
 
-			if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Normal
+			if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Character
 				&& SingletonPersistent<GameManager>.Instance.currentCharacterDeck[id].level < SingletonPersistent<GameManager>.Instance.GetCardMaxLevel(SingletonPersistent<GameManager>.Instance.currentCharacterDeck[id].rarity)
 				&& SingletonPersistent<GameManager>.Instance.currentCharacterDeck[id].rarity >= 3
 				&& SingletonPersistent<GameManager>.Instance.playerStats.currentCoins >= 3000)
@@ -1186,7 +1186,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 		{
 			int id = SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardIndex;
 
-			if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Normal
+			if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Character
 				&& SingletonPersistent<GameManager>.Instance.currentCharacterDeck[id].range == RangeType.Medium)
 			{
 				battleTipMessageKey = ScriptLocalization.Get("mTipMediumRangeBack");
@@ -1203,7 +1203,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 		{
 			int id = SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardIndex;
 
-			if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Normal
+			if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Character
 				&& SingletonPersistent<GameManager>.Instance.currentCharacterDeck[id].ability == -1
 				&& SingletonPersistent<GameManager>.Instance.currentCharacterDeck[id].range == RangeType.Short)
 			{
@@ -1231,7 +1231,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 			{
 				cardCost += SingletonPersistent<GameManager>.Instance.GetDeckCostOfStack(SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardQuantity);
 			}
-			else if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Normal)
+			else if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Character)
 			{
 				// Normal and creature cards index different decks by cardIndex. Stack cards are
 				// costed by quantity instead.

@@ -271,9 +271,7 @@ public class EventScreenUIManager : Singleton<EventScreenUIManager> {
 			}
 			Singleton<HUDUIManager>.Instance.RefreshPVPEnergy ();
 		
-			// Always asks for the daily rank, but its callback fills the panel for
-			// lastSelectedEventType.
-			SingletonPersistent<GameManager>.Instance.RequestPlayerRank (EventTypes.Daily, ShowEventRewardsPanelFromOnComplete);
+			SingletonPersistent<GameManager>.Instance.RequestPlayerRank (lastSelectedEventType, ShowEventRewardsPanelFromOnComplete);
 			SingletonPersistent<GameManager>.Instance.DownloadPVPOpponents (PopulateEventOpponentsListFromOnComplete);
 		} else {
 			ClearPlayersList ();
