@@ -46,6 +46,8 @@ public class StoreJobsTests
 		game.Run("press ShopItemEntry#1.BuyButtonPressed");
 		Assert.Contains("messageText: The purchase failed. IAP error 2", game.Run("show"));
 		Assert.Equal("150", Hud(game, "gemText"));
+		Assert.Contains("IAP purchase failed", game.Run("press GameManager.RequestIAPPurchase fishheads_small \"not a receipt\""));
+		Assert.Equal("150", Hud(game, "gemText"));
 
 		AndroidInAppPurchaseManager.TestApproveNextPurchase();
 		game.Run("press ShopItemEntry#1.BuyButtonPressed");

@@ -162,6 +162,7 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 		purchase.originalJson = "{\"orderId\":\"" + purchase.orderId + "\",\"productId\":\"" + sku + "\",\"purchaseTime\":"
 			+ DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ",\"purchaseState\":0,\"purchaseToken\":\"token-" + purchase.orderId + "\"}";
 		inventory.Purchases.Add(purchase);
+		UnityEngine.StandIn.Runtime.ApprovedOrders[purchase.orderId] = sku;
 		Later(() => ActionProductPurchased(new BillingResult(BillingResult.BILLING_RESPONSE_RESULT_OK, "Purchase successful", purchase)));
 	}
 

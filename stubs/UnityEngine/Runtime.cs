@@ -52,6 +52,8 @@ namespace UnityEngine.StandIn
 		public static bool QuitRequested { get; internal set; }
 		public static string LastOpenedURL { get; internal set; }
 		public static NetworkReachability Reachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+		// The orders that the billing stand-in approved (order id to product id), until the server stand-in pays one.
+		public static readonly Dictionary<string, string> ApprovedOrders = new Dictionary<string, string>();
 
 		public static void RegisterLevel(int index, string name, Action build) { levels[index] = new KeyValuePair<string, Action>(name, build); }
 		public static void LoadLevel(int index) { LoadLevelNow(index); }

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using UnityEngine.StandIn;
 
 namespace PlayerIOClient.Server
 {
@@ -114,7 +116,11 @@ namespace PlayerIOClient.Server
 				case "IAPPurchase":
 				{
 					JsonObject product = seed.T("StoreProducts").FirstOrDefault(p => Js.Str(p, "productid") == m.GetString(0));
-					if (product == null || string.IsNullOrEmpty(m.GetString(1))) { Send(s, "IAPPurchaseResult", ResultFail, "Unknown product or no receipt"); break; }
+					// Pays only for an order that billing approved for this product and that is not paid yet.
+					string order = Regex.Match(m.GetString(1) ?? "", "\"orderId\":\"([^\"]+)\"").Groups[1].Value, sku;
+					if (product == null || !Runtime.ApprovedOrders.TryGetValue(order, out sku) || sku != m.GetString(0))
+					{ Send(s, "IAPPurchaseResult", ResultFail, "Unknown product or no approved order"); break; }
+					Runtime.ApprovedOrders.Remove(order);
 					if (Js.Int(product, "type") == Currency.Soft) a.coins += Js.Int(product, "value");
 					else a.gems += Js.Int(product, "value");
 					a.lifetimeSpend += (int)Math.Round(Js.Double(product["dollars"]) * 100);
