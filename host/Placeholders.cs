@@ -68,15 +68,26 @@ static class Placeholders
 		{ "enhanceItemPrefab", new[] { "CardImage:Image" } },
 	};
 
-	// Objects that the scene keeps inside one of its owner's panels: "Owner.field" -> panel field.
+	// Objects (or each one of a list) that the scene keeps inside one of its owner's panels:
+	// "Owner.field" -> panel field; "Owner.prefix*" takes every other field that starts so.
 	static readonly Dictionary<string, string> Inside = new Dictionary<string, string>
 	{
 		{ "EventScreenUIManager.leaderboardEntryGrid", "leaderboardPanel" },
 		{ "PVPCreatureScreenUIManager.keyStealersText", "keyStolenBanner" },
 		{ "PVPCreatureScreenUIManager.keyStolenTimeBar", "keyStolenBanner" },
+		{ "PVPCreatureScreenUIManager.creatureMaps", "journeyPanel" },
 		{ "DeckBuilderDeckCardItem.myWakeningTimeText", "myWakeningBar" },
 		{ "DeckBuilderDeckCardItem.myCreatureWakeCostText", "myWakeningBar" },
+		{ "HomeScreenUIManager.cardPackTicketNotificationText", "cardPackTicketNotification" },
+		{ "HomeScreenUIManager.journeyNotificationText", "journeyNotification" },
+		{ "FullScreenUpgradeableUIManager.enhancePanel", "fullScreenPanel" },
+		{ "DeckBuilderUIManager.cardDetail*", "cardDetailPanel" },
+		{ "HelpFAQUIManager.faqTitleText", "faqPanel" },
+		{ "HelpFAQUIManager.faqEntryTexts", "faqPanel" },
 	};
+
+	// Objects that the scene (or its prefab) keeps hidden until the code shows them: "Owner.field".
+	static readonly HashSet<string> Hidden = new HashSet<string> { "DeckBuilderDeckCardItem.myWakeningBar" };
 
 	// Arrays and lists sized by the data rather than the default: "Owner.field" or "field".
 	static readonly Dictionary<string, Func<int>> Sizes = new Dictionary<string, Func<int>>
@@ -162,8 +173,13 @@ static class Placeholders
 				bool prefab = asPrefab || PrefabOwners.Contains(t.Name) || f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
 				object v = Make(f.FieldType, f.Name, t.Name, owner, depth, prefab);
 				if (v != null) f.SetValue(target, v);
-				string panel;
-				if ((v is GameObject || v is Component) && Inside.TryGetValue(t.Name + "." + f.Name, out panel)) (v is GameObject ? ((GameObject)v).transform : ((Component)v).transform).SetParent(((GameObject)t.GetField(panel).GetValue(target)).transform, false);
+				string key = t.Name + "." + f.Name;
+				string panel = Inside.Where(e => e.Key == key || e.Key.EndsWith("*") && key.StartsWith(e.Key.TrimEnd('*')) && e.Value != f.Name).Select(e => e.Value).FirstOrDefault();
+				foreach (object o in panel == null ? new object[0] : v as IList ?? new[] { v })
+				{
+					if (o is GameObject || o is Component) (o is GameObject ? ((GameObject)o).transform : ((Component)o).transform).SetParent(((GameObject)t.GetField(panel).GetValue(target)).transform, false);
+				}
+				if (Hidden.Contains(key)) ((GameObject)v).SetActive(false);
 			}
 		}
 	}

@@ -277,5 +277,9 @@ public class CoreJobsTests
 		game.Run("wait 1");
 		Assert.Contains("FactionSelectionScreenUIManager [factionSelectionPanel]", game.Run("show"));
 		Assert.Equal(coins.ToString(), Field(game.Run("show HUDUIManager"), "coinsText"));
+		// The reset account takes the chosen faction's starting leader and deck.
+		game.Run("press FactionSelectionScreenUIManager.FactionSelected Mischief");
+		game.Run("wait 1");
+		Assert.All(GM.currentCharacterDeck, c => Assert.Equal(FactionType.Mischief, c.faction));
 	}
 }

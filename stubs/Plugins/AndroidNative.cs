@@ -326,6 +326,7 @@ public class AndroidNotificationManager : SA_Singleton<AndroidNotificationManage
 
 	public void CancelAllLocalNotifications()
 	{
+		Debug.Log("AndroidNotificationManager: " + Scheduled.Count + " notifications cancelled");
 		Scheduled.Clear();
 	}
 }

@@ -32,6 +32,7 @@ namespace PlayerIOClient.Server
 		public int faction;
 		public int leaderCardID = -1;
 		public bool useFBProfileImage;
+		public bool tutorialComplete = true;
 		public string countryCode = "US";
 		public string language;
 		public string customerServiceID;
@@ -92,7 +93,7 @@ namespace PlayerIOClient.Server
 				["username"] = username,
 				["leaderCardID"] = leaderCardID,
 				["useFBProfileImage"] = useFBProfileImage,
-				["tutorialComplete"] = true,
+				["tutorialComplete"] = tutorialComplete,
 				["lastLogin"] = Js.DateStr(lastLogin),
 				["dateStarted"] = Js.DateStr(dateStarted),
 				["lifetimeSpend"] = lifetimeSpend,

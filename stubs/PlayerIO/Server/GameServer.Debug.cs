@@ -53,6 +53,7 @@ namespace PlayerIOClient.Server
 					fresh.facebookId = a.facebookId;
 					fresh.customerServiceID = a.customerServiceID;
 					fresh.countryCode = a.countryCode;
+					fresh.tutorialComplete = false;
 					state.accounts[state.accounts.IndexOf(a)] = fresh;
 					foreach (ServerSession other in sessions.Where(x => x.Account == a)) { other.Account = fresh; other.Battle = null; }
 					s.Account = fresh;

@@ -30,6 +30,13 @@ namespace PlayerIOClient.Server
 					int f = m.GetInt(0);
 					if (f <= Factions.None || f >= Factions.Names.Length) { Fail(s, "PlayerFactionResult", Errors.General, null); break; }
 					a.faction = f;
+					if (!a.tutorialComplete)
+					{
+						// A reset account gets the chosen faction's starting leader and deck, as a new account does.
+						a.leaderCardID = Js.Int((JsonValue)((JsonArray)seed.Row("StartingLeaderCards", (f - 1).ToString())["cards"])[0]);
+						StartingDeck(a);
+						a.tutorialComplete = true;
+					}
 					Send(s, "PlayerFactionResult", ResultSuccess, PlayerJson(a));
 					break;
 				}
@@ -349,7 +356,7 @@ namespace PlayerIOClient.Server
 		int PayForPack(Account a, JsonObject pack)
 		{
 			DateTime now = Now;
-			if (pack == null || Js.Int(pack, "isenabled") == 0 || now < Js.Date(Js.Str(pack, "startdate")) || now > Js.Date(Js.Str(pack, "enddate")))
+			if (pack == null || now < Js.Date(Js.Str(pack, "startdate")) || now > Js.Date(Js.Str(pack, "enddate")))
 			{
 				return Errors.UnableToLoadCardPack;
 			}
@@ -361,6 +368,7 @@ namespace PlayerIOClient.Server
 				a.tickets[ticket]--;
 				return -1;
 			}
+			if (Js.Int(pack, "isenabled") == 0) return Errors.UnableToLoadCardPack;
 			if (ticket >= 0 && cost == 0) return Errors.General;
 			if (Js.Int(pack, "currency") == Currency.Hard)
 			{

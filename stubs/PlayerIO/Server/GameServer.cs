@@ -33,6 +33,8 @@ namespace PlayerIOClient.Server
 		public int nextAccount = 1;
 		public List<Account> accounts = new List<Account>();
 		public List<string> feedback = new List<string>();
+		// The server's last time, so that after a restart its clock starts from the later of it and the wall clock.
+		public DateTime lastNow;
 	}
 
 	internal sealed partial class GameServer
@@ -51,7 +53,6 @@ namespace PlayerIOClient.Server
 		readonly List<ServerSession> sessions = new List<ServerSession>();
 		DateTime clockBase = DateTime.UtcNow;
 		float clockStart = -1;
-		DateTime lastNow;
 		bool saved;
 
 		/// <summary>The server of the current data folder; a new folder gets its own (fresh or reloaded) server.</summary>
@@ -80,7 +81,7 @@ namespace PlayerIOClient.Server
 			state = saved ? JsonSerializer.Deserialize<ServerState>(File.ReadAllText(file), Js.Options) : new ServerState();
 		}
 
-		/// <summary>Server time: wall-clock time at start, then advancing with the engine's clock.</summary>
+		/// <summary>Server time: the later of its kept last time and the wall clock at start, then advancing with the engine's clock.</summary>
 		internal DateTime Now
 		{
 			get
@@ -88,12 +89,12 @@ namespace PlayerIOClient.Server
 				float t = Time.realtimeSinceStartup;
 				if (clockStart < 0 || t < clockStart)
 				{
-					clockBase = lastNow > DateTime.UtcNow ? lastNow : DateTime.UtcNow;
+					clockBase = state.lastNow > DateTime.UtcNow ? state.lastNow : DateTime.UtcNow;
 					clockStart = t;
 				}
 				DateTime now = clockBase.AddSeconds(t - clockStart);
-				if (now > lastNow) lastNow = now;
-				return lastNow;
+				if (now > state.lastNow) state.lastNow = now;
+				return state.lastNow;
 			}
 		}
 
