@@ -35,8 +35,8 @@ public class CollectionFamilyInfoTab : MonoBehaviour
 					.Distinct().Count();
 		}
 
-		// For Muerto this adds the same family again, so both value and max count it twice.
-		if(familyType == FamilyType.Muerto)
+		// Pigs also count Muerto, as the Pigs page of the collection holds both.
+		if(familyType == FamilyType.Pigs)
 		{
 			value += SingletonPersistent<GameManager>.Instance.currentCharacterDeck.Where(x=>x.family == FamilyType.Muerto)
 				.Select(x=>x.cardName)

@@ -1895,8 +1895,7 @@ public class GameManager : SingletonPersistent<GameManager>
 		KeyStealer newKeyStealer = new KeyStealer();
 		newKeyStealer.stealerName = thiefUserName;
 		newKeyStealer.stealerUserID = thiefUserID;
-		// Dictionary.Add throws if this key already has a stealer recorded.
-		SingletonPersistent<GameManager>.Instance.keyStealers.Add(keyID, newKeyStealer);
+		SingletonPersistent<GameManager>.Instance.keyStealers[keyID] = newKeyStealer;
 		Singleton<HomeScreenUIManager>.Instance.UpdateJourneyNotification();
 		// Removes only one copy of the key, since List.Remove drops the first match.
 		playerStats.creaturePieces.Remove(keyID);
@@ -2073,7 +2072,7 @@ public class GameManager : SingletonPersistent<GameManager>
     }
 
         //callback for above
-    public void PlayerRankResult(EventTypes typeOfEvent, int rank, int totalPlayers, int[] scoresByTier, int[] ranksByTier, string[] usersByTier)
+    public void PlayerRankResult(EventTypes typeOfEvent, int rank, int totalPlayers, int[] scoresByTier, int[] ranksByTier, string[] usersByTier, string firstPlaceName, int firstPlaceScore)
     {
 		if(typeOfEvent == EventTypes.Daily)
 		{
@@ -2082,10 +2081,8 @@ public class GameManager : SingletonPersistent<GameManager>
 			this.dailyLowestScoreByTier = scoresByTier;
 			this.dailyLowestRankByTier = ranksByTier;
             this.dailyLowestUsersByTier = usersByTier;
-			// Rank 1 always reaches tier 1, so that tier's entry is the first place (while the
-			// tier holds a single player).
-			dailyEventFirstPlacePlayerName = usersByTier.Length > 1 ? usersByTier[1] : string.Empty;
-			dailyEventFirstPlaceScore = scoresByTier.Length > 1 ? scoresByTier[1] : 0;
+			dailyEventFirstPlacePlayerName = firstPlaceName;
+			dailyEventFirstPlaceScore = firstPlaceScore;
 
 			// Rank 0 or no players means unranked, which maps to tier 0.
 			if(playerStats.dailyEventRank == 0 || dailyTotalEventPlayers == 0)
@@ -2107,8 +2104,8 @@ public class GameManager : SingletonPersistent<GameManager>
 			this.weeklyLowestScoreByTier = scoresByTier;
 			this.weeklyLowestRankByTier = ranksByTier;
             this.weeklyLowestUsersByTier = usersByTier;
-			weeklyEventFirstPlacePlayerName = usersByTier.Length > 1 ? usersByTier[1] : string.Empty;
-			weeklyEventFirstPlaceScore = scoresByTier.Length > 1 ? scoresByTier[1] : 0;
+			weeklyEventFirstPlacePlayerName = firstPlaceName;
+			weeklyEventFirstPlaceScore = firstPlaceScore;
 
 			if(playerStats.weeklyEventRank == 0 || weeklyTotalEventPlayers == 0)
 			{

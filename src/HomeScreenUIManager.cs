@@ -695,6 +695,8 @@ public class HomeScreenUIManager : Singleton<HomeScreenUIManager> {
 	/// Refreshes the text components that display the toggle features States.
 	/// </summary>
 	public void UpdateToggleTexts() {
+		musicText.text = I2.Loc.ScriptLocalization.Get(SingletonPersistent<AudioManager>.Instance.isMute ? "bMusicOff" : "bMusicOn");
+		everyplayText.text = I2.Loc.ScriptLocalization.Get(PlayerPrefs.GetInt("useEveryPlay", 1) == 1 ? "bRecordDuelsOn" : "bRecordDuelsOff");
 	}
 	
 	public void PushForPVPEnergySettingButtonPressed() {

@@ -3218,6 +3218,8 @@ public class NetworkController : MonoBehaviour {
                 int[] dailyScoresByTier = new int[10];
                 int[] dailyRanksByTier = new int[10];
                 string[] dailyUsersByTier = new string[10];
+                string dailyFirstUser = string.Empty;
+                int dailyFirstScore = 0;
                 if (results != null && results.Length > 0)
                 {
                     if (results[0] != null && results[0].Contains("rank"))
@@ -3227,6 +3229,8 @@ public class NetworkController : MonoBehaviour {
                     if (results.Length > 1 && results[1] != null && results[1].Contains("total"))
                     {
                         dailyTotal = results[1].GetInt("total");
+                        dailyFirstUser = results[1].GetString("firstPlaceUser");
+                        dailyFirstScore = results[1].GetInt("firstPlaceScore");
 
                         if (results[1].Contains("lowestScoresPerTier"))
                         {
@@ -3251,7 +3255,7 @@ public class NetworkController : MonoBehaviour {
                         }
                     }
                 }
-                SingletonPersistent<GameManager>.Instance.PlayerRankResult(EventTypes.Daily, dailyRank, dailyTotal, dailyScoresByTier, dailyRanksByTier, dailyUsersByTier);
+                SingletonPersistent<GameManager>.Instance.PlayerRankResult(EventTypes.Daily, dailyRank, dailyTotal, dailyScoresByTier, dailyRanksByTier, dailyUsersByTier, dailyFirstUser, dailyFirstScore);
             });
         }
         else if(typeOfEvent == EventTypes.Weekly)
@@ -3263,6 +3267,8 @@ public class NetworkController : MonoBehaviour {
                 int[] weeklyScoresByTier = new int[10];
                 int[] weeklyRanksByTier = new int[10];
                 string[] weeklyUsersByTier = new string[10];
+                string weeklyFirstUser = string.Empty;
+                int weeklyFirstScore = 0;
                 if (weeklyResults != null && weeklyResults.Length > 0)
                 {
                     if (weeklyResults[0] != null && weeklyResults[0].Contains("rank"))
@@ -3272,6 +3278,8 @@ public class NetworkController : MonoBehaviour {
                     if (weeklyResults.Length > 1 && weeklyResults[1] != null && weeklyResults[1].Contains("total"))
                     {
                         weeklyTotal = weeklyResults[1].GetInt("total");
+                        weeklyFirstUser = weeklyResults[1].GetString("firstPlaceUser");
+                        weeklyFirstScore = weeklyResults[1].GetInt("firstPlaceScore");
 
                         if (weeklyResults[1].Contains("lowestScoresPerTier"))
                         {
@@ -3296,7 +3304,7 @@ public class NetworkController : MonoBehaviour {
                         }
                     }
                 }
-                SingletonPersistent<GameManager>.Instance.PlayerRankResult(EventTypes.Weekly, weeklyRank, weeklyTotal, weeklyScoresByTier, weeklyRanksByTier, weeklyUsersByTier);
+                SingletonPersistent<GameManager>.Instance.PlayerRankResult(EventTypes.Weekly, weeklyRank, weeklyTotal, weeklyScoresByTier, weeklyRanksByTier, weeklyUsersByTier, weeklyFirstUser, weeklyFirstScore);
             });
         }
     }

@@ -9,8 +9,8 @@ using Facebook.Unity;
 /// </summary>
 public class SocialManager : SingletonPersistent<SocialManager>
 {
-	// The player's Facebook picture; stays null while none has been received (the sign-in
-	// stand-in provides no picture), and the leader card is shown instead.
+	// The player's Facebook picture, received after login; stays null while none has been
+	// received, and the leader card is shown instead.
 	[HideInInspector] public Texture2D profileImage;
 
 	private Action loginSuccess;
@@ -68,7 +68,12 @@ public class SocialManager : SingletonPersistent<SocialManager>
 		loginSuccess = null;
 		loginFail = null;
 		Debug.Log("Facebook login " + ((success && FB.IsLoggedIn) ? "succeeded: " + GetFBUserID() : "failed"));
-		if (callback != null)
+		if (success && FB.IsLoggedIn)
+		{
+			// The picture is kept before the caller hears of the login, so its image list has it.
+			FB.API("me/picture?type=square&width=128&height=128", picture => { profileImage = picture; if (callback != null) callback(); });
+		}
+		else if (callback != null)
 		{
 			callback();
 		}

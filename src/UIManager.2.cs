@@ -175,6 +175,9 @@ public class UIManager : Singleton<UIManager>
             case UIStateType.EnergyRefill:
                 Singleton<EnergyRefillUIManager>.Instance.ShowEnergyRefillUI(false, BattleType.QuestBattle);
                 break;
+            case UIStateType.Leaderboard:
+                Singleton<LeaderboardUIManager>.Instance.ShowLeaderboardPanel(false);
+                break;
         }
 
         // Previous state is captured after the hide step and before the HUD is changed, so it

@@ -137,6 +137,7 @@ public class CoreJobsTests
 	public void FacebookConnectsFromTheProfile()
 	{
 		Game game = Home();
+		int leader = GM.playerStats.leaderCardID;
 		game.Run("press HUDUIManager.PlayerProfilePressed");
 		Assert.True(Singleton<CustomizeProfileScreenUIManager>.Instance.facebookSection.activeSelf);
 		game.Run("press CustomizeProfileScreenUIManager.FacebookButtonPressed");
@@ -146,6 +147,11 @@ public class CoreJobsTests
 		Assert.DoesNotContain("LoadingScreenUIManager [loadingPanel]", shown);
 		Assert.True(SingletonPersistent<SocialManager>.Instance.IsFBLoggedIn());
 		Assert.False(Singleton<CustomizeProfileScreenUIManager>.Instance.facebookSection.activeSelf);
+		// The Facebook picture (a blank placeholder) is selected and saved; the leader card stays.
+		game.Run("press CustomizeProfileScreenUIManager.BackButtonPressed");
+		game.Run("wait 1");
+		Assert.True(GM.playerStats.useFBProfileImage);
+		Assert.Equal(leader, GM.playerStats.leaderCardID);
 	}
 
 	[Fact]
@@ -156,8 +162,10 @@ public class CoreJobsTests
 		game.Run("press HomeScreenUIManager.SubSettingsButtonPressed");
 		game.Run("press HomeScreenUIManager.ToggleMusicButtonPressed");
 		Assert.Equal(0, PlayerPrefs.GetInt("music", 1));
+		Assert.Equal("Music: Off", Field(game.Run("show HomeScreenUIManager"), "musicText"));
 		game.Run("press HomeScreenUIManager.ToggleMusicButtonPressed");
 		Assert.Equal(1, PlayerPrefs.GetInt("music", 1));
+		Assert.Equal("Music: On", Field(game.Run("show HomeScreenUIManager"), "musicText"));
 		AudioManager audio = SingletonPersistent<AudioManager>.Instance;
 		game.Run("press AudioManager.PlayAudioEffect menuButtonPressed");
 		Assert.Contains(audio.sfxSource.lastOneShot, audio.menuButtonPressed.clips);
@@ -166,10 +174,13 @@ public class CoreJobsTests
 		Assert.Equal(0, PlayerPrefs.GetInt("PushNotifyAboutPVPEnergy", 1));
 		game.Run("press HomeScreenUIManager.EveryPlayRecordDuelSettingButtonPressed");
 		Assert.Equal(GM.useEveryPlay ? 1 : 0, PlayerPrefs.GetInt("useEveryPlay", -1));
+		Assert.Equal(GM.useEveryPlay ? "Record Duels: On" : "Record Duels: Off", Field(game.Run("show HomeScreenUIManager"), "everyplayText"));
 
 		game.Run("press HomeScreenUIManager.SetLanguage Klingon");
 		Assert.Equal("English", I2.Loc.LocalizationManager.CurrentLanguage);
 		game.Run("press HomeScreenUIManager.SetLanguage Spanish");
+		game.Run("press HomeScreenUIManager.ToggleMusicButtonPressed");
+		Assert.Equal("Música: No", Field(game.Run("show HomeScreenUIManager"), "musicText"));
 		game.Run("press HomeScreenUIManager.HelpFAQButtonPressed");
 		Assert.Contains("faqTitleText: Preguntas frecuentes", game.Run("show HelpFAQUIManager"));
 		game.Run("press HomeScreenUIManager.SetLanguage English");

@@ -181,7 +181,8 @@ public class DeckJobsTests
 		game.Run("wait 2");
 		string shown = game.Run("show CollectionsScreenUIManager");
 		Assert.Equal("5 out of 36 cards collected", Field(shown, "unlockCardCountLabel"));
-		Assert.Equal("1 of 5 collected", Field(shown, "Pigs cardCountText"));
+		// The Pigs page holds the Muerto cards too, and its count takes them in.
+		Assert.Equal("2 of 10 collected", Field(shown, "Pigs cardCountText"));
 		game.Run("press CollectionCardSlotItem#1.CardClicked");
 		Assert.Contains("fullScreenPanel (hidden)", game.Run("show FullScreenUpgradeableUIManager"));
 		game.Run("press CollectionCardSlotItem#34.CardClicked");

@@ -54,6 +54,21 @@ public class EventJobsTests
 
 		string battle = EventFight(game);
 		Assert.Equal(Field(battle, "pointsTotal"), Field(game.Run("show EventScreenUIManager"), "playerScoreText"));
+
+		// With 24 rivals tier 1 holds ranks 1-2: first place is the server's first, above tier 1's
+		// lowest entry.
+		game.Run("press EventScreenUIManager.EventScreenBackButtonPressed");
+		game.Run("press HomeScreenUIManager.DebugCreateTestAccounts");
+		game.Run("press HomeScreenUIManager.DebugCreateTestAccounts");
+		game.Run("wait 1");
+		game.Run("press HomeScreenUIManager.DebugCreateFakeScores");
+		game.Run("wait 1");
+		game.Run("press HomeScreenUIManager.RankingButtonPressed");
+		game.Run("wait 3");
+		game.Run("press EventScreenUIManager.LeaderboardButtonPressed");
+		string tab = game.Run("show EventScreenUIManager");
+		Assert.Equal("2", Fields(tab, "rankText")[0]);
+		Assert.True(int.Parse(Field(tab, "highScoreText").Split(": ")[1]) > int.Parse(Fields(tab, "scoreText")[0]));
 	}
 
 	[Fact]
@@ -163,6 +178,10 @@ public class EventJobsTests
 		Assert.Equal(Enumerable.Range(1, 9).Select(i => i.ToString()), Fields(board, "rankText"));
 		int[] levels = Fields(board, "scoreText").Select(int.Parse).ToArray();
 		Assert.Equal(levels.OrderByDescending(l => l), levels);
+		// Leaving it closes it.
+		game.Run("press UIManager.ReturnToPreviousUIState");
+		game.Run("wait 1");
+		Assert.Contains("leaderboardPanel (hidden)", game.Run("show LeaderboardUIManager"));
 	}
 
 	[Fact]

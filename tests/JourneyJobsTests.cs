@@ -26,43 +26,50 @@ public class JourneyJobsTests
 	[Fact]
 	public void AKeyWonFromAnAbsentPlayerIsToldOnTheKeyScreenAtItsNextLogin()
 	{
-		// Player A holds a key of the first creature.
+		// Player A holds a key of the first creature twice.
 		string dir = TestGame.NewDataDir();
 		Game a = TestGame.NewPlayer(dir);
-		for (int i = 0; i < 10 && !GM.playerStats.creaturePieces.Any(p => p < 5); i++)
+		for (int i = 0; i < 20 && !GM.playerStats.creaturePieces.Where(p => p < 5).GroupBy(p => p).Any(g => g.Count() > 1); i++)
 		{
 			a.Run("press HomeScreenUIManager.DebugGive5CreatureKeys");
 			a.Run("wait 1");
 		}
+		int key = GM.playerStats.creaturePieces.Where(p => p < 5).GroupBy(p => p).First(g => g.Count() > 1).Key;
 		string victim = GM.playerStats.playerName;
 		a.Run("quit");
 
-		// Player B, on another device, wins that key from A.
+		// Player B, on another device, wins that key from A twice.
 		Move(dir, Path.Combine(dir, "A"));
 		Game b = TestGame.NewPlayer(dir);
 		b.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
 		TestGame.StrongFormation(b);
 		Rescue(b);
 		Assert.Equal(victim, GM.currentPVPOpponents.Single().username);
-		for (int i = 0; i < 3 && GM.playerStats.creaturePieces.Count == 0; i++)
+		for (int i = 0; i < 6 && GM.playerStats.creaturePieces.Count < 2; i++)
 		{
+			b.Run("press HomeScreenUIManager.DebugRefillEnergyButtonPressed");
+			b.Run("press PVPCreatureKey#" + (key + 1) + ".KeyPressed");
+			b.Run("wait 2");
 			b.Run("press PVPPlayerEntryItem#1.OnPlayerCreatureBattleClicked");
 			b.Run("wait 30");
 			b.Run("press BattleUIManager.ConfirmPressed");
 			b.Run("wait 3");
 		}
-		// The won key counted once (the client adds it itself when the battle ends).
-		int stolen = GM.playerStats.creaturePieces.Single();
+		// Each won key counted once (the client adds it itself when the battle ends).
+		Assert.Equal(new[] { key, key }, GM.playerStats.creaturePieces);
 		string thief = GM.playerStats.playerName;
 		b.Run("quit");
 
-		// A starts again: the Home badge, then the banner on the key screen, gone after its 8 s.
+		// A starts again: both thefts are told without a fault, the Home badge, then the banner on
+		// the key screen, gone after its 8 s.
 		Move(Path.Combine(dir, "A"), dir);
-		Game back = TestGame.Start(dir);
+		StringWriter log = new StringWriter();
+		Game back = Game.Start(dir, log, 7);
+		Assert.DoesNotContain("Exception", log.ToString());
 		back.Run("press DailyRewardUIManager.DailyRewardScreenNextButtonPressed");
 		Assert.Equal("1", Field(back.Run("show HomeScreenUIManager"), "journeyNotificationText"));
 		Rescue(back);
-		string numeral = GM.ConvertNumberToRomanNumeral(stolen % 5 + 1);
+		string numeral = GM.ConvertNumberToRomanNumeral(key % 5 + 1);
 		Assert.Equal(thief + " stole the key of Moss Giant " + numeral, Field(back.Run("show PVPCreatureScreenUIManager"), "keyStealersText"));
 		back.Run("wait 9");
 		Assert.DoesNotContain("keyStealersText", back.Run("show PVPCreatureScreenUIManager"));

@@ -1,7 +1,8 @@
 // Stand-in for the Facebook SDK for Unity (namespace Facebook.Unity): the result interface, the access
 // token and a sign-in stand-in FB. No network: LogIn always succeeds with a user id made from the
-// device id, and callbacks arrive on a later frame. Its state lives on a hidden persistent GameObject,
-// so it lasts for one run of the app. src defines the rest of this namespace.
+// device id, the player's picture is a blank placeholder (there is no art), and callbacks arrive on a
+// later frame. Its state lives on a hidden persistent GameObject, so it lasts for one run of the app.
+// src defines the rest of this namespace.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -72,6 +73,12 @@ namespace Facebook.Unity
 				if (callback != null)
 					callback(true);
 			});
+		}
+
+		// The Graph API, for the player's picture ("me/picture"): a blank placeholder texture.
+		public static void API(string query, Action<Texture2D> callback)
+		{
+			Later(() => callback(new Texture2D(128, 128)));
 		}
 
 		public static void LogOut()

@@ -84,7 +84,7 @@ namespace PlayerIOClient.Server
 			a.weeklyEvent.score += points;
 		}
 
-		/// <summary>DailyEventRanks / WeeklyEventRanks: a row per ranked player ({rank}) and the "total" row with each tier's lowest entry.</summary>
+		/// <summary>DailyEventRanks / WeeklyEventRanks: a row per ranked player ({rank}) and the "total" row with each tier's lowest entry and the first place.</summary>
 		List<JsonObject> EventRankTable(int type)
 		{
 			List<KeyValuePair<Account, int>> scores = Scores(type, Period(type, Now));
@@ -106,6 +106,7 @@ namespace PlayerIOClient.Server
 			{
 				["key"] = "total", ["total"] = scores.Count, ["lowestScoresPerTier"] = Js.Ints(lowScore),
 				["lowestRanksPerTier"] = Js.Ints(lowRank), ["lowestUserPerTier"] = users,
+				["firstPlaceUser"] = scores.Count > 0 ? scores[0].Key.username : "", ["firstPlaceScore"] = scores.Count > 0 ? scores[0].Value : 0,
 			});
 			return rows;
 		}
