@@ -33,7 +33,6 @@ public class LeaderboardUIManager : Singleton<LeaderboardUIManager>
             row.transform.SetParent(loadedPlayersGrid.transform, false);
             Player p = new Player();
             p.playerName = o.username;
-            p.leaderCardID = o.leaderCardID;
             row.GetComponent<LeaderboardEntryItem>().PopulateLeaderboardEntry(o.rank, p, o.level);
         }
     }

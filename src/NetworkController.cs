@@ -471,15 +471,8 @@ public class NetworkController : MonoBehaviour {
                         {
                             // The list arrives in leaderboard order, so its position is the rank.
                             Dictionary<string, object> entry = opponentJSON[i] as Dictionary<string, object>;
-                            opponentData[i].key = entry["key"].ToString();
                             opponentData[i].username = entry["username"].ToString();
-                            if (entry.ContainsKey("countryCode"))
-                            {
-                                opponentData[i].countryCode = entry["countryCode"].ToString();
-                            }
                             opponentData[i].level = int.Parse(entry["level"].ToString());
-                            opponentData[i].leaderCardID = int.Parse(entry["leaderCardID"].ToString());
-                            opponentData[i].isMe = opponentData[i].key == SingletonPersistent<GameManager>.Instance.playerStats.playerDBKey;
                             opponentData[i].rank = i + 1;
                         }
 

@@ -57,11 +57,6 @@ public class QuestPathController : MonoBehaviour
 		}
 	}
 
-	public bool HasQuest(int questID)
-	{
-		return questIDs.Contains(questID);
-	}
-
 	public float GetPathProgress(int questID)
 	{
 		return pathBars[questIDs.IndexOf(questID)].progressBarCube.transform.localScale.z;

@@ -40,16 +40,6 @@ public class SellScreenUIManager : Singleton<SellScreenUIManager>
 		SetCardSelected(index, !selected[index]);
 	}
 
-	public void SelectCard(int index)
-	{
-		SetCardSelected(index, true);
-	}
-
-	public void DeselectCard(int index)
-	{
-		SetCardSelected(index, false);
-	}
-
 	public void SellButtonPressed()
 	{
 		Card[] cardsToSell = SelectedCards();

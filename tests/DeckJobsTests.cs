@@ -251,7 +251,7 @@ public class DeckJobsTests
 		game.Run("wait 1");
 		Assert.Equal(cards, GameManager.Instance.currentCharacterDeck.Length);
 		game.Run("press SellScreenUIManager.ToggleCardSelected 0");
-		game.Run("press SellScreenUIManager.SelectCard 4");
+		game.Run("press SellScreenUIManager.ToggleCardSelected 4");
 		string shown = game.Run("show SellScreenUIManager");
 		Assert.Equal("2", Field(shown, "selectedCountText"));
 		int price = int.Parse(Field(shown, "totalPriceText"));

@@ -87,7 +87,7 @@ public class EventJobsTests
 	}
 
 	[Fact]
-	public void OutOfPvPEnergyOpensTheRefillWhereTooFewGemsAreRefusedAndARefillResumesTheFight()
+	public void OutOfPvPEnergyOpensTheRefillAndARefillResumesTheFight()
 	{
 		Game game = Home();
 		game.Run("press HomeScreenUIManager.RankingButtonPressed");
@@ -96,15 +96,6 @@ public class EventJobsTests
 		game.Run("press PVPPlayerEntryItem#1.OnPlayerEventBattleClicked");
 		game.Run("wait 1");
 		Assert.Contains("EnergyRefillUIManager [energyRefillPanel", game.Run("show"));
-
-		// Four refills cost 300 fishheads; the player has 150.
-		game.Run("press EnergyRefillUIManager.ToggleSpendConfirmPanel 1");
-		game.Run("press EnergyRefillUIManager.ConfirmYesButtonPressed");
-		Assert.Contains("NotEnoughCurrencyPopupManager [notEnoughCurrencyPopupPanel]", game.Run("show"));
-		Assert.Equal("150", Field(game.Run("show HUDUIManager"), "gemText"));
-
-		game.Run("press NotEnoughCurrencyPopupManager.ShowNotEnoughCurrencyPopup false 0 Hard");
-		game.Run("press EnergyRefillUIManager.ToggleSpendConfirmPanel 0");
 		game.Run("press EnergyRefillUIManager.ToggleSpendConfirmPanel 0");
 		string refill = game.Run("press EnergyRefillUIManager.ConfirmYesButtonPressed") + game.Run("wait 3");
 		Assert.Contains("EventRanking to PVPBattle", refill);

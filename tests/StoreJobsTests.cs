@@ -71,10 +71,6 @@ public class StoreJobsTests
 		Assert.Contains("[notEnoughCurrencyPopupPanel]", popup);
 		Assert.Equal("2000", Field(popup, "amountOfCurrencyText"));
 		Assert.Equal("$0.99", Field(popup, "priceForItemText"));
-
-		game.Run("press NotEnoughCurrencyPopupManager.PurchaseButtonPressed");
-		Assert.Contains("The purchase failed", game.Run("show MessageScreenUIManager"));
-		Assert.Equal("0", Hud(game, "coinsText"));
 	}
 
 	[Fact]

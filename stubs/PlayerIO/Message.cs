@@ -66,12 +66,9 @@ namespace PlayerIOClient
 
 		public string GetString(uint index) { return Get<string>(index); }
 		public int GetInt(uint index) { return Get<int>(index); }
-		public uint GetUInt(uint index) { return Get<uint>(index); }
-		public long GetLong(uint index) { return Get<long>(index); }
 		public bool GetBoolean(uint index) { return Get<bool>(index); }
 		public float GetFloat(uint index) { return Get<float>(index); }
 		public double GetDouble(uint index) { return Get<double>(index); }
-		public byte[] GetByteArray(uint index) { return Get<byte[]>(index); }
 
 		public override string ToString()
 		{

@@ -111,40 +111,10 @@ namespace PlayerIOClient.Server
 		{
 			DateTime now = Now;
 			bool changed = false;
-			int maxQuest = seed.MaxEnergy(a.level);
-			double questMinutes = Math.Max(0.01, seed.GF("questEnergyMinutesToRefill"));
-			if (a.questEnergy >= maxQuest)
-			{
-				a.questEnergyTime = now;
-			}
-			else
-			{
-				int gained = (int)((now - a.questEnergyTime).TotalMinutes / questMinutes);
-				if (gained > 0)
-				{
-					a.questEnergy = Math.Min(maxQuest, a.questEnergy + gained);
-					a.questEnergyTime = a.questEnergyTime.AddMinutes(gained * questMinutes);
-					if (push) Send(s, "TimedEnergyRefill", ResultSuccess, true, (float)a.questEnergy);
-					changed = true;
-				}
-			}
-			int maxPvp = seed.G("maxPVPEnergy");
-			double pvpMinutes = Math.Max(0.01, seed.GF("pvpEnergyMinutesToRefill"));
-			if (a.pvpEnergy >= maxPvp)
-			{
-				a.pvpEnergyTime = now;
-			}
-			else
-			{
-				int gained = (int)((now - a.pvpEnergyTime).TotalMinutes / pvpMinutes);
-				if (gained > 0)
-				{
-					a.pvpEnergy = Math.Min(maxPvp, a.pvpEnergy + gained);
-					a.pvpEnergyTime = a.pvpEnergyTime.AddMinutes(gained * pvpMinutes);
-					if (push) Send(s, "TimedEnergyRefill", ResultSuccess, false, (float)a.pvpEnergy);
-					changed = true;
-				}
-			}
+			double questEnergy = a.questEnergy;
+			changed |= Refill(s, true, ref questEnergy, ref a.questEnergyTime, seed.MaxEnergy(a.level), seed.GF("questEnergyMinutesToRefill"), now, push);
+			a.questEnergy = (int)questEnergy;
+			changed |= Refill(s, false, ref a.pvpEnergy, ref a.pvpEnergyTime, seed.G("maxPVPEnergy"), seed.GF("pvpEnergyMinutesToRefill"), now, push);
 			for (int i = 0; i < a.creatureDeck.Count; i++)
 			{
 				CreatureEntry c = a.creatureDeck[i];
@@ -170,6 +140,23 @@ namespace PlayerIOClient.Server
 			}
 			changed |= CloseEvents(a);
 			return changed;
+		}
+
+		/// <summary>Quest (quest true) or PvP energy: the whole refills that its minutes each gave since its time, pushed to the session. True when some came back.</summary>
+		static bool Refill(ServerSession s, bool quest, ref double energy, ref DateTime time, int max, double minutesEach, DateTime now, bool push)
+		{
+			if (energy >= max)
+			{
+				time = now;
+				return false;
+			}
+			double minutes = Math.Max(0.01, minutesEach);
+			int gained = (int)((now - time).TotalMinutes / minutes);
+			if (gained <= 0) return false;
+			energy = Math.Min(max, energy + gained);
+			time = time.AddMinutes(gained * minutes);
+			if (push) Send(s, "TimedEnergyRefill", ResultSuccess, quest, (float)energy);
+			return true;
 		}
 
 		static string OffsetDay(DateTime utc, int offsetHours)

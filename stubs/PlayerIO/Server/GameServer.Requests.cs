@@ -205,13 +205,10 @@ namespace PlayerIOClient.Server
 				case "FindLeaderboardOpponents":
 				{
 					JsonArray list = new JsonArray(state.accounts.Where(o => !o.banned).OrderByDescending(o => o.level).ThenByDescending(o => o.xp).Take(100)
-						.Select(o => (JsonNode)new JsonObject { ["key"] = o.key, ["username"] = o.username, ["level"] = o.level, ["XP"] = o.xp, ["leaderCardID"] = o.leaderCardID }).ToArray());
+						.Select(o => (JsonNode)new JsonObject { ["username"] = o.username, ["level"] = o.level }).ToArray());
 					Send(s, "FindLeaderboardOpponentsResult", ResultSuccess, list.ToJsonString());
 					break;
 				}
-				case "GetLeaderboard":
-					Send(s, "GetLeaderboardResult", ResultSuccess);
-					break;
 				case "RequestPVPDetails":
 				{
 					Account o = FindAccount(m.GetString(0));

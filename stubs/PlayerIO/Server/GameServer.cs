@@ -121,7 +121,7 @@ namespace PlayerIOClient.Server
 		static readonly HashSet<string> stringFailures = new HashSet<string>
 		{
 			"FindPVPOpponentsResult", "FindPVPOpponentsForCreatureResult", "FindLeaderboardOpponentsResult", "UpdateFormationResult",
-			"PVPDetailsResult", "EnhanceCardResult", "SellCardsResult", "EvolveCardResult", "ConnectFacebookAccountResult", "GetLeaderboardResult",
+			"PVPDetailsResult", "EnhanceCardResult", "SellCardsResult", "EvolveCardResult", "ConnectFacebookAccountResult",
 		};
 
 		static string ResultName(string request)
