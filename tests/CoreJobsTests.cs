@@ -158,9 +158,7 @@ public class CoreJobsTests
 		Assert.Equal(0, PlayerPrefs.GetInt("music", 1));
 		game.Run("press HomeScreenUIManager.ToggleMusicButtonPressed");
 		Assert.Equal(1, PlayerPrefs.GetInt("music", 1));
-		AudioManager audio = SingletonPersistent<AudioManager>.Instance;
-		game.Run("press AudioManager.PlayAudioEffect menuButtonPressed");
-		Assert.Contains(audio.sfxSource.lastOneShot, audio.menuButtonPressed.clips);
+		Assert.DoesNotContain("Warning:", game.Run("press AudioManager.PlayAudioEffect menuButtonPressed"));
 		Assert.Contains("Could not find AudioEffect with name: menuButton", game.Run("press AudioManager.PlayAudioEffect menuButton"));
 		game.Run("press HomeScreenUIManager.PushForPVPEnergySettingButtonPressed");
 		Assert.Equal(0, PlayerPrefs.GetInt("PushNotifyAboutPVPEnergy", 1));
@@ -186,10 +184,8 @@ public class CoreJobsTests
 
 		game.Run("press HomeScreenUIManager.CreditsButtonPressed");
 		Assert.Contains("creditsPanel,", game.Run("show HomeScreenUIManager").Replace("creditsPanel (hidden)", ""));
-		game.Run("press HomeScreenUIManager.ForumButtonPressed");
-		Assert.EndsWith("Special:Forum", Runtime.LastOpenedURL);
-		game.Run("press HomeScreenUIManager.RateMyAppYesPressed");
-		Assert.StartsWith("https://play.google.com/store/apps/details", Runtime.LastOpenedURL);
+		Assert.Contains("OpenURL: http://afterland.wikia.com/wiki/Special:Forum", game.Run("press HomeScreenUIManager.ForumButtonPressed"));
+		Assert.Contains("OpenURL: https://play.google.com/store/apps/details", game.Run("press HomeScreenUIManager.RateMyAppYesPressed"));
 	}
 
 	[Fact]

@@ -14,17 +14,12 @@ namespace UnityEngine
 		public static float deltaTime { get { return Runtime.deltaTime; } }
 		public static float time { get { return Runtime.time; } }
 		public static float timeSinceLevelLoad { get { return Runtime.time - Runtime.levelLoadTime; } }
-		public static float unscaledTime { get { return Runtime.unscaledTime; } }
-		public static float unscaledDeltaTime { get { return Runtime.unscaledDeltaTime; } }
 		public static float realtimeSinceStartup { get { return Runtime.unscaledTime; } }
-		public static float fixedDeltaTime { get { return Runtime.FrameStep; } set { } }
-		public static float timeScale { get { return Runtime.timeScale; } set { Runtime.timeScale = Math.Max(0f, value); } }
 		public static int frameCount { get { return Runtime.frameCount; } }
 	}
 
 	public enum LogType { Error, Assert, Warning, Log, Exception }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 	public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Icelandic = 19, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18 }
 	public enum DeviceType { Unknown, Handheld, Console, Desktop }
 
@@ -50,23 +45,16 @@ namespace UnityEngine
 		}
 
 		public static void LoadLevel(int index) { Runtime.RequestLevel(index); }
-		public static void LoadLevel(string name) { Runtime.RequestLevel(Runtime.LevelIndex(name)); }
 		public static AsyncOperation LoadLevelAsync(int index) { return Runtime.RequestLevelAsync(index); }
-		public static AsyncOperation LoadLevelAsync(string name) { return Runtime.RequestLevelAsync(Runtime.LevelIndex(name)); }
 		public static int loadedLevel { get { return Runtime.loadedLevel; } }
 		public static string loadedLevelName { get { return Runtime.loadedLevelName; } }
-		public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); Runtime.LastOpenedURL = url; }
+		public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); }
 		public static void Quit() { Runtime.QuitRequested = true; }
 		public static NetworkReachability internetReachability { get { return Runtime.Reachability; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static string persistentDataPath { get { return Runtime.DataPath; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static string version { get { return "1.0.0"; } }
-		public static string bundleIdentifier { get { return "com.game.standin"; } }
 	}
 
 	public sealed class Debug
@@ -78,14 +66,8 @@ namespace UnityEngine
 			Application.Dispatch(condition, "", type);
 		}
 		public static void Log(object message) { var s = Text(message); Write(s, s, LogType.Log); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { var s = Text(message); Write("Warning: " + s, s, LogType.Warning); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { var s = Text(message); Write("Error: " + s, s, LogType.Error); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception exception)
 		{
 			string condition = exception.GetType().FullName + ": " + exception.Message;
@@ -95,7 +77,6 @@ namespace UnityEngine
 			Console.Out.WriteLine(condition + "\n" + trace);
 			Application.Dispatch(condition, trace, LogType.Exception);
 		}
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
 	}
 
 	public sealed class PlayerPrefs
@@ -120,14 +101,11 @@ namespace UnityEngine
 		static void Remove(string key) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); }
 		public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(S, new JsonSerializerOptions { WriteIndented = true })); }
 		public static int GetInt(string key, int defaultValue = 0) { return S.ints.TryGetValue(key, out var v) ? v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { return S.floats.TryGetValue(key, out var v) ? v : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return S.strings.TryGetValue(key, out var v) ? v : defaultValue; }
 		public static void SetInt(string key, int value) { Remove(key); S.ints[key] = value; Save(); }
-		public static void SetFloat(string key, float value) { Remove(key); S.floats[key] = value; Save(); }
 		public static void SetString(string key, string value) { Remove(key); S.strings[key] = value ?? ""; Save(); }
 		public static bool HasKey(string key) { return S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key); }
 		public static void DeleteKey(string key) { Remove(key); Save(); }
-		public static void DeleteAll() { store = new Store(); Save(); }
 	}
 
 	public enum KeyCode
@@ -141,33 +119,22 @@ namespace UnityEngine
 	public sealed class Gyroscope
 	{
 		public bool enabled { get; set; }
-		public Quaternion attitude { get { return Quaternion.identity; } }
 	}
 
 	public sealed class Input
 	{
 		static readonly Gyroscope gyroscope = new Gyroscope();
 		public static bool GetKeyDown(KeyCode key) { return Runtime.keysDown.Contains(key); }
-		public static bool GetKey(KeyCode key) { return Runtime.keysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
 		public static bool GetMouseButtonUp(int button) { return false; }
-		public static int touchCount { get { return 0; } }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static bool anyKeyDown { get { return Runtime.keysDown.Count > 0; } }
 		public static Gyroscope gyro { get { return gyroscope; } }
 	}
-
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
 
 	public sealed class Screen
 	{
 		public static int width { get { return 1080; } }
 		public static int height { get { return 1920; } }
-		public static float dpi { get { return 420f; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
 	}
 
 	public sealed class SleepTimeout

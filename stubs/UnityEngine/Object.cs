@@ -16,7 +16,6 @@ namespace UnityEngine
 		[NonSerialized] string objName = "";
 
 		public virtual string name { get { return objName; } set { objName = value; } }
-		public int GetInstanceID() { return id; }
 		public override int GetHashCode() { return id; }
 		public override bool Equals(object other) { return other is Object o ? this == o : (other == null && destroyed); }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -37,7 +36,6 @@ namespace UnityEngine
 			if (IsNull(obj)) return;
 			Runtime.pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
 		}
-		public static void DestroyImmediate(Object obj) { Runtime.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject g = target as GameObject ?? (target as Component)?.gameObject;
@@ -48,22 +46,13 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original) { return Runtime.Clone(original, null, null, null, false); }
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Runtime.Clone(original, null, position, rotation, false); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Runtime.Clone(original, parent, position, rotation, false); }
-		public static Object Instantiate(Object original, Transform parent) { return Runtime.Clone(original, parent, null, null, false); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Runtime.Clone(original, parent, null, null, instantiateInWorldSpace); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
 
-		public static Object[] FindObjectsOfType(Type type) { return Runtime.FindAll(type).ToArray(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return Runtime.FindAll(typeof(T)).Cast<T>().ToArray(); }
 		public static Object FindObjectOfType(Type type) { return Runtime.FindAll(type).FirstOrDefault(); }
 		public static T FindObjectOfType<T>() where T : Object { return (T)Runtime.FindAll(typeof(T)).FirstOrDefault(); }
 	}
-
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public class Component : Object
 	{
@@ -71,18 +60,9 @@ namespace UnityEngine
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go?.transform; } }
 		public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
-		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public bool CompareTag(string tag) { return go.CompareTag(tag); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
-		public Component GetComponent(string type) { return go.GetComponent(type); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(methodName, value, options); }
-		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -100,26 +80,19 @@ namespace UnityEngine
 	{
 		[NonSerialized] internal bool awoken, started, enabledSent;
 
-		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine, null); }
+		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine); }
 		public Coroutine StartCoroutine(string methodName, object value = null)
 		{
 			var m = Runtime.FindMethod(GetType(), methodName, value == null ? 0 : 1) ?? Runtime.FindMethod(GetType(), methodName, 1);
 			if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType)) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
 			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-			return Runtime.StartCoroutine(this, routine, methodName);
+			return Runtime.StartCoroutine(this, routine);
 		}
 		public void StopCoroutine(IEnumerator routine) { Runtime.StopCoroutines(c => c.owner == this && ReferenceEquals(c.root, routine)); }
 		public void StopCoroutine(Coroutine routine) { Runtime.StopCoroutines(c => c.owner == this && ReferenceEquals(c, routine)); }
-		public void StopCoroutine(string methodName) { Runtime.StopCoroutines(c => c.owner == this && c.methodName == methodName); }
-		public void StopAllCoroutines() { Runtime.StopCoroutines(c => ReferenceEquals(c.owner, this)); }
 
 		public void Invoke(string methodName, float time) { Runtime.AddInvoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Runtime.AddInvoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { Runtime.invokes.RemoveAll(i => ReferenceEquals(i.owner, this)); }
-		public void CancelInvoke(string methodName) { Runtime.invokes.RemoveAll(i => ReferenceEquals(i.owner, this) && i.method == methodName); }
-		public bool IsInvoking() { return Runtime.invokes.Any(i => ReferenceEquals(i.owner, this)); }
-		public bool IsInvoking(string methodName) { return Runtime.invokes.Any(i => ReferenceEquals(i.owner, this) && i.method == methodName); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public sealed class GameObject : Object
@@ -132,10 +105,6 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false) { }
-		public GameObject(string name, params Type[] components) : this(name, false)
-		{
-			foreach (var t in components) AddComponent(t);
-		}
 		internal GameObject(string name, bool isAsset)
 		{
 			this.name = name;
@@ -149,7 +118,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return selfActive; } }
 		public bool activeInHierarchy { get { for (Transform t = tr; t != null; t = t.parentT) if (!t.go.selfActive) return false; return !destroyed; } }
-		public bool isStatic { get; set; }
 		// Live: in the scene (not an asset, not being built by Instantiate) and active in the hierarchy.
 		internal bool Live
 		{
@@ -167,15 +135,13 @@ namespace UnityEngine
 			if (selfActive == value) return;
 			Runtime.ChangeHierarchy(this, () => selfActive = value);
 		}
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)
 		{
 			if (typeof(Transform).IsAssignableFrom(type)) return tr;
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (req != null && GetComponent(req) == null) AddComponent(req);
+				if (rc.m_Type0 != null && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
 			comps.Add(c);
@@ -193,13 +159,7 @@ namespace UnityEngine
 			foreach (var c in comps) if (type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			foreach (var c in comps) if (c.GetType().Name == type || c.GetType().FullName == type) return c;
-			return null;
-		}
 		public T[] GetComponents<T>() { return comps.OfType<T>().ToArray(); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			var list = new List<T>();
@@ -211,28 +171,6 @@ namespace UnityEngine
 			if (!includeInactive && !g.selfActive) return;
 			foreach (var c in g.comps) if (c is T t) list.Add(t);
 			foreach (var ch in g.tr.children) Collect(ch.go, includeInactive, list);
-		}
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = tr; t != null; t = t.parentT)
-			{
-				if (!t.go.activeInHierarchy) continue;
-				var c = t.go.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
-
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool found = false;
-			foreach (var mb in comps.OfType<MonoBehaviour>().ToArray())
-				found |= Runtime.CallByName(mb, methodName, value);
-			if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (var mb in GetComponentsInChildren<MonoBehaviour>()) Runtime.CallByName(mb, methodName, value);
 		}
 
 		public static GameObject Find(string name)
@@ -251,7 +189,6 @@ namespace UnityEngine
 			}
 			return Runtime.SceneObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject FindGameObjectWithTag(string tag) { return Runtime.SceneObjects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Runtime.SceneObjects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 	}
@@ -269,7 +206,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return lp; } set { lp = value; } }
 		public Quaternion localRotation { get { return lr; } set { lr = value; } }
 		public Vector3 localScale { get { return ls; } set { ls = value; } }
-		public Vector3 localEulerAngles { get { return lr.eulerAngles; } set { lr = Quaternion.Euler(value); } }
 		public Vector3 position
 		{
 			get { return parentT == null ? lp : parentT.TransformPoint(lp); }
@@ -280,11 +216,7 @@ namespace UnityEngine
 			get { return parentT == null ? lr : parentT.rotation * lr; }
 			set { lr = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls); } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		static float SafeDiv(float a, float b) { return b == 0f ? 0f : a / b; }
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
@@ -293,8 +225,6 @@ namespace UnityEngine
 			Vector3 v = Quaternion.Inverse(rotation) * (p - position), s = lossyScale;
 			return new Vector3(SafeDiv(v.x, s.x), SafeDiv(v.y, s.y), SafeDiv(v.z, s.z));
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
 		{
@@ -302,16 +232,7 @@ namespace UnityEngine
 			if (relativeTo == Space.Self) lr = lr * q; else rotation = q * rotation;
 		}
 		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Rotate(new Vector3(x, y, z), relativeTo); }
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-		{
-			var q = Quaternion.AngleAxis(angle, relativeTo == Space.Self ? rotation * axis : axis);
-			rotation = q * rotation;
-		}
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self) { position += relativeTo == Space.Self ? rotation * translation : translation; }
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
 		{
 			var dir = worldPosition - position;
@@ -341,7 +262,6 @@ namespace UnityEngine
 				}
 			});
 		}
-		public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 		public Transform Find(string name)
@@ -354,9 +274,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string name) { return Find(name); }
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (ReferenceEquals(t, p)) return true; return false; }
-		public int GetSiblingIndex() { return parentT == null ? Runtime.RootIndex(go) : parentT.children.IndexOf(this); }
 		public void SetSiblingIndex(int index)
 		{
 			if (parentT == null) return;
@@ -364,9 +281,6 @@ namespace UnityEngine
 			list.Remove(this);
 			list.Insert(Mathf.Clamp(index, 0, list.Count), this);
 		}
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 	}
 
@@ -399,53 +313,10 @@ namespace UnityEngine
 			get { return (Vector2)lp - AnchorRef; }
 			set { var r = AnchorRef; lp = new Vector3(value.x + r.x, value.y + r.y, lp.z); }
 		}
-		public Vector3 anchoredPosition3D
-		{
-			get { var a = anchoredPosition; return new Vector3(a.x, a.y, lp.z); }
-			set { anchoredPosition = value; lp.z = value.z; }
-		}
 		public Vector2 sizeDelta { get { return sizeDeltaV; } set { var a = anchoredPosition; sizeDeltaV = value; anchoredPosition = a; } }
 		public Vector2 pivot { get { return pivotV; } set { var a = anchoredPosition; pivotV = value; anchoredPosition = a; } }
 		public Vector2 anchorMin { get { return anchorMinV; } set { var a = anchoredPosition; anchorMinV = value; anchoredPosition = a; } }
 		public Vector2 anchorMax { get { return anchorMaxV; } set { var a = anchoredPosition; anchorMaxV = value; anchoredPosition = a; } }
-		public Vector2 offsetMin
-		{
-			get { return anchoredPosition - Vector2.Scale(sizeDeltaV, pivotV); }
-			set
-			{
-				Vector2 off = value - offsetMin;
-				var a = anchoredPosition;
-				sizeDeltaV -= off;
-				anchoredPosition = a + Vector2.Scale(off, Vector2.one - pivotV);
-			}
-		}
-		public Vector2 offsetMax
-		{
-			get { return anchoredPosition + Vector2.Scale(sizeDeltaV, Vector2.one - pivotV); }
-			set
-			{
-				Vector2 off = value - offsetMax;
-				var a = anchoredPosition;
-				sizeDeltaV += off;
-				anchoredPosition = a + Vector2.Scale(off, pivotV);
-			}
-		}
-		public void GetWorldCorners(Vector3[] corners)
-		{
-			Rect r = rect;
-			corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-			corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-			corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-		}
-		public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-		{
-			var s = sizeDeltaV;
-			if (axis == Axis.Horizontal) s.x = size - ParentSize.x * (anchorMaxV.x - anchorMinV.x);
-			else s.y = size - ParentSize.y * (anchorMaxV.y - anchorMinV.y);
-			sizeDelta = s;
-		}
-		public enum Axis { Horizontal, Vertical }
 	}
 
 	public class YieldInstruction { }
@@ -454,7 +325,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator root;
-		internal string methodName;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
 		internal int waitKind; // 0 next frame, 1 seconds, 2 end of frame, 3 coroutine, 4 async operation
@@ -476,9 +346,6 @@ namespace UnityEngine
 	{
 		internal int level, frameRequested;
 		public bool isDone { get; internal set; }
-		public float progress { get; internal set; }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	public class ScriptableObject : Object

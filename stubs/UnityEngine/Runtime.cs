@@ -27,7 +27,7 @@ namespace UnityEngine.StandIn
 		static HashSet<KeyCode> keysPending = new HashSet<KeyCode>();
 		internal static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 
-		internal static float time, deltaTime, unscaledTime, unscaledDeltaTime, levelLoadTime, timeScale = 1f;
+		internal static float time, deltaTime, unscaledTime, levelLoadTime, timeScale = 1f;
 		internal static int frameCount, loadedLevel = -1;
 		internal static string loadedLevelName = "";
 		internal static Application.LogCallback logCallback;
@@ -50,7 +50,6 @@ namespace UnityEngine.StandIn
 		}
 		public static float FrameStep { get; set; } = 1f / 30f;
 		public static bool QuitRequested { get; internal set; }
-		public static string LastOpenedURL { get; internal set; }
 		public static NetworkReachability Reachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static void RegisterLevel(int index, string name, Action build) { levels[index] = new KeyValuePair<string, Action>(name, build); }
@@ -74,7 +73,6 @@ namespace UnityEngine.StandIn
 			list.Add(g);
 			foreach (var c in g.tr.children) AddTree(c.go, list);
 		}
-		internal static int RootIndex(GameObject g) { return objects.Where(o => o.tr.parentT == null).ToList().IndexOf(g); }
 
 		static List<MonoBehaviour> LiveBehaviours()
 		{
@@ -96,7 +94,6 @@ namespace UnityEngine.StandIn
 			frameCount++;
 			deltaTime = FrameStep * timeScale;
 			time += deltaTime;
-			unscaledDeltaTime = FrameStep;
 			unscaledTime += FrameStep;
 			keysDown = keysPending;
 			keysPending = new HashSet<KeyCode>();
@@ -122,10 +119,8 @@ namespace UnityEngine.StandIn
 				foreach (var op in pendingAsync.ToArray())
 				{
 					if (frameCount <= op.frameRequested) continue;
-					if (!op.allowSceneActivation) { op.progress = 0.9f; continue; }
 					pendingAsync.Remove(op);
 					LoadLevelNow(op.level);
-					op.progress = 1f;
 					op.isDone = true;
 				}
 				if (pendingLevel >= 0) { int l = pendingLevel; pendingLevel = -1; LoadLevelNow(l); }
@@ -199,9 +194,9 @@ namespace UnityEngine.StandIn
 			foreach (var g in objects.ToArray()) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
 			objects.Clear(); coroutines.Clear(); pendingStarts.Clear(); invokes.Clear(); pendingDestroy.Clear(); pendingAsync.Clear(); levels.Clear();
 			pendingLevel = -1; loadedLevel = -1; loadedLevelName = "";
-			time = deltaTime = unscaledTime = unscaledDeltaTime = levelLoadTime = 0f; timeScale = 1f; frameCount = 0;
+			time = deltaTime = unscaledTime = levelLoadTime = 0f; timeScale = 1f; frameCount = 0;
 			keysPending.Clear(); keysDown.Clear();
-			QuitRequested = false; LastOpenedURL = null; Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			QuitRequested = false; Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			logCallback = null; Application.ClearLogHandlers();
 			PlayerPrefs.Unload();
 			Resources.cache.Clear();
@@ -232,19 +227,9 @@ namespace UnityEngine.StandIn
 			try
 			{
 				var r = m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, args.Length == 0 ? null : args, null);
-				if (r is IEnumerator e && !mb.destroyed) StartCoroutine(mb, e, null);
+				if (r is IEnumerator e && !mb.destroyed) StartCoroutine(mb, e);
 			}
 			catch (Exception ex) { Debug.LogException(ex); }
-		}
-
-		// SendMessage: a method with no argument or with one that takes the value.
-		internal static bool CallByName(MonoBehaviour mb, string name, object value)
-		{
-			var m = FindMethod(mb.GetType(), name, 1);
-			if (m != null && (value == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(value))) { Run(mb, m, new[] { value }); return true; }
-			m = FindMethod(mb.GetType(), name, 0);
-			if (m != null) { Run(mb, m, new object[0]); return true; }
-			return false;
 		}
 
 		internal static void Awaken(MonoBehaviour mb)
@@ -368,7 +353,6 @@ namespace UnityEngine.StandIn
 			pendingAsync.Add(op);
 			return op;
 		}
-		internal static int LevelIndex(string name) { foreach (var kv in levels) if (kv.Value.Key == name) return kv.Key; return -1; }
 
 		static void LoadLevelNow(int index)
 		{
@@ -383,7 +367,7 @@ namespace UnityEngine.StandIn
 
 		// ---- coroutines and Invoke ----
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) { Debug.LogError("Coroutine continue failure: routine is null"); return null; }
 			if (owner.go == null || !owner.go.Live)
@@ -391,7 +375,7 @@ namespace UnityEngine.StandIn
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine { owner = owner, root = routine, methodName = methodName };
+			var co = new Coroutine { owner = owner, root = routine };
 			co.stack.Push(routine);
 			coroutines.Add(co);
 			Advance(co);
