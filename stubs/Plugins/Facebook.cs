@@ -78,7 +78,7 @@ namespace Facebook.Unity
 		// The Graph API, for the player's picture ("me/picture"): a blank placeholder texture.
 		public static void API(string query, Action<Texture2D> callback)
 		{
-			Later(() => callback(new Texture2D(128, 128)));
+			Later(() => callback(new Texture2D()));
 		}
 
 		public static void LogOut()
