@@ -78,12 +78,17 @@ namespace PlayerIOClient.Server
 			}
 			if (faction <= Factions.None) faction = Factions.Names.Length - 1;
 			a.faction = faction;
-			JsonObject starting = seed.Row("StartingLeaderCards", (faction - 1).ToString());
-			a.leaderCardID = leader != null ? leaderCardID : Js.Int((JsonValue)((JsonArray)starting["cards"])[0]);
+			a.leaderCardID = leader != null ? leaderCardID : StartingLeader(faction);
 			a.questEnergy = seed.MaxEnergy(1);
 			StartingDeck(a);
 			state.accounts.Add(a);
 			return a;
+		}
+
+		/// <summary>The faction's starting leader: the first card of its StartingLeaderCards row.</summary>
+		int StartingLeader(int faction)
+		{
+			return Js.Int((JsonValue)((JsonArray)seed.Row("StartingLeaderCards", (faction - 1).ToString())["cards"])[0]);
 		}
 
 		/// <summary>The leader card, four common cards of the faction and a stack of helpers, all placed in the formation.</summary>

@@ -33,7 +33,7 @@ namespace PlayerIOClient.Server
 					if (!a.tutorialComplete)
 					{
 						// A reset account gets the chosen faction's starting leader and deck, as a new account does.
-						a.leaderCardID = Js.Int((JsonValue)((JsonArray)seed.Row("StartingLeaderCards", (f - 1).ToString())["cards"])[0]);
+						a.leaderCardID = StartingLeader(f);
 						StartingDeck(a);
 						a.tutorialComplete = true;
 					}
