@@ -697,6 +697,7 @@ public class HomeScreenUIManager : Singleton<HomeScreenUIManager> {
 	public void UpdateToggleTexts() {
 		musicText.text = I2.Loc.ScriptLocalization.Get(SingletonPersistent<AudioManager>.Instance.isMute ? "bMusicOff" : "bMusicOn");
 		everyplayText.text = I2.Loc.ScriptLocalization.Get(PlayerPrefs.GetInt("useEveryPlay", 1) == 1 ? "bRecordDuelsOn" : "bRecordDuelsOff");
+		energyDisplayText.text = I2.Loc.ScriptLocalization.Get(PlayerPrefs.GetInt("EnergyTimeShown", 0) > 0 ? "bEnergyTime" : "bEnergyPoints");
 	}
 	
 	public void PushForPVPEnergySettingButtonPressed() {

@@ -173,6 +173,8 @@ public class CoreJobsTests
 		game.Run("press HomeScreenUIManager.EveryPlayRecordDuelSettingButtonPressed");
 		Assert.Equal(GM.useEveryPlay ? 1 : 0, PlayerPrefs.GetInt("useEveryPlay", -1));
 		Assert.Equal(GM.useEveryPlay ? "Record Duels: On" : "Record Duels: Off", Field(game.Run("show HomeScreenUIManager"), "everyplayText"));
+		game.Run("press HomeScreenUIManager.EnergyTextButtonPressed");
+		Assert.Equal(PlayerPrefs.GetInt("EnergyTimeShown") > 0 ? "Energy: Time" : "Energy: Points", Field(game.Run("show HomeScreenUIManager"), "energyDisplayText"));
 
 		game.Run("press HomeScreenUIManager.SetLanguage Klingon");
 		Assert.Equal("English", I2.Loc.LocalizationManager.CurrentLanguage);
