@@ -174,7 +174,7 @@ public class CoreJobsTests
 		Assert.Equal(GM.useEveryPlay ? 1 : 0, PlayerPrefs.GetInt("useEveryPlay", -1));
 		Assert.Equal(GM.useEveryPlay ? "Record Duels: On" : "Record Duels: Off", Field(game.Run("show HomeScreenUIManager"), "everyplayText"));
 		game.Run("press HomeScreenUIManager.EnergyTextButtonPressed");
-		Assert.Equal(PlayerPrefs.GetInt("EnergyTimeShown") > 0 ? "Energy: Time" : "Energy: Points", Field(game.Run("show HomeScreenUIManager"), "energyDisplayText"));
+		Assert.Equal("Energy: Points", Field(game.Run("show HomeScreenUIManager"), "energyDisplayText"));
 
 		game.Run("press HomeScreenUIManager.SetLanguage Klingon");
 		Assert.Equal("English", I2.Loc.LocalizationManager.CurrentLanguage);
