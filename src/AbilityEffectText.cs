@@ -255,11 +255,9 @@ public class AbilityEffectText : MonoBehaviour
             SetAlpha(alphaCurve.Evaluate(time / animateTime));
         }
 
-        else if (time < animateTime && !isInitialAbility)
+        else if (time < animateTimePassiveBuff && !isInitialAbility)
         {
-            // The curve input reaches 1 at half of animateTime and goes up to 2, so the curve must
-            // be defined past 1 or it returns its end value.
-            SetAlpha(alphaCurve.Evaluate(time / animateTimePassiveBuff));
+            SetAlpha(alphaCurvePassiveBuff.Evaluate(time / animateTimePassiveBuff));
         }
 
         else

@@ -40,9 +40,9 @@ public class AnalyticsManager : SingletonPersistent
 			DDNA.Instance.Settings.DebugMode = false;
 			
 			DDNA.Instance.ClientVersion = "1.0.0";
-			// The live key is used on the Prod server and also whenever useDevelopmentServer is
-			// set; every other case uses the dev key.
-			if(GameManager.Instance.currentServer == ServerType.Production || GameManager.Instance.useDevelopmentServer)
+			// The live key is used only on the Prod server when useDevelopmentServer is not set;
+			// every other case uses the dev key.
+			if(GameManager.Instance.currentServer == ServerType.Production && !GameManager.Instance.useDevelopmentServer)
 				DDNA.Instance.StartSDK( "DDNA_ENVIRONMENT_KEY_LIVE", "DDNA_COLLECT_URL", "DDNA_ENGAGE_URL", DDNA.AUTO_GENERATED_USER_ID);
 			else
 				DDNA.Instance.StartSDK( "DDNA_ENVIRONMENT_KEY_DEV", "DDNA_COLLECT_URL", "DDNA_ENGAGE_URL", DDNA.AUTO_GENERATED_USER_ID);

@@ -117,8 +117,7 @@ public class BattleFormationCardItem : MonoBehaviour
 
 	public void ReceiveDamage(int damage)
 	{
-		// the sign differs between callers, the damage is always taken off
-		CurrentHealth = Mathf.Max(0, CurrentHealth - Mathf.Abs(damage));
+		CurrentHealth = Mathf.Max(0, CurrentHealth - damage);
 	}
 
 	public void ReceiveHealing(float healPercentage)

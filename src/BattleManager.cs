@@ -314,7 +314,7 @@ public class BattleManager : Singleton<BattleManager>
                                     // Random hits apply their damage here while steps are parsed,
                                     // not later during the visualization, so the health bar is
                                     // already updated when the hit effect plays.
-                                    targetCard.ReceiveDamage(!abilityKills ? currentPacket.healthChange : targetCard.CurrentHealth);
+                                    targetCard.ReceiveDamage(!abilityKills ? Mathf.Abs(currentPacket.healthChange) : targetCard.CurrentHealth);
                                     targetCard.UpdateHealthBar(true);
                                     break;
                                 default:
@@ -696,11 +696,12 @@ public class BattleManager : Singleton<BattleManager>
                         {
                             Debug.Log("vis includes level up and reward");
 
+                            var rewardsLeft = bufferedBattleRewards.Count;
                             foreach (var reward in bufferedBattleRewards)
                             {
-                                // Every reward gets the same callback, so ProcessVisualization may
-                                // be called once per reward when they are dismissed.
-                                Singleton<RewardScreenUIManager>.Instance.ShowRewards(reward, ProcessVisualization);
+                                // Only the last reward, dismissed last, carries the visualization
+                                // on, so ProcessVisualization is called once.
+                                Singleton<RewardScreenUIManager>.Instance.ShowRewards(reward, --rewardsLeft == 0 ? (System.Action)ProcessVisualization : null);
                             }
                         }
                         else

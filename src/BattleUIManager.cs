@@ -128,10 +128,10 @@ public class BattleUIManager : Singleton<BattleUIManager>
 	private void LateUpdate()
 	{
 		// Escape acts as back only in the main gameplay scene and only in states that show an
-		// active back button: ready to battle and quest result.
+		// active back button: ready to battle and quest result, unless the button is inactive.
 		if (SingletonPersistent<GameManager>.Instance.IsMainGameplayScene && Input.GetKeyDown(KeyCode.Escape))
 		{
-			if (this.currentUIState == BattleUIState.ReadyToBattle || this.currentUIState == BattleUIState.QuestBattleResult)
+			if ((this.currentUIState == BattleUIState.ReadyToBattle || this.currentUIState == BattleUIState.QuestBattleResult) && battleBackButton.GetComponent<Button>().enabled)
 			{
 				this.BattleBackButtonPressed();
 			}                

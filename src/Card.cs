@@ -74,7 +74,7 @@ public class Card
         creatureDurability = oldCard.creatureDurability;
         creatureStatus = oldCard.creatureStatus;
         stackCardQuantity = oldCard.stackCardQuantity;
-        // imageAnchor is not copied, so the new card keeps the default 0 for it.
+        imageAnchor = oldCard.imageAnchor;
         isEnabled = oldCard.isEnabled;
         sleep = oldCard.sleep;
     }

@@ -18,6 +18,7 @@ public class CollectionCardSlotItem : UpgradeCardSlotItem
 		if(cardUnlocked)
 		{
 			myCardImage.sprite = SingletonPersistent<GameManager>.Instance.cardSprites[myCard.cardID];
+			myCardImage.color = Color.white;
 
 			for(int i = 0; i < SingletonPersistent<GameManager>.Instance.currentCharacterDeck.Length; i++)
 			{
@@ -32,8 +33,6 @@ public class CollectionCardSlotItem : UpgradeCardSlotItem
 		else
 		{
 			myCardImage.sprite = SingletonPersistent<GameManager>.Instance.collectionSprites[myCard.cardID];
-			// Only the locked branch sets colour, so a slot that turns unlocked keeps the grey
-			// tint.
 			myCardImage.color = new Color(0.5f,0.5f,0.5f);
 		}
 	}

@@ -140,11 +140,13 @@ public class CollectionsScreenUIManager : Singleton<CollectionsScreenUIManager> 
 
     public void DeactivateInactiveCards(int index)
     {
+        // The page index counts the shown families only, in the order of their info tabs.
+        FamilyType pageFamily = descriptionsScrollRect.content.GetComponentsInChildren<CollectionFamilyInfoTab>()[index].familyType;
         foreach (var item in collectionsCardItems)
         {
             // Muerto cards are shown on the Pigs page, so they count as belonging to it here too.
-            if (item.myCard.family == familyOrder[index] ||
-                (item.myCard.family == FamilyType.Muerto && familyOrder[index] == FamilyType.Pigs))
+            if (item.myCard.family == pageFamily ||
+                (item.myCard.family == FamilyType.Muerto && pageFamily == FamilyType.Pigs))
             {
 
             }
@@ -329,19 +331,18 @@ public class CollectionsScreenUIManager : Singleton<CollectionsScreenUIManager> 
         // Destroy all existing grid cells (family cells)
         foreach (GameObject gridCell in familyCellElements)
         {
-            // familyCellElements is never cleared here, so the list keeps references to the
-            // destroyed cells from every earlier fill.
             Destroy(gridCell);
         }
 
         // Clear lists
         collectionsCardObjects.Clear();
         collectionsCardItems.Clear();
+        familyCellElements.Clear();
 
         // Clear any remaining objects that we might've missed
         foreach (Transform child in collectionsScrollRect.content)
         {
-            Destroy(child);
+            Destroy(child.gameObject);
         }
     }
 

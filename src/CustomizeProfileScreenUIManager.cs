@@ -109,6 +109,7 @@ public class CustomizeProfileScreenUIManager : Singleton<CustomizeProfileScreenU
 	{		
         availableProfileImages.Clear();
         availableCardIds.Clear();
+        selectedImageIndex = 0;
 
 		// first entry is FB image if we have a FB profile image
         Debug.Log("building profile images list, FB logged in: " + SingletonPersistent<SocialManager>.Instance.IsFBLoggedIn());
@@ -140,8 +141,7 @@ public class CustomizeProfileScreenUIManager : Singleton<CustomizeProfileScreenU
 
             if (SingletonPersistent<GameManager>.Instance.playerStats.useFBProfileImage == false && SingletonPersistent<GameManager>.Instance.currentCharacterDeck[i].cardID == SingletonPersistent<GameManager>.Instance.playerStats.leaderCardID)
             {
-                // With no match, selectedImageIndex keeps its earlier value, which can point past
-                // the end of a shorter list.
+                // With no match, selectedImageIndex stays 0, the first image.
                 selectedImageIndex = availableProfileImages.Count - 1;
             }
         }

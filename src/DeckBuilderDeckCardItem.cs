@@ -235,6 +235,7 @@ public class DeckBuilderDeckCardItem : MonoBehaviour
 			else
 			{
 				myDurabilityObject.SetActive(true);
+				ShowCreatureRestTime(false);
 				myCreatureEyesImage.gameObject.SetActive(false);
 			}
 
@@ -348,10 +349,17 @@ public class DeckBuilderDeckCardItem : MonoBehaviour
 			}
 			isHidden = false;
 
-            // Re-enabling every graphic would also turn on myCardImage, which creatures keep off.
+            // Re-enabling every graphic would also turn on myCardImage, the range box and the
+            // range icon, which creatures keep off, and the used image that the tutorial turned off.
             if(myCard.cardType == CardType.Creature)
             {
                 myCardImage.enabled = false;
+                myRangeBox.enabled = false;
+                myRangeIcon.enabled = false;
+            }
+            if(!tutorialIsActive)
+            {
+                myUsedImage.enabled = false;
             }
 
 			myButton.enabled = true;

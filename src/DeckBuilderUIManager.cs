@@ -970,6 +970,11 @@ public class DeckBuilderUIManager : Singleton<DeckBuilderUIManager>
     {
         if (show)
         {
+            // Copies still pending on an open stack card's detail go back to its deck item first.
+            if (cardDetailPanel.activeSelf && currentDetailMode == DetailPanelMode.DeckCard && currentDeckCard.myCard.cardType == CardType.StackCard)
+            {
+                currentDeckCard.CurrentStackCardQuantity += currentDetailStackCardQuantity;
+            }
             currentDeckCard = cardItem;
             currentDetailMode = DetailPanelMode.DeckCard;
             currentCard = currentDeckCard.myCard;
@@ -1093,12 +1098,13 @@ public class DeckBuilderUIManager : Singleton<DeckBuilderUIManager>
         Image[] images = {
             tipButton1Image, tipButton2Image, tipButton3Image, tipButton4Image
         };
+        // The tutorial keeps the tips hidden, and with every tip claimed the marker stays hidden.
         foreach (var img in images)
         {
-            img.gameObject.SetActive(!show);
+            img.gameObject.SetActive(!show && !GameManager.Instance.IsTutorialScene);
         }
 
-        currentKilleTipSignal.gameObject.SetActive(!show);
+        currentKilleTipSignal.gameObject.SetActive(!show && !GameManager.Instance.IsTutorialScene && GameManager.Instance.playerStats.achievementInGameRewardsGottenOrNot[3] != 1);
 
         cardDetailCreatureHearts.ClearCreatureHearts();
 

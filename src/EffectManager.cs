@@ -117,8 +117,8 @@ public class EffectManager : Singleton<EffectManager>
         if (Mathf.Abs(Time.time - lastProjectileTime) > 1.0f)
 		{
 			projectileOffset = 1;
-			lastProjectileTime = Time.time;
 		}
+		lastProjectileTime = Time.time;
 
 		Vector3 arc = Vector3.Lerp(origin, destination, 0.5f);
 		// (offset % 3) - 1 cycles 0, +1, -1 as the offset goes 1, 2, 3, so the arc midpoint shifts

@@ -74,6 +74,8 @@ public class EnhanceScreenUIManager : Singleton<EnhanceScreenUIManager>
         uiElements.Add(UIElements.EnhanceScreen_SetEnhance_BackButton, enhanceLevelBackButton);
 
         uiElements.Add(UIElements.EnhanceScreen_BackButton, mainEnhanceBackButton);
+
+        gridStartLoc = deckCardLayoutGroup.GetComponent<RectTransform>().position;
     }
 
     void OnEnable()
@@ -291,7 +293,7 @@ public class EnhanceScreenUIManager : Singleton<EnhanceScreenUIManager>
     public void SetEnhanceMaxButtonPressed()
     {
         //Update level, cost and top bar text
-        while (SingletonPersistent<GameManager>.Instance.ComputeEnhanceCost(cardToEnhance.level, cardLevelsToIncrease) < SingletonPersistent<GameManager>.Instance.playerStats.currentCoins && cardToEnhance.level + cardLevelsToIncrease + 1 <= SingletonPersistent<GameManager>.Instance.GetCardMaxLevel(cardToEnhance.rarity))
+        while (SingletonPersistent<GameManager>.Instance.ComputeEnhanceCost(cardToEnhance.level, cardToEnhance.level + cardLevelsToIncrease) < SingletonPersistent<GameManager>.Instance.playerStats.currentCoins && cardToEnhance.level + cardLevelsToIncrease + 1 <= SingletonPersistent<GameManager>.Instance.GetCardMaxLevel(cardToEnhance.rarity))
         {
             int testCost = SingletonPersistent<GameManager>.Instance.ComputeEnhanceCost(cardToEnhance.level, Mathf.Min(cardToEnhance.level + cardLevelsToIncrease + 1, SingletonPersistent<GameManager>.Instance.GetCardMaxLevel(cardToEnhance.rarity)));
 
@@ -330,8 +332,8 @@ public class EnhanceScreenUIManager : Singleton<EnhanceScreenUIManager>
 
     public void SetEnhanceMinusButtonPressed()
     {
-        // The selection never goes below 1 level.
-        cardLevelsToIncrease = Mathf.Max(1, cardLevelsToIncrease - 1);
+        // The selection never goes below 1 level, and a blocked 0 stays 0.
+        cardLevelsToIncrease = Mathf.Max(Mathf.Min(1, cardLevelsToIncrease), cardLevelsToIncrease - 1);
         CalculateEnhanceCost();
         UpdateTextFields();
     }

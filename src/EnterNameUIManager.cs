@@ -49,7 +49,6 @@ public class EnterNameUIManager : Singleton<EnterNameUIManager>
         {
             PlayMakerGlobals.Instance.Variables.GetFsmBool("UsedRandomName").Value = true;
             TutorialManager.Instance.SendEventToAnalyticsWithString2(tutorialName, "continueWithStockName", randomNameGenerated);
-            TutorialManager.Instance.SendEventToAnalyticsWithString3(tutorialName, "uniqueNameEntered", randomNameGenerated, nameInputField.text);
         }
         else
         {

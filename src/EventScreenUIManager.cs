@@ -530,8 +530,8 @@ public class EventScreenUIManager : Singleton<EventScreenUIManager> {
 		}
 
 		// Scrolls so the player's tier is in view. Tier 1 of 5 gives 0 and tier 5 gives
-		// (5-1)/(5-1) = 1.
-		rewardPanelScrollRect.horizontalNormalizedPosition = (playersTierNum - 1f) / (rewardList.Count - 1f);
+		// (5-1)/(5-1) = 1; no tier, or a single entry, stays at the start.
+		rewardPanelScrollRect.horizontalNormalizedPosition = rewardList.Count > 1 ? Mathf.Clamp01((playersTierNum - 1f) / (rewardList.Count - 1f)) : 0f;
 
 	}
 

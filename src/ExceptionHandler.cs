@@ -10,6 +10,11 @@ public class ExceptionHandler : MonoBehaviour
         Application.RegisterLogCallback(new Application.LogCallback(HandleException));
     }
 
+    void OnDestroy()
+    {
+        Application.RegisterLogCallback(null);
+    }
+
     void HandleException(string condition, string stackTrace, LogType type)
     {
         if (type == LogType.Exception)

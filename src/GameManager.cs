@@ -532,7 +532,8 @@ public class GameManager : SingletonPersistent<GameManager>
 			SA_Singleton<AndroidNotificationManager>.instance.ScheduleLocalNotification(title,displayMessage,(int)((maxPvPEnergy-playerStats.currentPvPEnergy)*(pvpEnergyMinutesToRefill*60)+60));
 		}
 
-		if(PlayerPrefs.GetInt("PushNotifyAboutCreatureAwake",1) == 1)
+		// Before the creature deck is downloaded there is no creature to remind of.
+		if(PlayerPrefs.GetInt("PushNotifyAboutCreatureAwake",1) == 1 && currentCreatureDeck != null)
 		{
 			for(int i = 0; i < currentCreatureDeck.Length; i++)
 			{
@@ -1518,6 +1519,8 @@ public class GameManager : SingletonPersistent<GameManager>
                        
 					}
                 }
+				// A copy of the master card has the master's level, so the slot's level is put back.
+				newCard.level = studentSlot.level;
 				loadedCards [i] = newCard;
 				i++;
 			}

@@ -216,6 +216,8 @@ public class HUDUIManager : Singleton<HUDUIManager>
 	{
 		if (showFeedbackBubbles)
 			DisplayFeedbackBubbles(xpGained, energySpent, onComplete);
+		else if (onComplete != null)
+			onCircularBarsAnimationComplete = onComplete;
 
 		float prevEnergy = flatEnergyBar.fillAmount;
 		float prevXp = circularXPFill.fillAmount;

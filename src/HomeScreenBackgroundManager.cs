@@ -203,12 +203,13 @@ public class HomeScreenBackgroundManager : Singleton<HomeScreenBackgroundManager
 	}
 
 	/// <summary>
-	/// Returns false without doing anything if the scene is already in battle. Returns true once
+	/// Returns false without doing anything if the scene is already in battle or a zoom is still
+	/// running. Returns true once
 	/// the animation has started.
 	/// </summary>
 	public bool ZoomIntoBattle()
 	{
-		if (state != State.Battle)
+		if (state != State.Battle && state != State.None)
 		{
 			StartCoroutine(ZoomIntoBattleAnim());
 			return true;
@@ -218,8 +219,7 @@ public class HomeScreenBackgroundManager : Singleton<HomeScreenBackgroundManager
 
 	IEnumerator ZoomIntoBattleAnim()
 	{
-		// State.None blocks a second zoom in either direction while this one runs, because both
-		// entry checks only compare against the target state.
+		// State.None blocks a second zoom in either direction while this one runs.
 		state = State.None;
 		mandala.SetActive(true); 
 
@@ -255,7 +255,7 @@ public class HomeScreenBackgroundManager : Singleton<HomeScreenBackgroundManager
 
 	public bool ZoomIntoHome()
 	{
-		if (state != State.Home)
+		if (state != State.Home && state != State.None)
 		{
 			StartCoroutine(ZoomIntoHomeAnim());
 			return true;

@@ -288,12 +288,14 @@ public class HomeScreenUIManager : Singleton<HomeScreenUIManager> {
 		// Remove Journey and Deckbuilder notifications if the player is a seasoned player
 		Player player = SingletonPersistent<GameManager>.Instance.playerStats;
 		// Any player above level 1 gets both tutorial flags set for good. StartTriggerOnePartOne
-		// and StartTriggerTwoDeckBuilder then skip their notifications from the next Start on.
+		// and StartTriggerTwoDeckBuilder then skip their notifications from the next Start on, and
+		// a deckbuilder notification that Start already showed is hidden now.
 		if(player.currentLevel > 1) {
 			Debug.Log("Player is seasoned: " + player.currentLevel + ". Turning off Star");		
 			PlayerPrefs.SetInt("SeenTriggerOneJourney", 1);
 			PlayerPrefs.SetInt("SeenTriggerTwoDeckbuilder", 1);
 			PlayerPrefs.Save();			
+			SetDeckbuilderTriggerTwoNotificationToDisabled();
 		}
 		
 		Singleton<HomeScreenBackgroundManager>.Instance.ShowHomeScreenBackground(show);		
@@ -537,7 +539,7 @@ public class HomeScreenUIManager : Singleton<HomeScreenUIManager> {
 	
 	#region Path screen / Event Ranking
 	public void PathButtonPressed() {	
-		Quest quest = SingletonPersistent<GameManager>.Instance.quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest];		
+		Quest quest = SingletonPersistent<GameManager>.Instance.quests[Mathf.Min(SingletonPersistent<GameManager>.Instance.playerStats.currentQuest, SingletonPersistent<GameManager>.Instance.quests.Length - 1)];		
 		Singleton<UIManager>.Instance.ChangeUIState(UIStateType.QuestPath, true, true);		
 	}	
 	

@@ -156,9 +156,10 @@ public class MapManager : Singleton<MapManager>
 	{
 		Player stats = SingletonPersistent<GameManager>.Instance.playerStats;
 		Quest[] quests = SingletonPersistent<GameManager>.Instance.quests;
-		if (quests[stats.currentQuest].QuestCreatureID == creatureID)
+		int currentQuest = Mathf.Min(stats.currentQuest, quests.Length - 1);
+		if (quests[currentQuest].QuestCreatureID == creatureID)
 		{
-			SetCameraRailPosition(stats.currentQuest, stats.currentAreaCardsKilled);
+			SetCameraRailPosition(currentQuest, stats.currentAreaCardsKilled);
 			return;
 		}
 		for (int i = 0; i < quests.Length; i++)

@@ -37,10 +37,10 @@ public class MessageEntryItem : MonoBehaviour
 
 	public void SetMessageSnippet()
 	{
-		// Builds 29 body characters, three dots and a trailing null char. A body shorter than 29
-		// characters throws, and the resulting string is not used.
+		// Builds up to 29 body characters, three dots and a trailing null char. A shorter or
+		// missing body leaves the rest null chars, and the resulting string is not used.
 		char[] messageSnippet = new char[33];
-		for (int i = 0; i < 29; i++)
+		for (int i = 0; i < 29 && fullMessageBody != null && i < fullMessageBody.Length; i++)
 		{
 			messageSnippet[i] = fullMessageBody[i];
 		}

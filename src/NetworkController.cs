@@ -3386,6 +3386,7 @@ public class NetworkController : MonoBehaviour {
         }
 
         Message message = Message.Create(LobbyRequest.DebugReplaySavedMatch.ToString());
+        message.Add(matchID);
         LobbyConnection.Send(message);
     }
 

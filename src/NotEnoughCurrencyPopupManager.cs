@@ -42,8 +42,8 @@ public class NotEnoughCurrencyPopupManager : Singleton<NotEnoughCurrencyPopupMan
             // order must match the enum.
             currencyIcon.sprite = Singleton<UIManager>.Instance.currencySprites[(int)currency];
             currencyBackground.color = Singleton<UIManager>.Instance.currencyBackgroundColors[(int)currency];
-            // Auto-hides after three seconds; showing again without cancelling queues one more
-            // hide.
+            // Auto-hides after three seconds; showing again restarts the wait.
+            CancelInvoke("HideAfterDelay");
             Invoke("HideAfterDelay", 3.0f);
 
             //if target is assigned, anchor popup position to the target

@@ -157,6 +157,10 @@ public class PVPCreatureKey : MonoBehaviour {
 				myPosition = barOffScreenYPosition;
 				finalKeyPosition = keyOwnedYPosition;
 
+				myKeyImageParent.transform.localPosition = new Vector3 (myKeyImageParent.transform.localPosition.x
+					, finalKeyPosition
+					, myKeyImageParent.transform.localPosition.z);
+
 				myBarImage.transform.localPosition = new Vector3 (myBarImage.transform.localPosition.x
 					, myPosition
 					, myBarImage.transform.localPosition.z);

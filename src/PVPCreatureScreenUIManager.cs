@@ -188,7 +188,7 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager>
         {
             // Only creatures up to the current quest's creature are reachable. Dots, both snaps
             // and the scroll clamp all use this bound, so maxCreatureID + 1 pages are shown.
-            maxCreatureID = SingletonPersistent<GameManager>.Instance.quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest].QuestCreatureID;
+            maxCreatureID = SingletonPersistent<GameManager>.Instance.quests[Mathf.Min(SingletonPersistent<GameManager>.Instance.playerStats.currentQuest, SingletonPersistent<GameManager>.Instance.quests.Length - 1)].QuestCreatureID;
 
             pageDots.InitWithDotCount(maxCreatureID + 1);
             pageDots.UpdateWithSelectedIndex(creatureID);
@@ -322,7 +322,7 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager>
     public void JourneyButtonPressed()
     {
         var quests = SingletonPersistent<GameManager>.Instance.quests;
-        var currentQuest = quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest];
+        var currentQuest = quests[Mathf.Min(SingletonPersistent<GameManager>.Instance.playerStats.currentQuest, quests.Length - 1)];
         if(currentQuest.QuestCreatureID == selectedCreatureId)
         {
             Singleton<MapManager>.Instance.QuestNodeSelected(currentQuest.QuestID);
@@ -659,9 +659,9 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager>
             Singleton<BattleManager>.Instance.myCurrentQuest = q;
         }
 
-        // This goes through the duplicate-key limit and, if allowed, clears and reloads the rival
-        // list before the details request.
-        SelectedNewCreaturePiece(Singleton<BattleManager>.Instance.currentPVPCreaturePiece);
+        // The piece fought for becomes the selected one; the rival list is not reloaded while the
+        // battle loads.
+        selectedCreaturePieceId = Singleton<BattleManager>.Instance.currentPVPCreaturePiece;
 
         Debug.Log("creature piece " + Singleton<BattleManager>.Instance.currentPVPCreaturePiece);
         SingletonPersistent<GameManager>.Instance.RequestPVPDetails(selectedOpponent, true);

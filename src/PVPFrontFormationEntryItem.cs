@@ -80,12 +80,9 @@ public class PVPFrontFormationEntryItem : MonoBehaviour {
         stackCardCount.gameObject.SetActive(false);
     }
 
-    /// <summary>
-    /// myPic.color is not set here, so a stack card placed in a blank slot keeps the faded empty
-    /// color.
-    /// </summary>
     public void SetStackImage(int index, int count) {
         myPic.sprite = SingletonPersistent<GameManager>.Instance.stackCardSprites[index];
+        myPic.color = occupiedSlotColor;
         stackCardCount.text = count.ToString();
 
         stackCardBackground.gameObject.SetActive(true);

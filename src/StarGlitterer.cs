@@ -24,11 +24,10 @@ public class StarGlitterer : MonoBehaviour {
 		
 		if (currSecs >= delayPerFrame ) {
 			int newIndex = -1;
-			// Rerolls until the sprite differs from the last one; with a single sprite after the
-			// first pick this never ends.
+			// Rerolls until the sprite differs from the last one; a single sprite is kept as it is.
 			do {
 				newIndex = UnityEngine.Random.Range(0, myStarSprites.Length);
-			} while (newIndex == previousIndex);
+			} while (newIndex == previousIndex && myStarSprites.Length > 1);
 			
 			starShard.sprite = myStarSprites[newIndex];
 			previousIndex = newIndex;

@@ -188,6 +188,7 @@ public class StoreScreenUIManager : Singleton<StoreScreenUIManager> {
 	
 	private void PopulateCardShop (CardPack[] cardShopItems) {
 		cardsShopItemsList = new List<GameObject>();
+		cardShopDescription.SetActive(true);
 
 		// Pack dates are compared in the daily-reward time zone, not in UTC.
 		long utc = DateTime.UtcNow.AddHours(GameManager.Instance.dailyRewardTimeZoneOffset).Ticks;

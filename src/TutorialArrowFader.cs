@@ -20,13 +20,17 @@ public class TutorialArrowFader : MonoBehaviour
     bool isTweening = false;
     /// <summary>
     /// Coroutines cannot start on an inactive object, so this only logs a warning and returns in
-    /// that case.
+    /// that case. A glow already running goes on, so a second loop never starts beside it.
     /// </summary>
     public void StartGlow()
     {
         if (!gameObject.activeInHierarchy)
         {
             Debug.LogWarning("WARNING! You cannot use Coroutine for inactive objects. Please make sure object is SetActive before starting glow");
+            return;
+        }
+        if (isTweening)
+        {
             return;
         }
 
@@ -66,7 +70,11 @@ public class TutorialArrowFader : MonoBehaviour
         {
             yield return null;
         }
-        StartGlow();
+        // A StopGlow during the delay ends the loop here.
+        if (isTweening)
+        {
+            StartCoroutine(CoTween());
+        }
     }
 
     public void StopGlow()

@@ -43,7 +43,10 @@ public class CoreJobsTests
 	[Fact]
 	public void NewPlayerNameIsCheckedThenTheGuestAccountIsCreated()
 	{
-		Game game = TestGame.NewInstall();
+		StringWriter log = new StringWriter();
+		Game game = Game.Start(TestGame.NewDataDir(), log, 7);
+		// The host plays on a development server, so analytics start with the dev key.
+		Assert.Contains("env DDNA_ENVIRONMENT_KEY_DEV", log.ToString());
 		Assert.Contains("FactionSelectionScreenUIManager [factionSelectionPanel]", game.Run("show"));
 		foreach (string line in Tutorial) game.Run(line);
 		foreach (string bad in new[] { "\"\"", "Bob", "ANameFarTooLongToBeUsed" })

@@ -48,6 +48,14 @@ public class DeckJobsTests
 		game.Run("press DeckBuilderUIManager.StackCardMinusButtonPressed");
 		game.Run("press DeckBuilderUIManager.StackCardMinusButtonPressed");
 		game.Run("press DeckBuilderUIManager.CardDetailBackButtonPressed");
+		// The two copies taken up on the stack's detail go back when another deck card is chosen.
+		game.Run("press DeckBuilderUIManager.StacksTabPressed");
+		game.Run("press DeckBuilderDeckCardItem#1.OnClick");
+		game.Run("press DeckBuilderUIManager.CharactersTabPressed");
+		game.Run("press DeckBuilderDeckCardItem#1.OnClick");
+		game.Run("press DeckBuilderUIManager.StacksTabPressed");
+		Assert.Contains("DeckBuilderDeckCardItem#1: myStackCardQuantityText: 2", game.Run("show"));
+		game.Run("press DeckBuilderUIManager.CardDetailBackButtonPressed");
 		game.Run("press DeckBuilderUIManager.DeckBuilderBackButtonPressed");
 		Assert.Contains("deckSavePanel", game.Run("show").Split('\n').First(l => l.StartsWith("DeckBuilderUIManager")));
 		game.Run("press DeckBuilderUIManager.DeckSaveYesButtonPressed");

@@ -111,6 +111,16 @@ public class QuestJobsTests
 		game.Run("wait 2");
 		Assert.Equal(State.ReadyToBattle, Battle);
 		Assert.Equal(0, Singleton<BattleManager>.Instance.myCurrentQuest.QuestID);
+
+		// Past the last quest, the creature screen and its journey button still open.
+		game.Run("press BattleUIManager.BattleBackButtonPressed");
+		game.Run("press MapUIManager.BackButtonPressed");
+		Stats.currentQuest = GM.quests.Length;
+		string log = game.Run("press HomeScreenUIManager.PathButtonPressed") + game.Run("wait 2");
+		Assert.Contains("journeyPanel,", game.Run("show PVPCreatureScreenUIManager"));
+		log += game.Run("press PVPCreatureScreenUIManager.JourneyButtonPressed") + game.Run("wait 2");
+		Assert.DoesNotContain("Exception", log);
+		Assert.Contains("QuestPath to Quest", log);
 	}
 
 	[Fact]

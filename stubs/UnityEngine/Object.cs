@@ -93,6 +93,7 @@ namespace UnityEngine
 
 		public void Invoke(string methodName, float time) { Runtime.AddInvoke(this, methodName, time, -1f); }
 		public void CancelInvoke() { Runtime.invokes.RemoveAll(i => ReferenceEquals(i.owner, this)); }
+		public void CancelInvoke(string methodName) { Runtime.invokes.RemoveAll(i => ReferenceEquals(i.owner, this) && i.method == methodName); }
 	}
 
 	public sealed class GameObject : Object

@@ -86,8 +86,8 @@ namespace PlayerIOClient.Server
 					return true;
 				}
 				case "DebugReplaySavedMatch":
-					// The client sends no match id and the game defines no reply message for this request.
-					UnityEngine.Debug.LogWarning("Server stand-in: DebugReplaySavedMatch carries no match id; nothing to replay");
+					// The stand-in saves no matches and the game defines no reply message for this request.
+					UnityEngine.Debug.LogWarning("Server stand-in: no saved match " + m.GetString(0) + "; nothing to replay");
 					return true;
 				default:
 					return false;
