@@ -1002,7 +1002,7 @@ public class GameManager : SingletonPersistent<GameManager>
 		Singleton<SplashScreenUIManager>.Instance.ChangeLoadingText("mDownloadReady","mDownloadAlternateDrinksMe");
 		Singleton<SplashScreenUIManager>.Instance.ShowSplashScreen(false);
 		Singleton<FactionSelectionScreenUIManager>.Instance.ShowFactionSelectionPanel(false);
-		Singleton<PVPCreatureScreenUIManager>.Instance.selectedCreatureId = quests[playerStats.currentQuest].QuestCreatureID;
+		Singleton<PVPCreatureScreenUIManager>.Instance.selectedCreatureId = quests[Mathf.Min(playerStats.currentQuest, quests.Length - 1)].QuestCreatureID;
 
 
 		// First login seeds the counter at 3. After that, every login until the app is rated adds

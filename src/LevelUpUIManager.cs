@@ -30,10 +30,10 @@ public class LevelUpUIManager : Singleton<LevelUpUIManager>
         {
             SingletonPersistent<AudioManager>.Instance.playerLevelUp.Play();
 
-            // Both bubble values come from the energy cost of the current quest, so currentQuest
-            // must be a valid quest index.
-            Singleton<HUDUIManager>.Instance.DisplayFeedbackBubbles(SingletonPersistent<GameManager>.Instance.quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest].QuestEnergyCost,
-                                                                     SingletonPersistent<GameManager>.Instance.quests[SingletonPersistent<GameManager>.Instance.playerStats.currentQuest].QuestEnergyCost,
+            // Both bubble values come from the energy cost of the current quest, the last one once
+            // every quest is done.
+            Singleton<HUDUIManager>.Instance.DisplayFeedbackBubbles(SingletonPersistent<GameManager>.Instance.quests[Mathf.Min(SingletonPersistent<GameManager>.Instance.playerStats.currentQuest, SingletonPersistent<GameManager>.Instance.quests.Length - 1)].QuestEnergyCost,
+                                                                     SingletonPersistent<GameManager>.Instance.quests[Mathf.Min(SingletonPersistent<GameManager>.Instance.playerStats.currentQuest, SingletonPersistent<GameManager>.Instance.quests.Length - 1)].QuestEnergyCost,
                                                                      null);
             levelText.text = SingletonPersistent<GameManager>.Instance.playerStats.currentLevel.ToString();
             energyText.text = SingletonPersistent<GameManager>.Instance.playerStats.maxQuestEnergy.ToString();
