@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-/// <summary>Issue 10: start, account, profile, settings, level-up and the debug cheats, run as a
+/// <summary>Start, account, profile, settings, level-up and the debug cheats, run as a
 /// player would.</summary>
 public class CoreJobsTests
 {

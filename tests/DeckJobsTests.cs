@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 12: the deck builder, waking a creature, help and the guided deck builder, the
+/// <summary>The deck builder, waking a creature, help and the guided deck builder, the
 /// collection, enhance, evolve and sell, run as a player would. A new player's deck: five
 /// characters (deck tiles Chaos Skull, Crash Knight, Smash Bunny, Rumble Hog, Blast Ronin; Blast
 /// Ronin is collection slot #34) and a stack of ten Spark Mob, all in the formation (cost 12 of

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine.StandIn;
 using Xunit;
 
-/// <summary>Issue 13: the event screen (ranking, tiers, fights, PvP energy refill, leaderboard tab,
+/// <summary>The event screen (ranking, tiers, fights, PvP energy refill, leaderboard tab,
 /// past results), the creature journey's key duel, the global leaderboard and the news.</summary>
 public class EventJobsTests
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Issue 13, J31, the creature journey: the stolen-key banner, and a creature unlocked
+/// <summary>The creature journey: the stolen-key banner, and a creature unlocked
 /// on the key screen (its quest nodes after a land is cleared are in QuestJobsTests).</summary>
 public class JourneyJobsTests
 {

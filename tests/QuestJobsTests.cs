@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using State = BattleUIManager.BattleUIState;
 
-/// <summary>Issue 11, second half: the journey map, quest battles and their rewards, energy
+/// <summary>The journey map, quest battles and their rewards, energy
 /// refills, the daily reward, a creature unlocked and the debug fake PVP battle, run as a player
 /// would.</summary>
 public class QuestJobsTests
@@ -165,7 +165,7 @@ public class QuestJobsTests
 		Assert.Equal("25 Fishheads", Field(panel, "fishHeadWonText"));
 		Assert.Equal((gems + 25).ToString(), Hud(game, "gemText"));
 
-		// J31: Next turns the creature scroll to the next creature, while the cleared one stays
+		// Next turns the creature scroll to the next creature, while the cleared one stays
 		// chosen: its journey opens its first quest again.
 		game.Run("press PVPCreatureScreenUIManager.LandClearNextButtonPressed");
 		Assert.Equal(1, Singleton<PVPCreatureScreenUIManager>.Instance.creatureScroll.GetComponent<ScrollRectSnap>().TargetIndex);

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Issue 11, first half: the store tabs, buying currency, the not-enough-currency popup,
+/// <summary>The store tabs, buying currency, the not-enough-currency popup,
 /// card packs with their bonus pack, and the reward ad, run as a player would.</summary>
 public class StoreJobsTests
 {
