@@ -974,7 +974,7 @@ public class NetworkController : MonoBehaviour {
                     {
                         int energy = message.GetInt(1);
                         SingletonPersistent<GameManager>.Instance.playerStats.currentQuestEnergy = energy;
-                        SingletonPersistent<GameManager>.Instance.playerStats.currentPvPEnergy = (float)SingletonPersistent<GameManager>.Instance.maxPvPEnergy;
+                        SingletonPersistent<GameManager>.Instance.playerStats.currentPvPEnergy = SingletonPersistent<GameManager>.Instance.maxPvPEnergy;
 
                         Singleton<HUDUIManager>.Instance.RefreshHUD();
                         Singleton<HomeScreenUIManager>.Instance.ShowDebugPanel(false);
