@@ -1252,22 +1252,22 @@ public class NetworkController : MonoBehaviour {
     {
         Dictionary<string, object> login = Json.Deserialize(json) as Dictionary<string, object>;
 
-        int currentLevel, currentAreaCardsKilled;
+        int currentQuest, currentAreaCardsKilled;
         int leaderCardID = -1;
         int currentQuestEnergy;
         float currentPvPEnergy;
-        int currentCoins, currentGems, currentLevel_, currentXP;
+        int currentCoins, currentGems, currentLevel, currentXP;
         if (login.ContainsKey("leaderCardID"))
         {
             int.TryParse(login["leaderCardID"].ToString(), out leaderCardID);
         }
-        int.TryParse(login["currentQuest"].ToString(), out currentLevel);
+        int.TryParse(login["currentQuest"].ToString(), out currentQuest);
         int.TryParse(login["currentAreaCardsKilled"].ToString(), out currentAreaCardsKilled);
         int.TryParse(login["questEnergy"].ToString(), out currentQuestEnergy);
         float.TryParse(login["PVPEnergy"].ToString(), out currentPvPEnergy);
         int.TryParse(login["coins"].ToString(), out currentCoins);
         int.TryParse(login["gems"].ToString(), out currentGems);
-        int.TryParse(login["level"].ToString(), out currentLevel_);
+        int.TryParse(login["level"].ToString(), out currentLevel);
         int.TryParse(login["XP"].ToString(), out currentXP);
         string username = login["username"].ToString();
         bool useFBImage = false;
@@ -1358,8 +1358,8 @@ public class NetworkController : MonoBehaviour {
             int.TryParse(login["extraEnergyRefills"].ToString(), out extraEnergyRefills);
         }
 
-        SingletonPersistent<GameManager>.Instance.PlayerStatsDownloaded(username, leaderCardID, currentLevel, currentAreaCardsKilled, currentQuestEnergy, currentPvPEnergy,
-            currentCoins, currentGems, currentLevel_, currentXP, tutComplete, useFBImage, playerLastLogin,
+        SingletonPersistent<GameManager>.Instance.PlayerStatsDownloaded(username, leaderCardID, currentQuest, currentAreaCardsKilled, currentQuestEnergy, currentPvPEnergy,
+            currentCoins, currentGems, currentLevel, currentXP, tutComplete, useFBImage, playerLastLogin,
             lifetimeSpend, lifetimePurchaseNumber, startDate, dailyRewardCount, dailyRewardCountInSet,
             dailyRewardLastOpened, customerServiceID, dailyEventScore, weeklyEventScore, adViewsToday, achievementRewards, extraEnergyRefills, countryCode);
 
