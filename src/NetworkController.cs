@@ -1476,17 +1476,17 @@ public class NetworkController : MonoBehaviour {
                 else
                 {
                     Dictionary<string, object> tempFormationNonQuest = tempForm[i] as Dictionary<string, object>;
-                    tempFormationNonQuest.TryGetValue("id", out object __id);
-                    int id = int.Parse(__id.ToString());
+                    tempFormationNonQuest.TryGetValue("id", out object value);
+                    int id = int.Parse(value.ToString());
 
-                    tempFormationNonQuest.TryGetValue("cardtype", out __id);
-                    int cardtype = int.Parse(__id.ToString());
+                    tempFormationNonQuest.TryGetValue("cardtype", out value);
+                    int cardtype = int.Parse(value.ToString());
 
-                    tempFormationNonQuest.TryGetValue("level", out __id);
-                    int level = int.Parse(__id.ToString());
+                    tempFormationNonQuest.TryGetValue("level", out value);
+                    int level = int.Parse(value.ToString());
 
-                    tempFormationNonQuest.TryGetValue("quantity", out __id);
-                    int quantity = int.Parse(__id.ToString());
+                    tempFormationNonQuest.TryGetValue("quantity", out value);
+                    int quantity = int.Parse(value.ToString());
 
                     tempFormation[i] = new Card();
                     switch ((CardType)cardtype)
@@ -1660,11 +1660,11 @@ public class NetworkController : MonoBehaviour {
                     slot.TryGetValue("evolution", out object evo);
                     int evolution = int.Parse(evo.ToString());
                     slot.TryGetValue("level", out object lvl);
-                    int level1 = int.Parse(lvl.ToString());
+                    int cardLevel = int.Parse(lvl.ToString());
 
 
                     card.evolution = evolution;
-                    card.level = level1;
+                    card.level = cardLevel;
                 }
                 else if (cardType == CardType.Creature)
                 {
@@ -1677,8 +1677,8 @@ public class NetworkController : MonoBehaviour {
                     }
                     if (slot.TryGetValue("level", out object lvl))
                     {
-                        int level1 = int.Parse(lvl.ToString());
-                        card.level = level1;
+                        int cardLevel = int.Parse(lvl.ToString());
+                        card.level = cardLevel;
                     }
                     if (slot.TryGetValue("durability", out object dura))
                     {
