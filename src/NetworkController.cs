@@ -3008,14 +3008,14 @@ public class NetworkController : MonoBehaviour {
             return;
         }
 
-        Message findPVPOpponents = Message.Create(LobbyRequest.PurchaseEnergy.ToString());
-        findPVPOpponents.Add(questEnergy);
-        findPVPOpponents.Add(pvpEnergy);
+        Message purchaseEnergy = Message.Create(LobbyRequest.PurchaseEnergy.ToString());
+        purchaseEnergy.Add(questEnergy);
+        purchaseEnergy.Add(pvpEnergy);
         if (_bought4Pack)
         {
-            findPVPOpponents.Add(_bought4Pack);
+            purchaseEnergy.Add(_bought4Pack);
         }
-        LobbyConnection.Send(findPVPOpponents);
+        LobbyConnection.Send(purchaseEnergy);
     }
 
     ///<summary>
@@ -3100,9 +3100,9 @@ public class NetworkController : MonoBehaviour {
         }
         requestData.Add("sellCards", sellList); //array of card slots
 
-        Message requestFormationUpdate = Message.Create(LobbyRequest.SellCards.ToString());
-        requestFormationUpdate.Add(Json.Serialize(requestData));
-        LobbyConnection.Send(requestFormationUpdate);
+        Message requestSellCards = Message.Create(LobbyRequest.SellCards.ToString());
+        requestSellCards.Add(Json.Serialize(requestData));
+        LobbyConnection.Send(requestSellCards);
     }
 
     public void IAPPurchaseRequest(string productID, string receipt)
@@ -3144,10 +3144,10 @@ public class NetworkController : MonoBehaviour {
             return;
         }
 
-        Message feedback = Message.Create(LobbyRequest.SendPlayerCountryCode.ToString());
-        feedback.Add(countryISOCode);
+        Message countryCodeMessage = Message.Create(LobbyRequest.SendPlayerCountryCode.ToString());
+        countryCodeMessage.Add(countryISOCode);
 
-        LobbyConnection.Send(feedback);
+        LobbyConnection.Send(countryCodeMessage);
     }
 
     public void ChangeLeaderCardID(int newCardID, bool useFBID)
