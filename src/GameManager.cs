@@ -1269,8 +1269,8 @@ public class GameManager : SingletonPersistent<GameManager>
             int totalCards = 0;
             // Rows are rounded up, and every slot in each row is read, so the formation length
             // must be a multiple of formationColumns or indexing runs past the end.
-            int numCardsNeeded = Mathf.CeilToInt((float)opponent.formation.Length/(float)formationColumns);
-            for(int row = 0; row < numCardsNeeded; row++)
+            int numRowsNeeded = Mathf.CeilToInt((float)opponent.formation.Length/(float)formationColumns);
+            for(int row = 0; row < numRowsNeeded; row++)
             {
                 for(int col = 0; col < formationColumns; col++)
                 {
@@ -1471,56 +1471,56 @@ public class GameManager : SingletonPersistent<GameManager>
 			for(int j = 0; j < loadedCards.Length; j++)
 			{
 				
-				Card studentSlot = preList[j];
+				Card slotCard = preList[j];
 				Card newCard = new Card();
-				newCard.cardType = studentSlot.cardType;
-                newCard.level = studentSlot.level;
+				newCard.cardType = slotCard.cardType;
+                newCard.level = slotCard.level;
 				// A cardID of -1 marks an empty slot; it keeps only its type and level.
-				if(studentSlot.cardID!=-1)
+				if(slotCard.cardID!=-1)
                 {
 					if(newCard.cardType == CardType.Character)
 					{
 
-                        if (masterCharacterDeckByCardID.ContainsKey (studentSlot.cardID))
+                        if (masterCharacterDeckByCardID.ContainsKey (slotCard.cardID))
                         {
-                            newCard = new Card (masterCharacterDeckByCardID [studentSlot.cardID]);
+                            newCard = new Card (masterCharacterDeckByCardID [slotCard.cardID]);
                         }
                         else
                         {
-                            Debug.LogWarning ("Card ID " + studentSlot.cardID + " in slot " + j + " in formation " + questID + " is incorrect");
+                            Debug.LogWarning ("Card ID " + slotCard.cardID + " in slot " + j + " in formation " + questID + " is incorrect");
                         }
                        
 					}
 					else if(newCard.cardType == CardType.Creature)
 					{
-                        if (masterCreatureDeckByCardID.ContainsKey (studentSlot.cardID))
+                        if (masterCreatureDeckByCardID.ContainsKey (slotCard.cardID))
                         {
-                            newCard = new Card (masterCreatureDeckByCardID [studentSlot.cardID]);
+                            newCard = new Card (masterCreatureDeckByCardID [slotCard.cardID]);
                         }
                         else
                         {
-                            Debug.LogWarning ("Card ID " + studentSlot.cardID + " in slot " + j + " in formation " + questID + " is incorrect");
+                            Debug.LogWarning ("Card ID " + slotCard.cardID + " in slot " + j + " in formation " + questID + " is incorrect");
                         }
                        
 					}
 					else if(newCard.cardType == CardType.StackCard)
 					{
-                        if (masterStackCardDeckByCardID.ContainsKey (studentSlot.cardID))
+                        if (masterStackCardDeckByCardID.ContainsKey (slotCard.cardID))
                         {
-                            newCard = new Card (masterStackCardDeckByCardID [studentSlot.cardID]);
+                            newCard = new Card (masterStackCardDeckByCardID [slotCard.cardID]);
                             // Copying from the master card resets quantity, so the formation's
                             // stack size is reapplied here.
-                            newCard.stackCardQuantity = studentSlot.stackCardQuantity;
+                            newCard.stackCardQuantity = slotCard.stackCardQuantity;
                         }
                         else
                         {
-                            Debug.LogWarning ("Card ID " + studentSlot.cardID + " in slot " + j + " in formation " + questID + " is incorrect");
+                            Debug.LogWarning ("Card ID " + slotCard.cardID + " in slot " + j + " in formation " + questID + " is incorrect");
                         }
                        
 					}
                 }
 				// A copy of the master card has the master's level, so the slot's level is put back.
-				newCard.level = studentSlot.level;
+				newCard.level = slotCard.level;
 				loadedCards [i] = newCard;
 				i++;
 			}
@@ -1560,8 +1560,8 @@ public class GameManager : SingletonPersistent<GameManager>
         int totalCards = 0;
         // Same rule as above: cards.Length has to fill whole rows, or cards[totalCards] throws.
         // Example: 15 cards with 5 columns gives 3 full rows.
-        int numCardsNeeded = Mathf.CeilToInt((float)cards.Length/(float)formationColumns);
-        for(int row = 0; row < numCardsNeeded; row++)
+        int numRowsNeeded = Mathf.CeilToInt((float)cards.Length/(float)formationColumns);
+        for(int row = 0; row < numRowsNeeded; row++)
         {
             for(int col = 0; col < formationColumns; col++)
             {
@@ -2281,17 +2281,17 @@ public class GameManager : SingletonPersistent<GameManager>
 
         // Random.Range on ints excludes the upper bound, so the index is always valid while the
         // list is non-empty. With an empty list the return below throws after the log.
-        int winnableCount = UnityEngine.Random.Range(0, winnableCards.Count);
+        int winnableIndex = UnityEngine.Random.Range(0, winnableCards.Count);
         if (winnableCards.Count == 0)
         {
             Debug.Log("ERROR at GameManager. No card with that rarity. Someone went terribly wrong");
         }
         else
         {
-            Debug.Log("You got " + rarity + "star! " + winnableCards[winnableCount].cardName + "of Faction " + winnableCards[winnableCount].faction);
+            Debug.Log("You got " + rarity + "star! " + winnableCards[winnableIndex].cardName + "of Faction " + winnableCards[winnableIndex].faction);
         }
 
-        return winnableCards[winnableCount];
+        return winnableCards[winnableIndex];
     }
 
     public string CreateRandomPlayerName()
@@ -2338,9 +2338,9 @@ public class GameManager : SingletonPersistent<GameManager>
                         nameNounsList.Add(data[1].ToString());
                 }
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
-                Debug.Log("Something went wrong with parsing the names text file. Possibly an unrecognized character..."+q);
+                Debug.Log("Something went wrong with parsing the names text file. Possibly an unrecognized character..."+ex);
                 return;
             }
         }
