@@ -2581,7 +2581,7 @@ public class GameManager : SingletonPersistent<GameManager>
     public List<EventReward> GetEventRewardsByEventType(EventTypes targetEventType)
     {
 		List<EventReward> rewards = new List<EventReward>();
-		for(int i = 0; i < (int)eventRewards.Length; i++)
+		for(int i = 0; i < eventRewards.Length; i++)
 		{
 			if(targetEventType == eventRewards[i].eventType)
 			{
@@ -2600,7 +2600,7 @@ public class GameManager : SingletonPersistent<GameManager>
 		{
 			return null;
 		}
-		for(int i = 0; i < (int)eventRewards.Length; i++)
+		for(int i = 0; i < eventRewards.Length; i++)
 		{
 			if(targetEventType == eventRewards[i].eventType && tierNumber == eventRewards[i].tier)
 			{
