@@ -2196,8 +2196,7 @@ public class GameManager : SingletonPersistent<GameManager>
         //default sell value is 150*(rarity-1) + 15*deckcost
         //adjusted by evolution multiplier
         //plus half of enhancement cost
-        int price = Mathf.RoundToInt((((c.rarity-1)*150) + (c.deckCost*15))*(sellCardEvolutionMultiplier[evo]) + (ComputeEnhanceCost(1,c.level)/2));
-        return price;
+        return Mathf.RoundToInt((((c.rarity-1)*150) + (c.deckCost*15))*(sellCardEvolutionMultiplier[evo]) + (ComputeEnhanceCost(1,c.level)/2));
     }
 
     //returns card to be used in the evolve screen
@@ -2507,8 +2506,7 @@ public class GameManager : SingletonPersistent<GameManager>
 
 	public string ConvertNumberToRomanNumeral(int number)
 	{
-		int rule = number;
-		switch(rule)
+		switch(number)
 		{
 			case 1:
 				return "I";
