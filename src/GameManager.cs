@@ -2002,10 +2002,10 @@ public class GameManager : SingletonPersistent<GameManager>
 			string rewardText = string.Empty;	
 			switch(_rewardType)
 			{
-				case 5:
+				case (int)RewardType.Coins:
 					rewardText = _amount.ToString() + " " + ScriptLocalization.Get("mfCandiesEx");
 					break;
-				case 6:
+				case (int)RewardType.Gems:
 					rewardText = _amount.ToString() + " " + ScriptLocalization.Get("mfFishheadsEx");
 					break;
 			}
@@ -2040,10 +2040,10 @@ public class GameManager : SingletonPersistent<GameManager>
 				string rewardText = string.Empty;
 				switch(_rewardType)
 				{
-					case 5:
+					case (int)RewardType.Coins:
 						rewardText = _rewardAmount.ToString() + " " + ScriptLocalization.Get("mfCandiesEx");
 						break;
-					case 6:
+					case (int)RewardType.Gems:
 						rewardText = _rewardAmount.ToString() + " " + ScriptLocalization.Get("mfFishheadsEx");
 						break;
 				}
