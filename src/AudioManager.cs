@@ -234,7 +234,7 @@ public class AudioManager : SingletonPersistent<AudioManager> {
 	public void ToggleMusicMute(bool mute)
 	{
 		isMute = mute;
-		int prefKey = 0;
+		int prefValue = 0;
 		if(isMute)
 		{
 			// -80 dB is the mixer's floor, so this silences both the music bus and the master bus,
@@ -244,12 +244,12 @@ public class AudioManager : SingletonPersistent<AudioManager> {
 		}
 		else
 		{
-		    prefKey = 1;
+		    prefValue = 1;
 			audioMixer.SetFloat("masterMusicVolume",0.0f);
 			audioMixer.SetFloat("masterVolume",0.0f);
 		}
 		// Persists 0 for muted and 1 for unmuted. Start reads this same key back.
-		PlayerPrefs.SetInt("music", prefKey);
+		PlayerPrefs.SetInt("music", prefValue);
         PlayerPrefs.Save();
 	}
 
