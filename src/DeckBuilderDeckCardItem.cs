@@ -210,11 +210,11 @@ public class DeckBuilderDeckCardItem : MonoBehaviour
 			// the time elapsed. For example, cost 2 with 30 minutes gives 3600 s; after 600 s it
 			// shows 0:50:00. The value goes negative once the creature is awake, so the text is
 			// only shown while it is positive.
-			int secondsSinceSleep = (myCard.deckCost * SingletonPersistent<GameManager>.Instance.creatureDurabilityMinutesToRefill * 60) - (int)timeSinceSleep.TotalSeconds;
-			myWakeningTimeText.text = (secondsSinceSleep / 3600).ToString("D1") + ":" + ((secondsSinceSleep / 60) % 60).ToString("D2") + ":" + (secondsSinceSleep % 60).ToString("D2");
+			int secondsUntilAwake = (myCard.deckCost * SingletonPersistent<GameManager>.Instance.creatureDurabilityMinutesToRefill * 60) - (int)timeSinceSleep.TotalSeconds;
+			myWakeningTimeText.text = (secondsUntilAwake / 3600).ToString("D1") + ":" + ((secondsUntilAwake / 60) % 60).ToString("D2") + ":" + (secondsUntilAwake % 60).ToString("D2");
 
 			// Sleeping means durability is zero and the rest time has not run out.
-			if(secondsSinceSleep > 0 && myCard.creatureDurability == 0)
+			if(secondsUntilAwake > 0 && myCard.creatureDurability == 0)
 			{
 				myDurabilityObject.SetActive(false);
 
@@ -380,13 +380,13 @@ public class DeckBuilderDeckCardItem : MonoBehaviour
 	void TickAwakeningTimer()
 	{
 		TimeSpan timeSinceSleep = DateTime.UtcNow - myCard.sleep;
-		int secondsSinceSleep = (myCard.deckCost * SingletonPersistent<GameManager>.Instance.creatureDurabilityMinutesToRefill * 60) - (int)timeSinceSleep.TotalSeconds;
+		int secondsUntilAwake = (myCard.deckCost * SingletonPersistent<GameManager>.Instance.creatureDurabilityMinutesToRefill * 60) - (int)timeSinceSleep.TotalSeconds;
 
 		// When time is up or durability has come back, only the bar is hidden. isCreatureWakening
 		// stays true, so this check keeps running every frame.
-		if(secondsSinceSleep > 0 && myCard.creatureDurability == 0)
+		if(secondsUntilAwake > 0 && myCard.creatureDurability == 0)
 		{
-			myWakeningTimeText.text = (secondsSinceSleep / 3600).ToString("D1") + ":" + ((secondsSinceSleep / 60) % 60).ToString("D2") + ":" + (secondsSinceSleep % 60).ToString("D2");
+			myWakeningTimeText.text = (secondsUntilAwake / 3600).ToString("D1") + ":" + ((secondsUntilAwake / 60) % 60).ToString("D2") + ":" + (secondsUntilAwake % 60).ToString("D2");
 		}
 		else
 		{
