@@ -1397,27 +1397,27 @@ public class BattleManager : Singleton<BattleManager>
         {
             for (int g = 0; g < 2; g++)
             {
-                foreach (BattleFormationCardItem a in living(g))
+                foreach (BattleFormationCardItem attacker in living(g))
                 {
-                    if (health[a] <= 0)
+                    if (health[attacker] <= 0)
                     {
                         continue;
                     }
-                    int reach = a.myCard.range == RangeType.Short ? 1 : a.myCard.range == RangeType.Medium ? 3 : 4;
-                    List<BattleFormationCardItem> targets = living(1 - g).Where(t => cell[a][0] + cell[t][0] + 1 <= reach).ToList();
+                    int reach = attacker.myCard.range == RangeType.Short ? 1 : attacker.myCard.range == RangeType.Medium ? 3 : 4;
+                    List<BattleFormationCardItem> targets = living(1 - g).Where(t => cell[attacker][0] + cell[t][0] + 1 <= reach).ToList();
                     if (targets.Count == 0)
                     {
                         continue;
                     }
                     BattleFormationCardItem target = targets[Random.Range(0, targets.Count)];
-                    int attack = a.myCard.cardType == CardType.StackCard ? a.myCard.attack : gm.GetCardAttackByLevel(a.myCard);
+                    int attack = attacker.myCard.cardType == CardType.StackCard ? attacker.myCard.attack : gm.GetCardAttackByLevel(attacker.myCard);
                     int defense = target.myCard.cardType == CardType.StackCard ? target.myCard.defense : gm.GetCardDefenseByLevel(target.myCard);
                     int damage = Mathf.Min(health[target], Mathf.Max(1, attack - defense / 2));
                     health[target] -= damage;
-                    steps.Add(new BattleStepDetails { playerIndex = g, action = BattleAction.Attack, row = cell[a][0], column = cell[a][1], healthChange = -damage, targetRow = cell[target][0], targetColumn = cell[target][1] });
+                    steps.Add(new BattleStepDetails { playerIndex = g, action = BattleAction.Attack, row = cell[attacker][0], column = cell[attacker][1], healthChange = -damage, targetRow = cell[target][0], targetColumn = cell[target][1] });
                     if (health[target] <= 0)
                     {
-                        steps.Add(new BattleStepDetails { playerIndex = g, action = BattleAction.Kill, row = cell[a][0], column = cell[a][1], targetRow = cell[target][0], targetColumn = cell[target][1] });
+                        steps.Add(new BattleStepDetails { playerIndex = g, action = BattleAction.Kill, row = cell[attacker][0], column = cell[attacker][1], targetRow = cell[target][0], targetColumn = cell[target][1] });
                     }
                 }
             }
@@ -1427,12 +1427,12 @@ public class BattleManager : Singleton<BattleManager>
                 for (int c = 0; c < gm.formationColumns; c++)
                 {
                     int front = 0;
-                    foreach (BattleFormationCardItem u in living(g).Where(x => cell[x][1] == c))
+                    foreach (BattleFormationCardItem card in living(g).Where(x => cell[x][1] == c))
                     {
-                        if (cell[u][0] != front)
+                        if (cell[card][0] != front)
                         {
-                            steps.Add(new BattleStepDetails { playerIndex = g, action = BattleAction.Move, row = cell[u][0], column = c, targetRow = front, targetColumn = c });
-                            cell[u][0] = front;
+                            steps.Add(new BattleStepDetails { playerIndex = g, action = BattleAction.Move, row = cell[card][0], column = c, targetRow = front, targetColumn = c });
+                            cell[card][0] = front;
                         }
                         front++;
                     }
