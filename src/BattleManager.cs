@@ -1403,7 +1403,7 @@ public class BattleManager : Singleton<BattleManager>
                     {
                         continue;
                     }
-                    int reach = attacker.myCard.range == RangeType.Short ? 1 : attacker.myCard.range == RangeType.Medium ? 3 : 4;
+                    int reach = attacker.myCard.range == RangeType.Short ? 1 : attacker.myCard.range == RangeType.Medium ? gm.battleMediumAttackRange : gm.battleLongAttackRange;
                     List<BattleFormationCardItem> targets = living(1 - g).Where(t => cell[attacker][0] + cell[t][0] + 1 <= reach).ToList();
                     if (targets.Count == 0)
                     {
