@@ -172,7 +172,7 @@ public class CardPackOpeningManager : Singleton<CardPackOpeningManager>
 
 
                 cardCamera.localPosition = cameraStartPos;
-                Transform cardPackOpenInst = (Transform)Instantiate(cardPackOpeningPrefabs[cardPackType]);
+                Transform cardPackOpenInst = Instantiate(cardPackOpeningPrefabs[cardPackType]);
                 cardPackOpenInst.parent = cardPackOpeningPositions[cardPackType];
                 cardPackOpenInst.localPosition = Vector3.zero;
                 Animator cardAnim = cardPackOpenInst.GetComponent<Animator>();
@@ -256,7 +256,7 @@ public class CardPackOpeningManager : Singleton<CardPackOpeningManager>
             if (i >= cardSprites.Count)
             {
                 // Cloning card 0 copies its current pose; the position is overwritten just below.
-                go = (Transform)Instantiate(cardSprites[0]);
+                go = Instantiate(cardSprites[0]);
                 go.parent = cardsParent;
                 cardSprites.Add(go);
             }
