@@ -384,7 +384,7 @@ public class EventScreenUIManager : Singleton<EventScreenUIManager> {
 		} else {
 			eventPlayerList = new List<GameObject> ();
 			for (int i = 0; i < players.Length; i++) {
-				GameObject playerEventObject = Instantiate (eventPlayerItemPrefab) as GameObject;
+				GameObject playerEventObject = Instantiate (eventPlayerItemPrefab);
 			    playerEventObject.transform.SetParent (eventPlayerGrid.transform, false);
 			    PVPPlayerEntryItem component = playerEventObject.GetComponent <PVPPlayerEntryItem> ();
 			    component.AssignPlayer (players [i]);
