@@ -1236,12 +1236,12 @@ public class BattleUIManager : Singleton<BattleUIManager>
 				// Normal and creature cards index different decks by cardIndex. Stack cards are
 				// costed by quantity instead.
 				Card card = SingletonPersistent<GameManager>.Instance.currentCharacterDeck[SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardIndex];
-				cardCost += (int)card.deckCost;
+				cardCost += card.deckCost;
 			}
 			else if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Creature)
 			{
 				Card card = SingletonPersistent<GameManager>.Instance.currentCreatureDeck[SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardIndex];
-				cardCost += (int)card.deckCost;
+				cardCost += card.deckCost;
 			}
 		}
 

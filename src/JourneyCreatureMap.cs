@@ -83,7 +83,7 @@ public class JourneyCreatureMap : MonoBehaviour
             // Converts the screen-space distance between dots into canvas units, adjusting for the
             // aspect ratio relative to the reference resolution. Example: screen 1920x1080 with
             // reference 960x540 gives 0.5 * 1 = 0.5, so a 400 pixel gap becomes 200 units wide.
-            var widthUnit = (1f/(Screen.width/scale.x)) * (((float)Screen.width / (float)Screen.height) / ((float)scale.x / (float)scale.y));
+            var widthUnit = (1f/(Screen.width/scale.x)) * (((float)Screen.width / (float)Screen.height) / (scale.x / scale.y));
             connectingPaths[i].sizeDelta = new Vector2(dif.magnitude * widthUnit, 12f);
             // The left-middle pivot makes the path start at dot i and extend toward dot i + 1 once
             // rotated.

@@ -195,7 +195,7 @@ public class StoreScreenUIManager : Singleton<StoreScreenUIManager> {
 
 		CardPack[] cardPacksPopulated = new CardPack[cardShopItems.Length];
 		// Lower priority values appear first.
-		cardPacksPopulated = (CardPack[])cardShopItems.OrderBy(x=> x.priority).ToArray();
+		cardPacksPopulated = cardShopItems.OrderBy(x=> x.priority).ToArray();
 
 
 		for (int i = 0; i < cardPacksPopulated.Length; i++) {
