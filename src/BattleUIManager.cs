@@ -826,8 +826,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 	/// </summary>
 	public bool HasUnlockedJourneyAchievement(int creatureID)
 	{
-		int creatureId = creatureID;
-		switch (creatureId)
+		switch (creatureID)
 		{
 			case 0:
 				if (SingletonPersistent<GameManager>.Instance.playerStats.achievementInGameRewardsGottenOrNot[5] == 0)

@@ -61,8 +61,7 @@ public class MessageEntryItem : MonoBehaviour
 	/// </summary>
 	public void SetIcon(MessageIcons _icon)
 	{
-		MessageIcons icon = _icon;
-		switch (icon)
+		switch (_icon)
 		{
 			case MessageIcons.Standard:
 				newsTypeIcon.sprite = Singleton<NewsScreenManager>.Instance.normalMessageIcon;
