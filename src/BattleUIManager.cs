@@ -797,14 +797,14 @@ public class BattleUIManager : Singleton<BattleUIManager>
 	{
 		SingletonPersistent<AudioManager>.Instance.pathCleared.Play();
 
-		int creatureId = Singleton<BattleManager>.Instance.myCurrentQuest.QuestID;
-		Debug.Log("QUEST COMPLETED: " + creatureId);
+		int questId = Singleton<BattleManager>.Instance.myCurrentQuest.QuestID;
+		Debug.Log("QUEST COMPLETED: " + questId);
 
 		battleResultQuestAreaClear.SetActive(true);
 
 		// Same land-end rule as UpdateBattleUI: QuestID 15 gives 15 % 8 == 7, so it runs the
 		// land-end sequence; QuestID 14 only hides the clear banner after three seconds.
-		if (creatureId % 8 == 7)
+		if (questId % 8 == 7)
 		{
 			Debug.Log("Land Completed!!");
 
