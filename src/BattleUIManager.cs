@@ -105,7 +105,7 @@ public class BattleUIManager : Singleton<BattleUIManager>
 	// pauses the players from progressing to the next turn, needs confirmation
 	private bool waitingForPlayerInput = false;
 	private float waitingForPlayerInputTimer = 0f;	// runs the timer until the waiting for player input has stopped
-	private string battleTipMessageKey = string.Empty;
+	private string battleTipMessage = string.Empty;
 
 	// temporary fix for modifying the string that's going to be calculated for quick share
 	private int tempPointsTotalForEveryPlay = -1; // for when we need to update the every play score easily
@@ -1171,8 +1171,8 @@ public class BattleUIManager : Singleton<BattleUIManager>
 				&& SingletonPersistent<GameManager>.Instance.currentCharacterDeck[id].rarity >= 3
 				&& SingletonPersistent<GameManager>.Instance.playerStats.currentCoins >= 3000)
 			{
-				battleTipMessageKey = ScriptLocalization.Get("mTipEnhanceCard");
-				this.battleTipText.text = battleTipMessageKey;
+				battleTipMessage = ScriptLocalization.Get("mTipEnhanceCard");
+				this.battleTipText.text = battleTipMessage;
 
 				battleLoseEnhanceButton.SetActive (true);
 
@@ -1188,8 +1188,8 @@ public class BattleUIManager : Singleton<BattleUIManager>
 			if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.Character
 				&& SingletonPersistent<GameManager>.Instance.currentCharacterDeck[id].range == RangeType.Medium)
 			{
-				battleTipMessageKey = ScriptLocalization.Get("mTipMediumRangeBack");
-				this.battleTipText.text = battleTipMessageKey;
+				battleTipMessage = ScriptLocalization.Get("mTipMediumRangeBack");
+				this.battleTipText.text = battleTipMessage;
 
 				battleLoseDeckBuilderButton.SetActive (true);
 
@@ -1210,8 +1210,8 @@ public class BattleUIManager : Singleton<BattleUIManager>
 				{
 					if (SingletonPersistent<GameManager>.Instance.playerFormationCards[j].cardType == CardType.None)
 					{
-						battleTipMessageKey = ScriptLocalization.Get("mTipShortRangeFront");
-						this.battleTipText.text = battleTipMessageKey;
+						battleTipMessage = ScriptLocalization.Get("mTipShortRangeFront");
+						this.battleTipText.text = battleTipMessage;
 
 						battleLoseDeckBuilderButton.SetActive (true);
 
@@ -1255,8 +1255,8 @@ public class BattleUIManager : Singleton<BattleUIManager>
 			{
 				if (SingletonPersistent<GameManager>.Instance.playerFormationCards[i].cardType == CardType.None)
 				{
-					battleTipMessageKey = ScriptLocalization.Get("mTipPutMoreCards");
-					this.battleTipText.text = battleTipMessageKey;
+					battleTipMessage = ScriptLocalization.Get("mTipPutMoreCards");
+					this.battleTipText.text = battleTipMessage;
 
 					battleLoseDeckBuilderButton.SetActive (true);
 
@@ -1268,8 +1268,8 @@ public class BattleUIManager : Singleton<BattleUIManager>
 		// always take to new pack
 		battleLoseShopButton.SetActive (true);
 
-		battleTipMessageKey = ScriptLocalization.Get("mTipBuyCards");
-		this.battleTipText.text = battleTipMessageKey;
+		battleTipMessage = ScriptLocalization.Get("mTipBuyCards");
+		this.battleTipText.text = battleTipMessage;
 
 	}
 
