@@ -553,13 +553,13 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager>
 
     public void SelectedNewCreaturePiece(int pieceID)
     {
-        int numberOfCreatures = 0;
+        int pieceCount = 0;
         // Counts duplicate copies of this piece that the player already holds.
         for (int i = 0; i < SingletonPersistent<GameManager>.Instance.playerStats.creaturePieces.Count; i++)
         {
             if (SingletonPersistent<GameManager>.Instance.playerStats.creaturePieces[i] == pieceID)
             {
-                numberOfCreatures++;
+                pieceCount++;
             }
         }
 
@@ -571,7 +571,7 @@ public class PVPCreatureScreenUIManager : Singleton<PVPCreatureScreenUIManager>
 
         // Limit the amount of duplicate keys a creature can have 
         if (level < SingletonPersistent<GameManager>.Instance.unlimitedKeysAtLevel &&
-            numberOfCreatures >= SingletonPersistent<GameManager>.Instance.maxKeyCount)
+            pieceCount >= SingletonPersistent<GameManager>.Instance.maxKeyCount)
         {
             return;
         }
