@@ -93,12 +93,12 @@ namespace PlayerIOClient.Server
 				case "EnhanceCard":
 				{
 					int idx = m.GetInt(0), type = m.GetInt(1), final = m.GetInt(2);
-					if (type != CardTypes.Character || idx < 0 || idx >= a.characterDeck.Count) { Fail(s, "EnhanceCardResult", 0, "Card not found"); break; }
+					if (type != CardTypes.Character || idx < 0 || idx >= a.characterDeck.Count) { Fail(s, "EnhanceCardResult", Errors.General, "Card not found"); break; }
 					CharacterEntry c = a.characterDeck[idx];
 					int maxLevel = Js.Int(seed.Card(c.id), "rarity") * 10 + 10;
-					if (final <= c.level || final > maxLevel) { Fail(s, "EnhanceCardResult", 0, "Level must be between " + (c.level + 1) + " and " + maxLevel); break; }
+					if (final <= c.level || final > maxLevel) { Fail(s, "EnhanceCardResult", Errors.General, "Level must be between " + (c.level + 1) + " and " + maxLevel); break; }
 					int cost = EnhanceCost(c.level, final);
-					if (a.coins < cost) { Fail(s, "EnhanceCardResult", 0, "Not enough coins"); break; }
+					if (a.coins < cost) { Fail(s, "EnhanceCardResult", Errors.General, "Not enough coins"); break; }
 					a.coins -= cost;
 					c.level = final;
 					Send(s, "EnhanceCardResult", ResultSuccess, PlayerJson(a));
@@ -255,7 +255,7 @@ namespace PlayerIOClient.Server
 		void UpdateFormation(ServerSession s, Account a, string json)
 		{
 			JsonArray slots = (JsonNode.Parse(json) as JsonObject)?["formationCards"] as JsonArray;
-			if (slots == null || slots.Count > Battle.Rows * Battle.Columns) { Fail(s, "UpdateFormationResult", 0, "No formationCards list"); return; }
+			if (slots == null || slots.Count > Battle.Rows * Battle.Columns) { Fail(s, "UpdateFormationResult", Errors.General, "No formationCards list"); return; }
 			List<FormationSlot> formation = new List<FormationSlot>();
 			for (int i = 0; i < Battle.Rows * Battle.Columns; i++)
 			{
@@ -266,11 +266,11 @@ namespace PlayerIOClient.Server
 					f.cardtype = Js.Int(o, "cardtype");
 					f.index = Js.Int(o, "index");
 					int size = f.cardtype == CardTypes.Character ? a.characterDeck.Count : f.cardtype == CardTypes.Creature ? a.creatureDeck.Count : f.cardtype == CardTypes.StackCard ? a.stackDeck.Count : 0;
-					if (f.index < 0 || f.index >= size) { Fail(s, "UpdateFormationResult", 0, "Slot " + i + ": no such card in the deck"); return; }
+					if (f.index < 0 || f.index >= size) { Fail(s, "UpdateFormationResult", Errors.General, "Slot " + i + ": no such card in the deck"); return; }
 					if (f.cardtype == CardTypes.StackCard)
 					{
 						f.quantity = Js.Int(o, "quantity");
-						if (f.quantity < 1 || f.quantity > a.stackDeck[f.index].quantity) { Fail(s, "UpdateFormationResult", 0, "Slot " + i + ": not that many stack cards"); return; }
+						if (f.quantity < 1 || f.quantity > a.stackDeck[f.index].quantity) { Fail(s, "UpdateFormationResult", Errors.General, "Slot " + i + ": not that many stack cards"); return; }
 					}
 				}
 				formation.Add(f);
@@ -283,11 +283,11 @@ namespace PlayerIOClient.Server
 		{
 			if (i1 == i2 || i1 < 0 || i2 < 0 || i1 >= a.characterDeck.Count || i2 >= a.characterDeck.Count || a.characterDeck[i1].id != a.characterDeck[i2].id)
 			{
-				Fail(s, "EvolveCardResult", 0, "Two copies of the same card are needed");
+				Fail(s, "EvolveCardResult", Errors.General, "Two copies of the same card are needed");
 				return;
 			}
 			CharacterEntry c1 = a.characterDeck[i1], c2 = a.characterDeck[i2];
-			if (Math.Max(c1.evolution, c2.evolution) >= seed.G("maxCardEvolution")) { Fail(s, "EvolveCardResult", 0, "The card is fully evolved"); return; }
+			if (Math.Max(c1.evolution, c2.evolution) >= seed.G("maxCardEvolution")) { Fail(s, "EvolveCardResult", Errors.General, "The card is fully evolved"); return; }
 			// GameManager.ProcessEvolution: each parent adds round(7% of its leveled stat plus its bonus); the child is level 1, evolution max+1.
 			JsonObject card = seed.Card(c1.id);
 			int rarity = Js.Int(card, "rarity"), atk = Js.Int(card, "attack"), def = Js.Int(card, "defense");
@@ -307,7 +307,7 @@ namespace PlayerIOClient.Server
 		void Sell(ServerSession s, Account a, string json)
 		{
 			JsonArray list = (JsonNode.Parse(json) as JsonObject)?["sellCards"] as JsonArray;
-			if (list == null) { Fail(s, "SellCardsResult", 0, "No sellCards list"); return; }
+			if (list == null) { Fail(s, "SellCardsResult", Errors.General, "No sellCards list"); return; }
 			List<int> characters = new List<int>();
 			Dictionary<int, int> stacks = new Dictionary<int, int>();
 			int price = 0;
@@ -330,11 +330,11 @@ namespace PlayerIOClient.Server
 				}
 				else
 				{
-					Fail(s, "SellCardsResult", 0, "Card " + id + " at " + index + " can't be sold");
+					Fail(s, "SellCardsResult", Errors.General, "Card " + id + " at " + index + " can't be sold");
 					return;
 				}
 			}
-			if (characters.Count == 0 && stacks.Count == 0) { Fail(s, "SellCardsResult", 0, "Nothing to sell"); return; }
+			if (characters.Count == 0 && stacks.Count == 0) { Fail(s, "SellCardsResult", Errors.General, "Nothing to sell"); return; }
 			foreach (KeyValuePair<int, int> st in stacks)
 			{
 				a.stackDeck[st.Key].quantity -= st.Value;
