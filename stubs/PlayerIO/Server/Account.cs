@@ -157,7 +157,7 @@ namespace PlayerIOClient.Server
 			return o;
 		}
 
-		/// <summary>The formation as another player sees it (card ids, not deck indexes): §4.2 of the protocol.</summary>
+		/// <summary>The formation as another player sees it (card ids, not deck indexes).</summary>
 		internal JsonArray OpponentFormation()
 		{
 			JsonArray a = new JsonArray();

@@ -111,7 +111,7 @@ namespace PlayerIOClient.Server
 			return rows;
 		}
 
-		/// <summary>Another player as an opponent (protocol §4.2), with the creature pieces that can be won from them.</summary>
+		/// <summary>Another player as an opponent, with the creature pieces that can be won from them.</summary>
 		JsonObject OpponentJson(Account o, int creatureId)
 		{
 			int per = seed.G("piecesPerCreature");
