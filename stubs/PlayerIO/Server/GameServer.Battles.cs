@@ -177,7 +177,7 @@ namespace PlayerIOClient.Server
 		}
 
 		/// <summary>A PvP battle, played to the end: event points, or a creature piece taken from the opponent on a key battle win.</summary>
-		/// <summary>wanted: the piece that a key duel is fought for (sent in the quest id's place).</summary>
+		/// <param name="wanted">The piece that a key duel is fought for (sent in the quest id's place).</param>
 		void PvpBattle(ServerSession s, Account a, Account o, Battle b, int wanted)
 		{
 			b.Play(Battle.MaxExchanges, false);
