@@ -1474,7 +1474,6 @@ public class GameManager : SingletonPersistent<GameManager>
 				Card slotCard = preList[j];
 				Card newCard = new Card();
 				newCard.cardType = slotCard.cardType;
-                newCard.level = slotCard.level;
 				// A cardID of -1 marks an empty slot; it keeps only its type and level.
 				if(slotCard.cardID!=-1)
                 {
