@@ -204,8 +204,7 @@ public class HomeScreenBackgroundManager : Singleton<HomeScreenBackgroundManager
 
 	/// <summary>
 	/// Returns false without doing anything if the scene is already in battle or a zoom is still
-	/// running. Returns true once
-	/// the animation has started.
+	/// running. Returns true once the animation has started.
 	/// </summary>
 	public bool ZoomIntoBattle()
 	{
